@@ -118,7 +118,7 @@ public class ChallengeBuilder : MonoBehaviour
 	
 	void GenerateLevelChallenges()
 	{
-		P_GameData gameData = P_GameManager.instance.m_GameData;
+		GameData gameData = P_GameManager.instance.m_GameData;
 		
 		int numUnlockedLevels = 0;
 

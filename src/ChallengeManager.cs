@@ -107,7 +107,7 @@ public class ChallengeManager : MonoBehaviour
 			return;
 		}
 		
-		P_GameData data = P_GameManager.instance.m_GameData;
+		GameData data = P_GameManager.instance.m_GameData;
 		
 		//lets get the challenge for the current level, its name will match the scene name
 		

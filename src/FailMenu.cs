@@ -280,7 +280,7 @@ public class FailMenu : UIGroup
 		// Stops the countdown so it cannot auto-skip while the ad is playing.
 		base.StopCoroutine("CR_RecoveryCountdown");
 		this.SetActiveState(false);
-		P_AdManager.instance.AttemptToPlayAd(this.Handler_AdFinished, AdType.Resurrect);
+		P_AdManager.instance.AttemptToPlayAd(this.Handler_AdFinished, AdType.DoNotDieAndContinue);
 	}
 	public void DelegateAdFinished(AdResult result)
 	{

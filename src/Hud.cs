@@ -157,7 +157,7 @@ public class Hud : UIGroup {
 
             // Display height in endless mode
             if (LevelManager.instance.m_GameMode == GameMode.Endless) {
-                if (LevelManager.instance.m_GameState == LevelManager.GameState.Started) {
+                if (LevelManager.instance.m_GameState == GameState.Normal) {
                     m_CurrentHeight = EndlessModeManager.instance.m_CurrentHeight;
 
                     m_Text_HeightReached.text = m_CurrentHeight.ToString("F0") + "m";

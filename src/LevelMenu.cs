@@ -641,9 +641,9 @@ public class LevelMenu : MonoBehaviour
                 if (levelData.m_NextLevelName == "lastLevelInZone")
                 {
                     //make the zone(s) accessible and move the cam to the new location
-                    List<int> linkedZonesThatNeedUnlocking = P_GameManager.instance.m_GameData.m_Zones[levelData.m_ZoneIndex].m_LinkedZones;
+                    int[] linkedZonesThatNeedUnlocking = P_GameManager.instance.m_GameData.m_Zones[levelData.m_ZoneIndex].m_LinkedZones;
 
-                    for (int i = 0; i < linkedZonesThatNeedUnlocking.Count; i++)
+                    for (int i = 0; i < linkedZonesThatNeedUnlocking.Length; i++)
                     {
                         int zoneIndex = linkedZonesThatNeedUnlocking[i];
                         if (P_GameManager.instance.m_GameData.m_Zones[zoneIndex].m_Status == ZoneStatus.Inaccessible)

@@ -272,7 +272,7 @@ public class PlayerController : LivingThing
 	public override void Kill (CauseOfDeath causeOfDeath)
 	{
 		// Do not kill the player if the game isn't in the state that the player can be killed
-		if (LevelManager.instance.m_GameState != LevelManager.GameState.InGame)
+		if (LevelManager.instance.m_GameState != GameState.Normal)
 		{
 			return;
 		}

@@ -126,6 +126,85 @@ public static class Util
     //------------------------------------
     static public void WarnIfObjectNull(Expression<Func<object>> expression)
     {
+        // Builds the member's name from the lambda: () => m_Player.transform.parent gives
+        // "m_Player.transform.parent", () => m_Icons[i] gives "m_Icons[]" and a static member
+        // gets its class name, e.g. "PickupManager.instance".
+        string memberName = "";
+        Expression part = expression.Body;
+        while (part != null)
+        {
+            string partName = null;
+            if (part.NodeType == ExpressionType.Convert || part.NodeType == ExpressionType.ConvertChecked)
+            {
+                // Value types are boxed to object, which wraps them in a conversion.
+                part = ((UnaryExpression)part).Operand;
+                continue;
+            }
+            else if (part is MemberExpression)
+            {
+                MemberExpression memberPart = (MemberExpression)part;
+                partName = memberPart.Member.Name;
+                part = memberPart.Expression;
+                if (part == null)
+                {
+                    partName = memberPart.Member.DeclaringType.Name + "." + partName;
+                }
+            }
+            else if (part is MethodCallExpression)
+            {
+                MethodCallExpression callPart = (MethodCallExpression)part;
+                partName = callPart.Method.Name + "()";
+                part = callPart.Object;
+                if (part == null)
+                {
+                    partName = callPart.Method.DeclaringType.Name + "." + partName;
+                }
+            }
+            else if (part.NodeType == ExpressionType.ArrayIndex)
+            {
+                partName = "[]";
+                part = ((BinaryExpression)part).Left;
+            }
+            else
+            {
+                // The captured 'this' or local variables: the name is complete.
+                break;
+            }
+
+            if (memberName.Length == 0 || memberName.StartsWith("["))
+            {
+                memberName = partName + memberName;
+            }
+            else
+            {
+                memberName = partName + "." + memberName;
+            }
+        }
+
+        object value;
+        try
+        {
+            value = expression.Compile()();
+        }
+        catch (Exception)
+        {
+            // Something on the way to the member is missing, e.g. GetComponent<X>() found
+            // nothing before .material, so the member cannot be there either.
+            value = null;
+        }
+
+        // A destroyed Unity object is not a null reference but compares equal to null, so it is
+        // checked with UnityEngine.Object's own operator.
+        bool isNull = (value == null);
+        if (!isNull && value is UnityEngine.Object)
+        {
+            isNull = ((UnityEngine.Object)value == null);
+        }
+
+        if (isNull)
+        {
+            Debug.LogWarning("Object " + memberName + " is null. Check it is assigned in the inspector or exists in the scene.");
+        }
     }
 
     //------------------------------------

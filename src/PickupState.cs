@@ -1,0 +1,8 @@
+/// <summary>
+/// Whether a level pickup has been collected on this run.
+/// </summary>
+public enum PickupState
+{
+    NotCollected,
+    Collected
+}

@@ -1,0 +1,93 @@
+// Stand-in for the FMOD Studio API (FMOD.Studio.EventInstance, PLAYBACK_STATE, RESULT): an event instance holds
+// its path, playback state, parameters and volume; nothing sounds.
+using System.Collections.Generic;
+
+namespace FMOD
+{
+    public enum RESULT { OK, ERR_INVALID_HANDLE, ERR_INVALID_PARAM, ERR_EVENT_NOTFOUND }
+
+    public struct VECTOR { public float x, y, z; }
+
+    public struct ATTRIBUTES_3D { public VECTOR position, velocity, forward, up; }
+}
+
+namespace FMOD.Studio
+{
+    public enum PLAYBACK_STATE { PLAYING, SUSTAINING, STOPPED, STARTING, STOPPING }
+
+    public enum STOP_MODE { ALLOWFADEOUT, IMMEDIATE }
+
+    public class EventInstance
+    {
+        private readonly string m_Path;
+        private PLAYBACK_STATE m_State = PLAYBACK_STATE.STOPPED;
+        private bool m_Released;
+        private float m_Volume = 1f;
+        private ATTRIBUTES_3D m_Attributes;
+        private readonly Dictionary<string, float> m_Parameters = new Dictionary<string, float>();
+
+        // Every instance created, in order (test hook: what the game asked FMOD for).
+        public static readonly List<EventInstance> Created = new List<EventInstance>();
+
+        public EventInstance(string path)
+        {
+            m_Path = path;
+            Created.Add(this);
+        }
+
+        public string path { get { return m_Path; } }
+        public bool isReleased { get { return m_Released; } }
+        public IDictionary<string, float> parameters { get { return m_Parameters; } }
+
+        public RESULT start()
+        {
+            if (m_Released) return RESULT.ERR_INVALID_HANDLE;
+            m_State = PLAYBACK_STATE.PLAYING;
+            return RESULT.OK;
+        }
+
+        public RESULT stop(STOP_MODE mode)
+        {
+            if (m_Released) return RESULT.ERR_INVALID_HANDLE;
+            m_State = PLAYBACK_STATE.STOPPED;
+            return RESULT.OK;
+        }
+
+        public RESULT release()
+        {
+            m_Released = true;
+            m_State = PLAYBACK_STATE.STOPPED;
+            return RESULT.OK;
+        }
+
+        public bool isValid() { return !m_Released; }
+
+        public RESULT getPlaybackState(out PLAYBACK_STATE state)
+        {
+            state = m_State;
+            return m_Released ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
+        }
+
+        public RESULT setParameterValue(string name, float value)
+        {
+            if (m_Released) return RESULT.ERR_INVALID_HANDLE;
+            m_Parameters[name] = value;
+            return RESULT.OK;
+        }
+
+        public RESULT getParameterValue(string name, out float value, out float finalValue)
+        {
+            bool found = m_Parameters.TryGetValue(name, out value);
+            finalValue = value;
+            return found ? RESULT.OK : RESULT.ERR_EVENT_NOTFOUND;
+        }
+
+        public RESULT setVolume(float volume) { m_Volume = volume; return RESULT.OK; }
+        public RESULT getVolume(out float volume, out float finalVolume) { volume = m_Volume; finalVolume = volume; return RESULT.OK; }
+
+        public RESULT set3DAttributes(ATTRIBUTES_3D attributes) { m_Attributes = attributes; return RESULT.OK; }
+        public RESULT get3DAttributes(out ATTRIBUTES_3D attributes) { attributes = m_Attributes; return RESULT.OK; }
+
+        public override string ToString() { return "EventInstance(" + m_Path + ", " + m_State + ")"; }
+    }
+}

@@ -1,0 +1,170 @@
+// Stand-in for the Unity engine API (UnityEngine.AnimationCurve, Keyframe, WrapMode): keyed curves evaluated by cubic Hermite
+// interpolation with each key's tangents, as Unity does; outside the keys the end value holds unless a wrap mode loops.
+namespace UnityEngine
+{
+    public enum WrapMode
+    {
+        Once = 1,
+        Loop = 2,
+        PingPong = 4,
+        Default = 0,
+        ClampForever = 8,
+        Clamp = 1
+    }
+
+    [System.Serializable]
+    public struct Keyframe
+    {
+        private float m_Time;
+        private float m_Value;
+        private float m_InTangent;
+        private float m_OutTangent;
+
+        public Keyframe(float time, float value) { m_Time = time; m_Value = value; m_InTangent = 0f; m_OutTangent = 0f; }
+        public Keyframe(float time, float value, float inTangent, float outTangent)
+        {
+            m_Time = time; m_Value = value; m_InTangent = inTangent; m_OutTangent = outTangent;
+        }
+
+        public float time { get { return m_Time; } set { m_Time = value; } }
+        public float value { get { return m_Value; } set { m_Value = value; } }
+        public float inTangent { get { return m_InTangent; } set { m_InTangent = value; } }
+        public float outTangent { get { return m_OutTangent; } set { m_OutTangent = value; } }
+    }
+
+    [System.Serializable]
+    public class AnimationCurve
+    {
+        private Keyframe[] m_Keys;
+        private WrapMode m_PreWrapMode = WrapMode.ClampForever;
+        private WrapMode m_PostWrapMode = WrapMode.ClampForever;
+
+        public AnimationCurve() { m_Keys = new Keyframe[0]; }
+        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
+
+        public Keyframe[] keys
+        {
+            get { return (Keyframe[])m_Keys.Clone(); }
+            set
+            {
+                m_Keys = value == null ? new Keyframe[0] : (Keyframe[])value.Clone();
+                SortKeys();
+            }
+        }
+        public int length { get { return m_Keys.Length; } }
+        public Keyframe this[int index] { get { return m_Keys[index]; } }
+        public WrapMode preWrapMode { get { return m_PreWrapMode; } set { m_PreWrapMode = value; } }
+        public WrapMode postWrapMode { get { return m_PostWrapMode; } set { m_PostWrapMode = value; } }
+
+        private void SortKeys()
+        {
+            // Stable insertion sort by time.
+            for (int i = 1; i < m_Keys.Length; i++)
+            {
+                Keyframe k = m_Keys[i];
+                int j = i - 1;
+                while (j >= 0 && m_Keys[j].time > k.time) { m_Keys[j + 1] = m_Keys[j]; j--; }
+                m_Keys[j + 1] = k;
+            }
+        }
+
+        public float Evaluate(float time)
+        {
+            int n = m_Keys.Length;
+            if (n == 0) return 0f;
+            if (n == 1) return m_Keys[0].value;
+            float start = m_Keys[0].time, end = m_Keys[n - 1].time, span = end - start;
+            if (time < start)
+            {
+                if (span > 0f && (m_PreWrapMode == WrapMode.Loop || m_PreWrapMode == WrapMode.PingPong)) time = Wrap(time, start, span, m_PreWrapMode);
+                else return m_Keys[0].value;
+            }
+            else if (time > end)
+            {
+                if (span > 0f && (m_PostWrapMode == WrapMode.Loop || m_PostWrapMode == WrapMode.PingPong)) time = Wrap(time, start, span, m_PostWrapMode);
+                else return m_Keys[n - 1].value;
+            }
+            int i = 0;
+            while (i < n - 2 && time > m_Keys[i + 1].time) i++;
+            return Hermite(m_Keys[i], m_Keys[i + 1], time);
+        }
+
+        private static float Wrap(float time, float start, float span, WrapMode mode)
+        {
+            if (mode == WrapMode.Loop) return start + Mathf.Repeat(time - start, span);
+            return start + Mathf.PingPong(time - start, span);
+        }
+
+        private static float Hermite(Keyframe k0, Keyframe k1, float time)
+        {
+            float dt = k1.time - k0.time;
+            if (dt <= 0f) return k1.value;
+            // An infinite tangent makes the segment a step holding the first key's value.
+            if (float.IsInfinity(k0.outTangent) || float.IsInfinity(k1.inTangent)) return k0.value;
+            float t = (time - k0.time) / dt;
+            float t2 = t * t, t3 = t2 * t;
+            float h00 = 2f * t3 - 3f * t2 + 1f;
+            float h10 = t3 - 2f * t2 + t;
+            float h01 = -2f * t3 + 3f * t2;
+            float h11 = t3 - t2;
+            return h00 * k0.value + h10 * dt * k0.outTangent + h01 * k1.value + h11 * dt * k1.inTangent;
+        }
+
+        public int AddKey(Keyframe key)
+        {
+            for (int i = 0; i < m_Keys.Length; i++) if (m_Keys[i].time == key.time) return -1;
+            Keyframe[] k = new Keyframe[m_Keys.Length + 1];
+            m_Keys.CopyTo(k, 0);
+            k[m_Keys.Length] = key;
+            m_Keys = k;
+            SortKeys();
+            for (int i = 0; i < m_Keys.Length; i++) if (m_Keys[i].time == key.time) return i;
+            return -1;
+        }
+
+        /// <summary>Adds a key with smooth tangents (the slope through its neighbours).</summary>
+        public int AddKey(float time, float value)
+        {
+            int index = AddKey(new Keyframe(time, value));
+            if (index < 0) return index;
+            float slope = 0f;
+            int n = m_Keys.Length;
+            if (n > 1)
+            {
+                Keyframe a = m_Keys[index > 0 ? index - 1 : index];
+                Keyframe b = m_Keys[index < n - 1 ? index + 1 : index];
+                if (b.time > a.time) slope = (b.value - a.value) / (b.time - a.time);
+            }
+            m_Keys[index].inTangent = slope;
+            m_Keys[index].outTangent = slope;
+            return index;
+        }
+
+        public int MoveKey(int index, Keyframe key)
+        {
+            RemoveKey(index);
+            return AddKey(key);
+        }
+
+        public void RemoveKey(int index)
+        {
+            Keyframe[] k = new Keyframe[m_Keys.Length - 1];
+            for (int i = 0, j = 0; i < m_Keys.Length; i++) if (i != index) k[j++] = m_Keys[i];
+            m_Keys = k;
+        }
+
+        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
+        {
+            float slope = timeEnd != timeStart ? (valueEnd - valueStart) / (timeEnd - timeStart) : 0f;
+            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
+        }
+        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
+        {
+            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
+        }
+        public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
+        {
+            return new AnimationCurve(new Keyframe(timeStart, value, 0f, 0f), new Keyframe(timeEnd, value, 0f, 0f));
+        }
+    }
+}

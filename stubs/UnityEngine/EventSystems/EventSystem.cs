@@ -1,0 +1,111 @@
+// Stand-in for the Unity engine API (UnityEngine.EventSystems): UIBehaviour, EventSystem (no UI under the pointer
+// unless the host sets EventSystem.PointerOverUI), BaseEventData/PointerEventData, RaycastResult and the handler interfaces.
+using System.Collections.Generic;
+
+namespace UnityEngine.EventSystems
+{
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+        protected virtual void Awake() { }
+        protected virtual void OnEnable() { }
+        protected virtual void Start() { }
+        protected virtual void OnDisable() { }
+        protected virtual void OnDestroy() { }
+
+        public virtual bool IsActive() { return enabled && gameObject.activeInHierarchy; }
+    }
+
+    public interface IEventSystemHandler { }
+    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+    public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
+    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
+    public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+    public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
+
+    public class BaseEventData
+    {
+        protected EventSystem m_EventSystem;
+        private bool m_Used;
+
+        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
+        public bool used { get { return m_Used; } }
+        public void Use() { m_Used = true; }
+    }
+
+    public class PointerEventData : BaseEventData
+    {
+        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+
+        public Vector2 position { get; set; }
+        public Vector2 delta { get; set; }
+        public Vector2 pressPosition { get; set; }
+        public Vector2 scrollDelta { get; set; }
+        public InputButton button { get; set; }
+        public int pointerId { get; set; }
+        public bool dragging { get; set; }
+    }
+
+    public struct RaycastResult
+    {
+        public GameObject gameObject;
+        public float distance;
+        public Vector3 worldPosition;
+        public Vector2 screenPosition;
+
+        public bool isValid { get { return gameObject != null; } }
+    }
+
+    public class EventSystem : UIBehaviour
+    {
+        /// Host/test hook: true when the pointer is over UI (nothing is hit otherwise).
+        public static bool PointerOverUI;
+        /// Host/test hook: the UI object reported under the pointer while PointerOverUI is set
+        /// (the event system's own object when left null).
+        public static GameObject PointerOverObject;
+
+        private static List<EventSystem> s_EventSystems = new List<EventSystem>();
+
+        public static EventSystem current
+        {
+            get
+            {
+                s_EventSystems.RemoveAll(e => e == null);
+                return s_EventSystems.Count > 0 ? s_EventSystems[0] : null;
+            }
+            set
+            {
+                if (value == null) return;
+                s_EventSystems.Remove(value);
+                s_EventSystems.Insert(0, value);
+            }
+        }
+
+
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            if (!s_EventSystems.Contains(this)) s_EventSystems.Add(this);
+        }
+
+        protected override void OnDisable()
+        {
+            s_EventSystems.Remove(this);
+            base.OnDisable();
+        }
+
+        public bool IsPointerOverGameObject() { return PointerOverUI; }
+        public bool IsPointerOverGameObject(int pointerId) { return PointerOverUI; }
+
+        public void RaycastAll(PointerEventData eventDataCurrentPosition, List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
+            if (!PointerOverUI) return;
+            RaycastResult result = new RaycastResult();
+            result.gameObject = PointerOverObject != null ? PointerOverObject : gameObject;
+            result.screenPosition = eventDataCurrentPosition.position;
+            raycastResults.Add(result);
+        }
+    }
+}

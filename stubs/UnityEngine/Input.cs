@@ -1,0 +1,130 @@
+// Stand-in for the Unity engine API (UnityEngine.Input, KeyCode, DeviceOrientation): mouse buttons, keys and device
+// orientation, fed by the host or a test. Hooks: SimulateTap (button down on the next frame at that point, up the
+// frame after), SimulateKeyDown (GetKeyDown true for the next frame), settable mousePosition and deviceOrientation.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum DeviceOrientation
+    {
+        Unknown = 0,
+        Portrait = 1,
+        PortraitUpsideDown = 2,
+        LandscapeLeft = 3,
+        LandscapeRight = 4,
+        FaceUp = 5,
+        FaceDown = 6
+    }
+
+    public enum KeyCode
+    {
+        None = 0,
+        Backspace = 8,
+        Tab = 9,
+        Return = 13,
+        Escape = 27,
+        Space = 32,
+        Alpha0 = 48, Alpha1 = 49, Alpha2 = 50, Alpha3 = 51, Alpha4 = 52,
+        Alpha5 = 53, Alpha6 = 54, Alpha7 = 55, Alpha8 = 56, Alpha9 = 57,
+        A = 97, B = 98, C = 99, D = 100, E = 101, F = 102, G = 103, H = 104, I = 105, J = 106, K = 107, L = 108, M = 109,
+        N = 110, O = 111, P = 112, Q = 113, R = 114, S = 115, T = 116, U = 117, V = 118, W = 119, X = 120, Y = 121, Z = 122,
+        UpArrow = 273,
+        DownArrow = 274,
+        RightArrow = 275,
+        LeftArrow = 276,
+        Mouse0 = 323,
+        Mouse1 = 324,
+        Mouse2 = 325
+    }
+
+    public static class Input
+    {
+        struct Tap
+        {
+            internal Vector3 m_Position;
+            internal int m_Button;
+        }
+
+        static bool[] s_Down = new bool[3];
+        static bool[] s_Up = new bool[3];
+        static bool[] s_Held = new bool[3];
+        static List<int> s_ReleaseNextFrame = new List<int>();
+        static Queue<Tap> s_Taps = new Queue<Tap>();
+        static HashSet<KeyCode> s_KeysDown = new HashSet<KeyCode>();
+        static List<KeyCode> s_KeysNextFrame = new List<KeyCode>();
+
+        public static Vector3 mousePosition { get; set; }
+        public static DeviceOrientation deviceOrientation { get; set; } = DeviceOrientation.Portrait;
+
+        public static bool GetMouseButtonDown(int button) { return button >= 0 && button < 3 && s_Down[button]; }
+        public static bool GetMouseButtonUp(int button) { return button >= 0 && button < 3 && s_Up[button]; }
+        public static bool GetMouseButton(int button) { return button >= 0 && button < 3 && s_Held[button]; }
+        public static bool GetKeyDown(KeyCode key) { return s_KeysDown.Contains(key); }
+
+        // Test/host hook: the button goes down on the next frame at screenPosition and up on the frame after.
+        public static void SimulateTap(Vector3 screenPosition, int button = 0)
+        {
+            Tap tap = new Tap();
+            tap.m_Position = screenPosition;
+            tap.m_Button = button;
+            s_Taps.Enqueue(tap);
+        }
+
+        // Test/host hook: GetKeyDown(key) is true for the next frame.
+        public static void SimulateKeyDown(KeyCode key)
+        {
+            s_KeysNextFrame.Add(key);
+        }
+
+        internal static void BeginFrame()
+        {
+            for (int i = 0; i < 3; i++)
+            {
+                s_Down[i] = false;
+                s_Up[i] = false;
+            }
+            foreach (int b in s_ReleaseNextFrame)
+            {
+                s_Up[b] = true;
+                s_Held[b] = false;
+            }
+            s_ReleaseNextFrame.Clear();
+            if (s_Taps.Count > 0)
+            {
+                Tap tap = s_Taps.Peek();
+                int b = tap.m_Button;
+                if (b >= 0 && b < 3 && !s_Up[b])
+                {
+                    s_Taps.Dequeue();
+                    mousePosition = tap.m_Position;
+                    s_Down[b] = true;
+                    s_Held[b] = true;
+                    s_ReleaseNextFrame.Add(b);
+                }
+                else if (b < 0 || b >= 3)
+                {
+                    s_Taps.Dequeue();
+                }
+            }
+            s_KeysDown.Clear();
+            foreach (KeyCode k in s_KeysNextFrame) s_KeysDown.Add(k);
+            s_KeysNextFrame.Clear();
+        }
+
+        internal static void Reset()
+        {
+            for (int i = 0; i < 3; i++)
+            {
+                s_Down[i] = false;
+                s_Up[i] = false;
+                s_Held[i] = false;
+            }
+            s_ReleaseNextFrame.Clear();
+            s_Taps.Clear();
+            s_KeysDown.Clear();
+            s_KeysNextFrame.Clear();
+            mousePosition = Vector3.zero;
+            deviceOrientation = DeviceOrientation.Portrait;
+        }
+    }
+}

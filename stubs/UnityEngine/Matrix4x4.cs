@@ -1,0 +1,172 @@
+// Stand-in for the Unity engine API (UnityEngine.Matrix4x4): a 4x4 transform matrix (column vectors, row-major fields mRC).
+using System.Globalization;
+
+namespace UnityEngine
+{
+    [System.Serializable]
+    public struct Matrix4x4 : System.IEquatable<Matrix4x4>
+    {
+        public float m00, m10, m20, m30;
+        public float m01, m11, m21, m31;
+        public float m02, m12, m22, m32;
+        public float m03, m13, m23, m33;
+
+        public Matrix4x4(Vector4 column0, Vector4 column1, Vector4 column2, Vector4 column3)
+        {
+            m00 = column0.x; m01 = column1.x; m02 = column2.x; m03 = column3.x;
+            m10 = column0.y; m11 = column1.y; m12 = column2.y; m13 = column3.y;
+            m20 = column0.z; m21 = column1.z; m22 = column2.z; m23 = column3.z;
+            m30 = column0.w; m31 = column1.w; m32 = column2.w; m33 = column3.w;
+        }
+
+        public float this[int row, int column]
+        {
+            get { return this[row + column * 4]; }
+            set { this[row + column * 4] = value; }
+        }
+        public float this[int index]
+        {
+            get
+            {
+                switch (index)
+                {
+                    case 0: return m00; case 1: return m10; case 2: return m20; case 3: return m30;
+                    case 4: return m01; case 5: return m11; case 6: return m21; case 7: return m31;
+                    case 8: return m02; case 9: return m12; case 10: return m22; case 11: return m32;
+                    case 12: return m03; case 13: return m13; case 14: return m23; case 15: return m33;
+                }
+                throw new System.IndexOutOfRangeException("Invalid matrix index!");
+            }
+            set
+            {
+                switch (index)
+                {
+                    case 0: m00 = value; break; case 1: m10 = value; break; case 2: m20 = value; break; case 3: m30 = value; break;
+                    case 4: m01 = value; break; case 5: m11 = value; break; case 6: m21 = value; break; case 7: m31 = value; break;
+                    case 8: m02 = value; break; case 9: m12 = value; break; case 10: m22 = value; break; case 11: m32 = value; break;
+                    case 12: m03 = value; break; case 13: m13 = value; break; case 14: m23 = value; break; case 15: m33 = value; break;
+                    default: throw new System.IndexOutOfRangeException("Invalid matrix index!");
+                }
+            }
+        }
+
+        public static Matrix4x4 zero { get { return new Matrix4x4(); } }
+        public static Matrix4x4 identity
+        {
+            get { Matrix4x4 m = new Matrix4x4(); m.m00 = 1f; m.m11 = 1f; m.m22 = 1f; m.m33 = 1f; return m; }
+        }
+
+        public Vector4 GetColumn(int index) { return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]); }
+        public Vector4 GetRow(int index) { return new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]); }
+        public void SetColumn(int index, Vector4 c) { this[0, index] = c.x; this[1, index] = c.y; this[2, index] = c.z; this[3, index] = c.w; }
+        public void SetRow(int index, Vector4 r) { this[index, 0] = r.x; this[index, 1] = r.y; this[index, 2] = r.z; this[index, 3] = r.w; }
+
+        public static Matrix4x4 Translate(Vector3 v) { Matrix4x4 m = identity; m.m03 = v.x; m.m13 = v.y; m.m23 = v.z; return m; }
+        public static Matrix4x4 Scale(Vector3 v) { Matrix4x4 m = identity; m.m00 = v.x; m.m11 = v.y; m.m22 = v.z; return m; }
+        public static Matrix4x4 Rotate(Quaternion q)
+        {
+            float x = q.x * 2f, y = q.y * 2f, z = q.z * 2f;
+            float xx = q.x * x, yy = q.y * y, zz = q.z * z, xy = q.x * y, xz = q.x * z, yz = q.y * z;
+            float wx = q.w * x, wy = q.w * y, wz = q.w * z;
+            Matrix4x4 m = identity;
+            m.m00 = 1f - (yy + zz); m.m01 = xy - wz; m.m02 = xz + wy;
+            m.m10 = xy + wz; m.m11 = 1f - (xx + zz); m.m12 = yz - wx;
+            m.m20 = xz - wy; m.m21 = yz + wx; m.m22 = 1f - (xx + yy);
+            return m;
+        }
+        public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s) { return Translate(pos) * Rotate(q) * Scale(s); }
+        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
+
+        public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
+        {
+            Matrix4x4 r = new Matrix4x4();
+            for (int row = 0; row < 4; row++)
+            {
+                for (int col = 0; col < 4; col++)
+                {
+                    float sum = 0f;
+                    for (int k = 0; k < 4; k++) sum += a[row, k] * b[k, col];
+                    r[row, col] = sum;
+                }
+            }
+            return r;
+        }
+        public static Vector4 operator *(Matrix4x4 m, Vector4 v)
+        {
+            return new Vector4(
+                m.m00 * v.x + m.m01 * v.y + m.m02 * v.z + m.m03 * v.w,
+                m.m10 * v.x + m.m11 * v.y + m.m12 * v.z + m.m13 * v.w,
+                m.m20 * v.x + m.m21 * v.y + m.m22 * v.z + m.m23 * v.w,
+                m.m30 * v.x + m.m31 * v.y + m.m32 * v.z + m.m33 * v.w);
+        }
+
+        public Vector3 MultiplyPoint(Vector3 p)
+        {
+            float x = m00 * p.x + m01 * p.y + m02 * p.z + m03;
+            float y = m10 * p.x + m11 * p.y + m12 * p.z + m13;
+            float z = m20 * p.x + m21 * p.y + m22 * p.z + m23;
+            float w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
+            w = 1f / w;
+            return new Vector3(x * w, y * w, z * w);
+        }
+        public Vector3 MultiplyPoint3x4(Vector3 p)
+        {
+            return new Vector3(m00 * p.x + m01 * p.y + m02 * p.z + m03, m10 * p.x + m11 * p.y + m12 * p.z + m13, m20 * p.x + m21 * p.y + m22 * p.z + m23);
+        }
+        public Vector3 MultiplyVector(Vector3 v)
+        {
+            return new Vector3(m00 * v.x + m01 * v.y + m02 * v.z, m10 * v.x + m11 * v.y + m12 * v.z, m20 * v.x + m21 * v.y + m22 * v.z);
+        }
+
+        public Matrix4x4 transpose
+        {
+            get { Matrix4x4 r = new Matrix4x4(); for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) r[i, j] = this[j, i]; return r; }
+        }
+        public Matrix4x4 inverse { get { return Inverse(this); } }
+        public static Matrix4x4 Inverse(Matrix4x4 m)
+        {
+            // Gauss-Jordan elimination with partial pivoting; a singular matrix gives zero as in Unity.
+            double[,] a = new double[4, 8];
+            for (int i = 0; i < 4; i++)
+            {
+                for (int j = 0; j < 4; j++) a[i, j] = m[i, j];
+                a[i, 4 + i] = 1.0;
+            }
+            for (int col = 0; col < 4; col++)
+            {
+                int pivot = col;
+                for (int r = col + 1; r < 4; r++) if (System.Math.Abs(a[r, col]) > System.Math.Abs(a[pivot, col])) pivot = r;
+                if (System.Math.Abs(a[pivot, col]) < 1e-12) return zero;
+                if (pivot != col) for (int k = 0; k < 8; k++) { double t = a[col, k]; a[col, k] = a[pivot, k]; a[pivot, k] = t; }
+                double d = a[col, col];
+                for (int k = 0; k < 8; k++) a[col, k] /= d;
+                for (int r = 0; r < 4; r++)
+                {
+                    if (r == col) continue;
+                    double f = a[r, col];
+                    if (f != 0.0) for (int k = 0; k < 8; k++) a[r, k] -= f * a[col, k];
+                }
+            }
+            Matrix4x4 res = new Matrix4x4();
+            for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) res[i, j] = (float)a[i, 4 + j];
+            return res;
+        }
+
+        public static bool operator ==(Matrix4x4 a, Matrix4x4 b) { return a.Equals(b); }
+        public static bool operator !=(Matrix4x4 a, Matrix4x4 b) { return !a.Equals(b); }
+        public bool Equals(Matrix4x4 o) { for (int i = 0; i < 16; i++) if (!this[i].Equals(o[i])) return false; return true; }
+        public override bool Equals(object other) { return other is Matrix4x4 && Equals((Matrix4x4)other); }
+        public override int GetHashCode() { int h = 0; for (int i = 0; i < 16; i++) h = h * 31 + this[i].GetHashCode(); return h; }
+        public override string ToString()
+        {
+            CultureInfo c = CultureInfo.InvariantCulture;
+            System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            for (int r = 0; r < 4; r++)
+            {
+                sb.Append(this[r, 0].ToString("F5", c)).Append('\t').Append(this[r, 1].ToString("F5", c)).Append('\t')
+                  .Append(this[r, 2].ToString("F5", c)).Append('\t').Append(this[r, 3].ToString("F5", c)).Append('\n');
+            }
+            return sb.ToString();
+        }
+    }
+}

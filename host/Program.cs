@@ -3,8 +3,12 @@
 //   wait <seconds>             advance the game's time
 //   tap <x> <y>                tap a screen point (pixels from the bottom left)
 //   press <object> <method> [argument]   call the named method on the named object (a button's listener)
+//   click <object>             click the Button on the named object (path a/b allowed), as a tap on it does
 //   key <KeyCode>              send a key
 //   text <object>              print the texts under an object
+//   shown <object>             print whether an object's UI group and the groups just inside it are showing
+//   prefs                      print the PlayerPrefs kept in the save folder
+//   sounds                     print the FMOD events playing, with their volumes
 //   quit
 using System;
 using System.Globalization;
@@ -48,6 +52,10 @@ namespace Host
                     Press(words[1], words[2], words.Length > 3 ? string.Join(" ", words, 3, words.Length - 3) : null);
                     EngineLoop.Advance(0.1f);
                     break;
+                case "click":
+                    Click(words[1]);
+                    EngineLoop.Advance(0.1f);
+                    break;
                 case "key":
                     Input.SimulateKeyDown((KeyCode)Enum.Parse(typeof(KeyCode), words[1]));
                     EngineLoop.Advance(0.1f);
@@ -60,6 +68,33 @@ namespace Host
                         foreach (UnityEngine.UI.Text text in holder.GetComponentsInChildren<UnityEngine.UI.Text>(true))
                             Console.WriteLine(text.name + ": " + text.text);
                     break;
+                case "shown":
+                    GameObject root = GameObject.Find(words[1]);
+                    if (root == null)
+                        Console.WriteLine("no object named " + words[1]);
+                    else
+                        foreach (CanvasGroup group in root.GetComponentsInChildren<CanvasGroup>(true))
+                            if (group.gameObject == root || group.transform.parent.GetComponentInParent<CanvasGroup>() == null
+                                || group.transform.parent.GetComponentInParent<CanvasGroup>().gameObject == root)
+                                Console.WriteLine(group.name + ": " + (group.alpha > 0f && group.gameObject.activeInHierarchy ? "shown" : "hidden"));
+                    break;
+                case "prefs":
+                    string prefsFile = System.IO.Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt");
+                    if (System.IO.File.Exists(prefsFile))
+                        foreach (string pref in System.IO.File.ReadAllLines(prefsFile))
+                            Console.WriteLine(pref.Substring(pref.IndexOf('\t') + 1).Replace('\t', '='));
+                    break;
+                case "sounds":
+                    foreach (FMOD.Studio.EventInstance sound in FMOD.Studio.EventInstance.Created)
+                    {
+                        FMOD.Studio.PLAYBACK_STATE state;
+                        float volume, final;
+                        sound.getPlaybackState(out state);
+                        sound.getVolume(out volume, out final);
+                        if (state == FMOD.Studio.PLAYBACK_STATE.PLAYING)
+                            Console.WriteLine(sound.path + " volume " + volume.ToString(CultureInfo.InvariantCulture));
+                    }
+                    break;
                 case "quit":
                     Scenes.Quit();
                     return false;
@@ -68,6 +103,17 @@ namespace Host
                     break;
             }
             return true;
+        }
+
+        /// <summary>What the event system does when a button is tapped: raises its onClick if it is active and interactable.</summary>
+        public static void Click(string objectName)
+        {
+            GameObject target = GameObject.Find(objectName);
+            UnityEngine.UI.Button button = target == null ? null : target.GetComponent<UnityEngine.UI.Button>();
+            if (button == null)
+                Console.WriteLine("no button named " + objectName);
+            else
+                button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
         }
 
         /// <summary>What a button's persistent listener does: calls the method on the object's components.</summary>

@@ -44,6 +44,15 @@ public class EndlessEndMarker : MonoBehaviour, ITriggerable
 
 	#endregion
 
+	// The climber reaching the top of the sub-scene triggers the marker; nothing else calls its Triggerable.
+	private void OnTriggerEnter2D(Collider2D other)
+	{
+		if( other.name == MechanicsController.PhysicalObjectPrimaryColliderName && other.transform.parent != null && other.transform.parent.CompareTag("Player") )
+		{
+			m_Triggerable.AttemptToTrigger();
+		}
+	}
+
 	private void HandleEventResurrectFinished(Vector2 playerPos)
 	{
 		// Had the case of a weird situation where the flagpole was a little above the player so they couldn't

@@ -89,6 +89,15 @@ public class LevelEnd : SceneObject, ITriggerable
 
 	#endregion
 
+	// The climber reaching the flag triggers it; nothing else in the level calls the flag's Triggerable.
+	private void OnTriggerEnter2D (Collider2D other)
+	{
+		if( other.name == MechanicsController.PhysicalObjectPrimaryColliderName && other.transform.parent != null && other.transform.parent.CompareTag("Player") )
+		{
+			GetComponent<Triggerable>().AttemptToTrigger();
+		}
+	}
+
 	private void OnMouseDown ()
 	{
 		if( !m_ConnectedGrappleToFlag )

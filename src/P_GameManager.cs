@@ -85,9 +85,9 @@ public class P_GameManager : MonoBehaviour
 		Util.WarnIfObjectNull( () => m_TitleScreen );
 		m_FreshStart = false;
 		m_MainSaveDataFileName = Application.persistentDataPath + "/SaveData.dat";
+		m_OriginalScreenResBackup = Screen.currentResolution;
 		InitialisePlayerPrefs();
 		m_LastPlaceConnectedGrappleTo = new Vector2( 0f, 0f );
-		m_OriginalScreenResBackup = Screen.currentResolution;
 		//make sure the debug console is active in non full release builds
 		if( ! m_FullReleaseBuild )
 		{
@@ -270,8 +270,7 @@ public class P_GameManager : MonoBehaviour
 			bool active = false;
 			SetLowResolutionMode( active );
 		}
-		m_LanguageCode = Util.GetPrefOrCreateIfNotExist( "Language", "en-US" );
-		SetLanguage( m_LanguageCode );
+		SetLanguage( Util.GetPrefOrCreateIfNotExist( "Language", "en-US" ) );
 		Debug.Log( "Current language using for player prefs and game is: " + I2.Loc.LocalizationManager.CurrentLanguageCode );
         //Sound and fx volume - only set if not default as order can be off from game manager to sound manager
         m_VolumeSound = Util.GetPrefOrCreateIfNotExist( "SoundVolume", 1f );

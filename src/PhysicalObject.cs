@@ -288,7 +288,7 @@ public class PhysicalObject : DynamicObject
 
         m_ParticleSystemSplashedInsideWaterfall.Stop();
 
-        m_NumSurfacesTouching = 0;
-        m_TouchingGround = false;
+        // The surface contacts are left as they are: moving the object back does not end a contact
+        // the physics still has, and the exit messages keep the count right.
     }
 }

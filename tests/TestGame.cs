@@ -13,6 +13,8 @@ public static class TestGame
         UnityEngine.Purchasing.UnityPurchasing.ResetForTests();
         UnityEngine.Analytics.Analytics.RecordedEvents.Clear();
         FMOD.Studio.EventInstance.Created.Clear();
+        // Util remembers the last scene left for the whole app session; a new session starts with none.
+        typeof(Util).GetField("m_LastLevelLoaded", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, "NoLevel");
         if (dataPath == null)
         {
             dataPath = Path.Combine(Path.GetTempPath(), "game-test-" + System.Guid.NewGuid());
@@ -28,5 +30,21 @@ public static class TestGame
         dataPath = Reset(dataPath);
         Host.Scenes.Start();
         return dataPath;
+    }
+
+    /// <summary>True when a line the game logged contains the text.</summary>
+    public static bool Logged(string text)
+    {
+        foreach (string line in Debug.History)
+            if (line.Contains(text))
+                return true;
+        return false;
+    }
+
+    /// <summary>Whether the UI group on the named object shows (alpha above 0, active).</summary>
+    public static bool Shown(string objectName)
+    {
+        GameObject go = GameObject.Find(objectName);
+        return go != null && go.activeInHierarchy && go.GetComponent<CanvasGroup>().alpha > 0f;
     }
 }

@@ -20,8 +20,10 @@ namespace UnityEngine
             get { return base.enabled; }
             set
             {
-                if (base.enabled && !value) m_ContactGeneration++;
+                bool disabling = base.enabled && !value;
+                if (disabling) m_ContactGeneration++;
                 base.enabled = value;
+                if (disabling) Physics2D.ColliderDisabled(this);
             }
         }
 

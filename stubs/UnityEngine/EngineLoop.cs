@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's player loop (no public Unity counterpart): runs frames of fixed length and calls
 // the scripts' lifecycle in Unity's order (Awake and OnEnable on creation/activation, Start before the first
-// update, FixedUpdate + physics at 0.02 s steps of scaled time, Update, coroutines, LateUpdate, end of frame,
+// update, FixedUpdate + physics at 0.02 s steps of scaled time, Update, coroutines, animation events, LateUpdate, end of frame,
 // deferred Destroy, pending scene loads). Host and test hooks: Reset, Step, Advance, RegisterSceneBuilder, Build,
 // MarkAsPrefab, ApplicationPause, MouseHitTest, Exceptions.
 using System;
@@ -166,6 +166,7 @@ namespace UnityEngine
             RunPendingStarts();
             CallOnRunning(GetUpdate);
             CoroutineScheduler.RunPhase(CoroutineScheduler.Phase.Update);
+            Animator.UpdateAll(Time.s_DeltaTime);
             CallOnRunning(GetLateUpdate);
             CoroutineScheduler.RunPhase(CoroutineScheduler.Phase.EndOfFrame);
             ProcessDestroys();

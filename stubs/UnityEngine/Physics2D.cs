@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine API (UnityEngine.Physics2D): gravity, ray/line/point/circle queries against the enabled
 // colliders of active objects (honouring layer masks and queriesHitTriggers), and Simulate, which steps the bodies and
-// joints and raises OnTriggerEnter2D/OnTriggerStay2D/OnTriggerExit2D on both objects of each trigger contact.
+// joints and raises OnTriggerEnter2D/OnTriggerStay2D/OnTriggerExit2D on both objects of each trigger contact (the exit at once
+// when a collider is disabled).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -137,6 +138,20 @@ namespace UnityEngine
             foreach (Joint2D joint in Object.FindObjectsOfType<Joint2D>()) joint.Enforce();
             UpdateTriggers();
             return true;
+        }
+
+        /// <summary>A collider being disabled ends its trigger contacts at once, with OnTriggerExit2D (Unity's callbacksOnDisable).</summary>
+        internal static void ColliderDisabled(Collider2D collider)
+        {
+            List<long> ended = new List<long>();
+            foreach (KeyValuePair<long, TriggerContact> kv in s_Contacts)
+                if (ReferenceEquals(kv.Value.a, collider) || ReferenceEquals(kv.Value.b, collider)) ended.Add(kv.Key);
+            foreach (long key in ended)
+            {
+                TriggerContact c = s_Contacts[key];
+                s_Contacts.Remove(key);
+                Send(c, "OnTriggerExit2D");
+            }
         }
 
         private static bool MovesInWorld(Rigidbody2D body) { return body != null && body.bodyType != RigidbodyType2D.Static; }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine API (UnityEngine.ForceMode2D, RigidbodyType2D, RigidbodyConstraints2D, RaycastHit2D,
+// Stand-in for the Unity engine API (UnityEngine.ForceMode2D, RigidbodyType2D, RigidbodySleepMode2D, RigidbodyConstraints2D, RaycastHit2D,
 // ContactPoint2D, Collision2D): the plain 2D physics value types; Collision2D and ContactPoint2D have constructors so the
 // host or a test can raise collision messages.
 namespace UnityEngine
@@ -14,6 +14,13 @@ namespace UnityEngine
         Dynamic = 0,
         Kinematic = 1,
         Static = 2
+    }
+
+    public enum RigidbodySleepMode2D
+    {
+        NeverSleep = 0,
+        StartAwake = 1,
+        StartAsleep = 2
     }
 
     [System.Flags]

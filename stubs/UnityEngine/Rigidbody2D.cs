@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine API (UnityEngine.Rigidbody2D): a 2D body moved by Physics2D.Simulate by its velocity under
-// Physics2D.gravity * gravityScale and the forces added to it (semi-implicit Euler, Box2D-style drag and sleeping).
+// Physics2D.gravity * gravityScale and the forces added to it (semi-implicit Euler, Box2D-style drag and sleeping;
+// sleepMode StartAsleep, as a scene sets it, puts the body to sleep at once).
 // There is no collision response.
 namespace UnityEngine
 {
@@ -50,6 +51,14 @@ namespace UnityEngine
                 if (value != 0f) WakeUp();
                 m_AngularVelocity = value;
             }
+        }
+
+        private RigidbodySleepMode2D m_SleepMode = RigidbodySleepMode2D.StartAwake;
+
+        public RigidbodySleepMode2D sleepMode
+        {
+            get { return m_SleepMode; }
+            set { m_SleepMode = value; if (value == RigidbodySleepMode2D.StartAsleep) Sleep(); }
         }
 
         public float mass { get { return m_Mass; } set { m_Mass = System.Math.Max(0.0001f, value); } }

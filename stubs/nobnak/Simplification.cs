@@ -6,7 +6,8 @@ namespace nobnak.Geometry
 {
     /// <summary>
     /// Edge-collapse simplification. Every edge gets a cost (its squared length, weighted so that the outline
-    /// of an open mesh goes last); costs.RemoveFront() gives the cheapest edge still in the mesh, and CollapseEdge
+    /// of an open mesh goes last, and its straight runs before its corners, and collapses that would fold or flatten
+    /// a face later still); costs.RemoveFront() gives the cheapest edge still in the mesh, and CollapseEdge
     /// merges its two vertices, removing the faces that held the edge. ToMesh gives the compacted result.
     /// </summary>
     public class Simplification
@@ -96,7 +97,8 @@ namespace nobnak.Geometry
         private readonly Vector3[] m_Positions;
         private readonly bool[] m_VertexAlive;
         private readonly int[] m_Versions;
-        // Cost multiplier for collapsing an edge whose two ends are both on the outline through the inside (pinching).
+        // Cost multiplier for collapsing an edge whose two ends are both on the outline through the inside (pinching),
+        // or an outline edge between two corners.
         private readonly float m_PinchWeight;
         // Cost multiplier for collapsing an outline edge.
         private readonly float m_BoundaryWeight;
@@ -177,9 +179,16 @@ namespace nobnak.Geometry
                 m_VertexAlive[keep] = false;
                 return;
             }
-            foreach (int neighbour in Neighbours(keep))
+            // The neighbours' faces changed shape too, so their edges are costed again (older entries go stale).
+            HashSet<int> neighbours = Neighbours(keep);
+            foreach (int neighbour in neighbours) m_Versions[neighbour]++;
+            foreach (int neighbour in neighbours)
             {
                 QueueEdge(keep, neighbour);
+                foreach (int second in Neighbours(neighbour))
+                {
+                    if (second != keep) QueueEdge(neighbour, second);
+                }
             }
         }
 
@@ -241,7 +250,23 @@ namespace nobnak.Geometry
             float cost = lengthSq;
             if (edgeOnOutline)
             {
+                // Along the outline, a point where it runs straight is merged into its neighbour, so the shape keeps
+                // its corners.
                 cost = lengthSq * m_BoundaryWeight;
+                if (IsStraightOutlinePoint(b))
+                {
+                    target = m_Positions[a];
+                }
+                else if (IsStraightOutlinePoint(a))
+                {
+                    keep = b;
+                    remove = a;
+                    target = m_Positions[b];
+                }
+                else
+                {
+                    cost = lengthSq * m_PinchWeight;
+                }
             }
             else if (aOnOutline && bOnOutline)
             {
@@ -256,6 +281,10 @@ namespace nobnak.Geometry
                 keep = b;
                 remove = a;
                 target = m_Positions[b];
+            }
+            if (FoldsOver(keep, remove, target))
+            {
+                cost *= m_PinchWeight * m_BoundaryWeight;
             }
             costs.Add(new EdgeCost(keep, remove, cost, target, m_Versions[keep], m_Versions[remove]));
         }
@@ -288,6 +317,41 @@ namespace nobnak.Geometry
                 }
             }
             return result;
+        }
+
+        // True when moving keep and remove to target would turn a face that stays round or flatten it.
+        private bool FoldsOver(int keep, int remove, Vector3 target)
+        {
+            foreach (int v in new int[] { keep, remove })
+            {
+                foreach (int face in faceDb.m_VertexFaces[v])
+                {
+                    int[] f = faceDb.m_Faces[face];
+                    if ((f[0] == keep || f[1] == keep || f[2] == keep) && (f[0] == remove || f[1] == remove || f[2] == remove)) continue;
+                    Vector3 a = m_Positions[f[0]], b = m_Positions[f[1]], c = m_Positions[f[2]];
+                    Vector3 before = Vector3.Cross(b - a, c - a);
+                    if (f[0] == v) a = target;
+                    if (f[1] == v) b = target;
+                    if (f[2] == v) c = target;
+                    Vector3 after = Vector3.Cross(b - a, c - a);
+                    if (Vector3.Dot(before, after) <= 0.01f * before.sqrMagnitude) return true;
+                }
+            }
+            return false;
+        }
+
+        // True when v has exactly two outline neighbours and lies on the line between them.
+        private bool IsStraightOutlinePoint(int v)
+        {
+            List<int> ends = new List<int>();
+            foreach (int w in Neighbours(v))
+            {
+                if (SharedFaceCount(v, w) == 1) ends.Add(w);
+            }
+            if (ends.Count != 2) return false;
+            Vector3 toFirst = m_Positions[ends[0]] - m_Positions[v], toSecond = m_Positions[ends[1]] - m_Positions[v];
+            return Vector3.Cross(toFirst, toSecond).sqrMagnitude <= 1e-8f * toFirst.sqrMagnitude * toSecond.sqrMagnitude
+                && Vector3.Dot(toFirst, toSecond) < 0f;
         }
 
         private bool IsOnOutline(int v)

@@ -1,0 +1,378 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Issue 6: hazards and animals acting on the climber in the host's level scene (host/LevelScene.cs with host/Hazards.cs).
+public class HazardTests
+{
+    /// <summary>Boots, loads the level (with extra objects added to its scene if given) and waits for ReadyToStart.</summary>
+    static PlayerController Level(string level, Action extra = null)
+    {
+        TestGame.Boot();
+        if (extra != null)
+            EngineLoop.RegisterSceneBuilder(level, () => { Host.LevelScene.Build(level); extra(); });
+        P_GameManager.instance.LoadNormalGameLevel(level, false);
+        EngineLoop.Advance(8f);
+        Assert.Equal(GameState.ReadyToStart, LevelManager.instance.m_GameState);
+        return UnityEngine.Object.FindObjectOfType<PlayerController>();
+    }
+
+    static void Tap(Vector3 world)
+    {
+        Vector3 screen = Camera.main.WorldToScreenPoint(world);
+        Host.Program.Run("tap " + screen.x + " " + screen.y);
+    }
+
+    /// <summary>Starts the climb with a hook onto the left face, then holds the climber still at a point.</summary>
+    static void ClimbThenHold(PlayerController player, Vector2 at)
+    {
+        Tap(new Vector3(-6.5f, 12f, 0f));
+        Assert.Equal(GameState.Normal, LevelManager.instance.m_GameState);
+        Assert.True(Until(() => player.m_Grapple.m_GrappleAttached, 2f));
+        player.DisconnectFromGrapple();
+        Hold(player, at);
+    }
+
+    static void Hold(PhysicalObject thing, Vector2 at)
+    {
+        thing.m_RigidBody.isKinematic = true;
+        thing.m_RigidBody.velocity = Vector2.zero;
+        thing.m_RigidBody.position = at;
+    }
+
+    static void Hit(PhysicalObject thing, float speed)
+    {
+        Collider2D ground = UnityEngine.Object.FindObjectOfType<PolyMesh>().GetComponentInChildren<Collider2D>();
+        thing.gameObject.SendMessage("OnCollisionEnter2D", new Collision2D(ground, null, new Vector2(0f, speed), null));
+    }
+
+    static bool Killed(string cause)
+    {
+        return Debug.History.Any(l => l.Contains("Player killed, cause of death: " + cause))
+            && UnityEngine.Object.FindObjectOfType<FailMenu>().m_GroupActive;
+    }
+
+    /// <summary>Runs frames until the condition holds (at most the given seconds); false if it never did.</summary>
+    static bool Until(Func<bool> condition, float seconds)
+    {
+        for (float t = 0f; t < seconds; t += EngineLoop.FrameDeltaTime)
+        {
+            if (condition())
+                return true;
+            EngineLoop.Step();
+        }
+        return condition();
+    }
+
+    /// <summary>Runs frames until the next one holds a physics step, so what is set next is seen by that step.</summary>
+    static void BeforePhysicsStep()
+    {
+        while (Time.fixedTime + Time.fixedDeltaTime > Time.time + EngineLoop.FrameDeltaTime + 1e-6f)
+            EngineLoop.Step();
+    }
+
+    /// <summary>A few frames, so at least one physics step runs.</summary>
+    static void Physics() { EngineLoop.Advance(0.04f); }
+
+    static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
+
+    [Fact]
+    public void Collapser_GrappledBreaksFreeFallsAndIsBackOnRestart()
+    {
+        Level("TheStick");
+        Collapser rock = Find<Collapser>();
+        Vector3 start = rock.transform.position;
+        Tap(start);
+        // The hook reaches it: it plays its break-free clip, still held by the face.
+        Assert.True(Until(() => rock.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Collapsing"), 1f));
+        Assert.True(rock.m_RigidBody.isKinematic);
+        EngineLoop.Advance(1f);   // the clip's event hands it to physics, and the rope pulls it off the face
+        Assert.False(rock.m_RigidBody.isKinematic);
+        Assert.True(rock.IsCurrentlyInMotion());
+        Assert.True(Vector3.Distance(rock.transform.position, start) > 1f);
+
+        Host.Program.Run("key R");
+        Assert.Equal(start, rock.transform.position);
+        Assert.True(rock.m_RigidBody.isKinematic);
+        Assert.False(rock.IsCurrentlyInMotion());
+        Assert.True(rock.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("NoMotion"));
+    }
+
+    [Fact]
+    public void FallingRock_KillsWhatItHitsHardAndCrushesWhatIsPinned()
+    {
+        PlayerController player = Level("TheStick");
+        ClimbThenHold(player, new Vector2(-20f, 20f));
+        Collapser rock = Find<Collapser>();
+        rock.PerformTriggeredAction();
+        EngineLoop.Advance(0.6f);
+        // It hits the climber at 16 units a second, and the climber is knocked to 25: a change above 22 kills.
+        player.m_RigidBody.isKinematic = false;
+        rock.m_RigidBody.velocity = new Vector2(0f, -16f);
+        rock.m_RigidBody.position = new Vector2(-20f, 21f);
+        Physics();
+        player.m_RigidBody.velocity = new Vector2(0f, -25f);
+        EngineLoop.Advance(0.1f);
+        Assert.True(Killed("HitHardByObject"));
+        Assert.False(player.m_Alive);
+
+        // Crushed: after a restart a goat pinned against two surfaces is hit by the rock stopping sharply on it.
+        Host.Program.Run("key R");
+        Goat goat = Find<Goat>();
+        rock.PerformTriggeredAction();
+        EngineLoop.Advance(0.6f);
+        rock.m_RigidBody.position = goat.m_RigidBody.position + new Vector2(0f, 0.5f);
+        rock.m_RigidBody.velocity = new Vector2(0f, -12f);
+        Physics();
+        BeforePhysicsStep();
+        rock.m_RigidBody.velocity = new Vector2(0f, -5f);
+        goat.gameObject.SendMessage("OnCollisionStay2D", new Collision2D());
+        goat.gameObject.SendMessage("OnCollisionStay2D", new Collision2D());
+        EngineLoop.Step();
+        Assert.False(goat.m_Alive);
+        Assert.Equal(BehaviourState.Dead, goat.m_Behaviour);
+    }
+
+    [Fact]
+    public void IceAndSnowPanel_ShatterAndAreWholeAgainOnRestart()
+    {
+        Level("FreezingFalls");
+        CollapsingPanel panel = Find<CollapsingPanel>();
+        IceCollapser ice = Find<IceCollapser>();
+        panel.GetComponent<Triggerable>().AttemptToTrigger();
+        ice.PerformTriggeredAction();
+        EngineLoop.Advance(0.3f);
+        Hit(ice, 12f);   // above 8.5 shatters
+        EngineLoop.Advance(1.2f);   // the panel's clip: shatter at 0.6 s, finished at 1.2 s
+
+        Assert.True(panel.m_Shattered);
+        Assert.False(panel.transform.Find("Collision_Background3D").GetComponent<Collider>().enabled);
+        Assert.True(ice.m_Shattered);
+        Assert.False(ice.transform.Find("Collision_Main").GetComponent<Collider2D>().enabled);
+        Shatterable[] pieces = UnityEngine.Object.FindObjectsOfType<Shatterable>();
+        Assert.All(pieces, s => Assert.True(s.m_Shattered));
+
+        Host.Program.Run("key R");
+        Assert.False(panel.m_Shattered);
+        Assert.True(panel.transform.Find("Collision_Background3D").GetComponent<Collider>().enabled);
+        Assert.False(ice.m_Shattered);
+        Assert.True(ice.transform.Find("Collision_Main").GetComponent<Collider2D>().enabled);
+        Assert.All(pieces, s => Assert.False(s.m_Shattered));
+    }
+
+    [Fact]
+    public void Explosive_FuseThenBlastKillsPushesChainsShattersAndStartsTheAvalanche()
+    {
+        Explosive second = null;
+        IceCollapser ice = null;
+        Collapser rock = null;
+        Goat near = null, shielded = null;
+        Level("TheStick", () =>
+        {
+            second = Host.Hazards.Explosive(null, new Vector2(-16f, 0.5f), false);
+            ice = Host.Hazards.IceCollapser(null, new Vector2(-19.5f, 1f));
+            rock = Host.Hazards.Collapser(null, new Vector2(-9.5f, 1.5f), false);
+            near = Host.Hazards.Goat(null, new Vector2(-11f, 0.6f), true);
+            shielded = Host.Hazards.Goat(null, new Vector2(-13f, -2f), true);   // inside the floor: solid ground between
+        });
+        Explosive dynamite = UnityEngine.Object.FindObjectsOfType<Explosive>().First(e => e != second);
+        Assert.Equal(BehaviourState.Idle, near.m_Behaviour);
+        Avalanche avalanche = Find<Avalanche>();
+
+        dynamite.PerformTriggeredAction();
+        EngineLoop.Advance(1.9f);
+        Assert.True(dynamite.m_Alive);   // the fuse burns for 2 s
+        EngineLoop.Advance(0.6f);
+        Assert.False(dynamite.m_Alive);
+        Assert.False(second.m_Alive);    // inside 4 units: killed, so it explodes too
+        Assert.False(near.m_Alive);
+        Assert.True(shielded.m_Alive);
+        Assert.False(rock.m_RigidBody.isKinematic);   // set loose,
+        Assert.True(rock.m_RigidBody.velocity.x > 0f);   // and pushed away from the blast
+        Assert.True(ice.m_Shattered);
+        Assert.True(avalanche.m_AvalancheActive);
+        Assert.True(avalanche.GetComponent<CameraFollower>().m_Following);
+
+        Host.Program.Run("key R");
+        Assert.True(dynamite.m_Alive && second.m_Alive && near.m_Alive && !ice.m_Shattered && rock.m_RigidBody.isKinematic);
+        Assert.False(avalanche.m_AvalancheActive);
+        Assert.False(avalanche.GetComponent<CameraFollower>().m_Following);
+    }
+
+    [Fact]
+    public void Avalanche_KillsAnimalsItHitsAndKnocksTheClimberOffTheRope()
+    {
+        PlayerController player = Level("TheStick");
+        Avalanche avalanche = Find<Avalanche>();
+        Vector3 start = avalanche.transform.position;
+        Tap(new Vector3(-6.5f, 12f, 0f));
+        avalanche.GetComponent<Triggerable>().AttemptToTrigger();
+        EngineLoop.Advance(2.5f);
+        Assert.NotEqual(start, avalanche.transform.position);   // keeps its place in view as the camera follows the climber
+        GameObject snow = avalanche.transform.Find("m_AvalancheMainParticles").gameObject;
+        Assert.True(snow.GetComponent<ParticleSystem>().isPlaying);
+
+        Goat goat = Find<Goat>();
+        goat.gameObject.SendMessage("OnParticleCollision", snow);
+        Assert.Equal(BehaviourState.Dead, goat.m_Behaviour);
+
+        int impacts = LevelManager.instance.m_PlayerNumCollisionImpacts;
+        Physics();
+        Vector2 v = player.m_RigidBody.velocity;
+        player.m_RigidBody.velocity = v.normalized * (v.magnitude + 12f);   // the snow's hit speeds the body up
+        player.gameObject.SendMessage("OnParticleCollision", snow);
+        Assert.Equal(impacts + 1, LevelManager.instance.m_PlayerNumCollisionImpacts);
+        Assert.False(player.m_Grapple.m_GrappleAttached);
+
+        EngineLoop.Advance(4f);
+        Assert.False(avalanche.m_AvalancheActive);
+        Assert.False(avalanche.GetComponent<CameraFollower>().m_Following);
+    }
+
+    [Fact]
+    public void Lava_HeatsUpWhileInsideCoolsDownAfterLeavingAndKillsAtTheLimit()
+    {
+        PlayerController player = Level("FieryCrack");
+        ClimbThenHold(player, new Vector2(-13f, 0.5f));
+        EngineLoop.Advance(0.2f);
+        float hot = player.m_Temperature;
+        Assert.True(hot > 100f && hot < 500f);   // 600 a second, added each frame as that times the fixed step
+        Hold(player, new Vector2(-13f, 6f));
+        EngineLoop.Advance(0.4f);
+        Assert.True(player.m_Temperature >= hot);   // no cooling for 0.5 s after the last heat
+        EngineLoop.Advance(0.5f);
+        Assert.True(player.m_Temperature < hot - 50f);   // then 200 degrees a second
+        Assert.True(player.m_Alive);
+
+        Hold(player, new Vector2(-13f, 0.5f));
+        EngineLoop.Advance(1f);
+        Assert.True(Killed("ExceededMaxTemperature"));
+        Host.Program.Run("key R");
+        Assert.Equal(0f, player.m_Temperature);
+    }
+
+    [Fact]
+    public void SurfaceImpacts_InjureThenDazeThenKillWhenDazedOrOutrightWhenHardEnough()
+    {
+        Level("TheStick");
+        Goat goat = Find<Goat>();
+        Assert.Equal(BehaviourState.Idle, goat.m_Behaviour);
+        Func<int> grunts = () => FMOD.Studio.EventInstance.Created.Count(e => e.path == "event:/FX/Goat/Kicked");
+        Hit(goat, 5f);
+        Assert.Equal(0, grunts());
+        Hit(goat, 12f);   // above 10: an injury
+        Assert.Equal(1, grunts());
+        Assert.Equal(BehaviourState.Idle, goat.m_Behaviour);
+        Hit(goat, 30f);   // above 27: dazed (and injured)
+        Assert.Equal(BehaviourState.Dazed, goat.m_Behaviour);
+        Hit(goat, 30f);   // hard again while dazed
+        Assert.False(goat.m_Alive);
+        Assert.Equal(BehaviourState.Dead, goat.m_Behaviour);
+
+        // After a restart, above 50 kills outright what stands on the ground.
+        Host.Program.Run("key R");
+        Assert.Equal(BehaviourState.Idle, goat.m_Behaviour);
+        Hit(goat, 55f);
+        Assert.False(goat.m_Alive);
+    }
+
+    [Fact]
+    public void DeathZoneWaterfallAndBounds_KillOrPushAsTheirCodeSays()
+    {
+        PlayerController player = Level("FieryCrack");
+        ClimbThenHold(player, new Vector2(-7.5f, 45f));
+        Physics();
+        Assert.True(Killed("DeathZone"));
+
+        Host.Program.Run("key R");
+        Debug.History.Clear();
+        ClimbThenHold(player, new Vector2(-20f, 20f));
+        Hold(player, new Vector2(-20f, -40f));   // below the level's bounds
+        Physics();
+        Assert.True(Killed("OutOfLevelBounds"));
+
+        player = Level("FreezingFalls");
+        Tap(new Vector3(-6.5f, 12f, 0f));
+        EngineLoop.Advance(0.5f);
+        Assert.True(player.m_Grapple.m_GrappleAttached);
+        player.m_RigidBody.position = new Vector2(10f, 14f);
+        player.m_RigidBody.velocity = Vector2.zero;
+        EngineLoop.Advance(0.3f);
+        Assert.False(player.m_Grapple.m_GrappleAttached);   // no rope inside the water
+        Assert.True(player.m_RigidBody.velocity.y < -10f);   // pulled down toward 20 a second
+    }
+
+    [Fact]
+    public void Goat_KicksTheClimberAwayThenGoesBackToIdle()
+    {
+        PlayerController player = Level("TheStick");
+        Goat goat = Find<Goat>();
+        Assert.Equal(BehaviourState.Idle, goat.m_Behaviour);
+        ClimbThenHold(player, goat.m_RigidBody.position + new Vector2(-1.5f, 0f));
+        player.m_RigidBody.isKinematic = false;
+        int impacts = LevelManager.instance.m_PlayerNumCollisionImpacts;
+        Physics();
+        Assert.Equal(BehaviourState.Attacking, goat.m_Behaviour);
+        EngineLoop.Advance(0.1f);
+        Assert.True(player.m_RigidBody.velocity.x < -5f);   // kicked away from the goat
+        Assert.Equal(BehaviourState.FlyingFromImpact, player.m_Behaviour);
+        Assert.Equal(impacts + 1, LevelManager.instance.m_PlayerNumCollisionImpacts);
+
+        // Kicked into the face: dazed, then a second hard hit while dazed kills.
+        Hit(player, 30f);
+        Assert.Equal(BehaviourState.Dazed, player.m_Behaviour);
+        Hit(player, 30f);
+        Assert.True(Killed("HitSurfaceHardWhenDazed"));
+        EngineLoop.Advance(1.5f);
+        Assert.Equal(BehaviourState.Idle, goat.m_Behaviour);
+    }
+
+    [Fact]
+    public void MountainCat_CatchesIsRobbedByAnotherAndIsEscapedWithTheGrapple()
+    {
+        MountainCat first = null, second = null;
+        PlayerController player = Level("BeginnerPass", () =>
+        {
+            first = Host.Hazards.MountainCat(null, new Vector2(-24f, 19f), false);
+            second = Host.Hazards.MountainCat(null, new Vector2(-30f, 26f), false);
+            foreach (MountainCat cat in new[] { first, second }) cat.GetComponent<Rigidbody2D>().sleepMode = RigidbodySleepMode2D.StartAsleep;
+        });
+        Assert.Equal(BehaviourState.Idle, first.m_Behaviour);
+
+        ClimbThenHold(player, new Vector2(-22.5f, 19f));
+        EngineLoop.Advance(0.1f);
+        Assert.Equal(BehaviourState.CapturingPrey, first.m_Behaviour);
+        Assert.Equal(BehaviourState.CaughtByAnimal, player.m_Behaviour);
+        Assert.Same(first, player.m_AnimalThatHasCaughtMe);
+
+        // The first cat flies on with its prey into the second one's reach, which steals it.
+        second.m_RigidBody.position = player.m_RigidBody.position + new Vector2(-1.5f, 0f);
+        EngineLoop.Advance(0.1f);
+        Assert.Same(second, player.m_AnimalThatHasCaughtMe);
+        Assert.Equal(BehaviourState.CapturingPrey, second.m_Behaviour);
+        Assert.NotEqual(BehaviourState.CapturingPrey, first.m_Behaviour);
+
+        // Hooking the mountain while caught: the cat lets go of its prey and hangs on to the swinging climber.
+        Tap(new Vector3(-6.5f, 12f, 0f));
+        EngineLoop.Advance(1f);
+        Assert.Equal(BehaviourState.HangingOntoSwinger, second.m_Behaviour);
+        Assert.Equal(BehaviourState.CaughtByAnimalAndSwinging, player.m_Behaviour);
+        Assert.Null(second.m_CapturedPrey);
+        Assert.False(player.m_CaughtByAnimal);
+    }
+
+    [Fact]
+    public void TimedTriggers_ReachTheirTargets()
+    {
+        Level("FieryCrack");
+        ParticleSystem flurry = Find<ParticleAction>().GetComponent<ParticleSystem>();
+        Avalanche avalanche = Find<Avalanche>();
+        Assert.True(flurry.isPlaying);   // from the end of the start sequence
+        EngineLoop.Advance(8f);   // its sequencer triggers it 8 s after the start
+        Assert.False(flurry.isPlaying);
+        Assert.False(avalanche.m_AvalancheActive);
+        Assert.True(Until(() => avalanche.m_AvalancheActive, 20f));   // the avalanche's 20 to 25 s after the start
+        Assert.InRange(Time.time, 20f, 26.5f);
+    }
+}

@@ -24,11 +24,11 @@ namespace Host
                 case "TheStick":
                     // A loose rock on the left face, dynamite on the floor whose blast sets off an avalanche, a goat on a
                     // ledge, a cat on a higher ledge, and the manager that lets the nearest animals make idle sounds.
-                    Collapser(levelRoot, new Vector2(-5.8f, 9f), true);
-                    Explosive(levelRoot, new Vector2(-14f, 0.5f), true);
+                    Collapser(levelRoot, new Vector2(-9.6f, 41.5f), true);
+                    Explosive(levelRoot, new Vector2(-8.8f, 37.5f), true);
                     Avalanche(levelRoot, new Vector2(0f, 70f));
-                    Ground(Goat(levelRoot, new Vector2(-3.8f, 6.8f), true));
-                    Ground(MountainCat(levelRoot, new Vector2(-6.5f, 20.8f), true));
+                    Ground(Goat(levelRoot, new Vector2(-5.5f, 47.6f), true));
+                    Ground(MountainCat(levelRoot, new Vector2(-7.6f, 50.5f), true));
                     new GameObject("AnimalManager", typeof(AnimalManager)).transform.SetParent(levelRoot, false);
                     break;
                 case "FreezingFalls":

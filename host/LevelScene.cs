@@ -24,8 +24,8 @@ namespace Host
         public static readonly Vector3 HelicopterPosition = new Vector3(-18f, 40f, 0f);
         public static readonly Vector3 FlagPosition = new Vector3(-3f, 62f, 0f);
         public static readonly Vector3[] PickupPositions = { new Vector3(-15f, 40.5f, 0f), new Vector3(-10f, 46.5f, 0f), new Vector3(-5f, 53.5f, 0f) };
-        /// <summary>An ungrappleable ledge left of the helicopter (layer 8).</summary>
-        public static readonly Vector3 LedgePosition = new Vector3(-28f, 16f, 0f);
+        /// <summary>An ungrappleable ledge below left of the helicopter (layer 8).</summary>
+        public static readonly Vector3 LedgePosition = new Vector3(-26f, 30f, 0f);
 
         public static void Build(string sceneName)
         {

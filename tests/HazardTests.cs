@@ -164,19 +164,19 @@ public class HazardTests
     [Fact]
     public void Explosive_FuseThenBlastKillsPushesChainsShattersAndStartsTheAvalanche()
     {
-        Explosive second = null;
+        Explosive dynamite = null, second = null;
         IceCollapser ice = null;
         Collapser rock = null;
         Goat near = null, shielded = null;
         Level("TheStick", () =>
         {
+            dynamite = Host.Hazards.Explosive(null, new Vector2(-14f, 0.5f), true);
             second = Host.Hazards.Explosive(null, new Vector2(-16f, 0.5f), false);
             ice = Host.Hazards.IceCollapser(null, new Vector2(-19.5f, 1f));
             rock = Host.Hazards.Collapser(null, new Vector2(-9.5f, 1.5f), false);
             near = Host.Hazards.Goat(null, new Vector2(-11f, 0.6f), true);
             shielded = Host.Hazards.Goat(null, new Vector2(-13f, -2f), true);   // inside the floor: solid ground between
         });
-        Explosive dynamite = UnityEngine.Object.FindObjectsOfType<Explosive>().First(e => e != second);
         Assert.Equal(BehaviourState.Idle, near.m_Behaviour);
         Avalanche avalanche = Find<Avalanche>();
 

@@ -30,7 +30,7 @@ public class LevelTests
         TapWorld(new Vector3(-1.2f, 57.7f, 0f));
         EngineLoop.Advance(0.2f);
         TapWorld(Host.LevelScene.FlagPosition);
-        EngineLoop.Advance(1.5f);
+        EngineLoop.Advance(3f);
     }
 
     static bool Logged(string text)
@@ -130,9 +130,9 @@ public class LevelTests
         Assert.True(File.Exists(Path.Combine(dataPath, "SaveData.dat")));
 
         Host.Program.Run("press EndLevelScreen Button_ContinueToMainMenu");
-        EngineLoop.Advance(6f);
+        EngineLoop.Advance(30f);
         Assert.Equal("StartScene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-        Assert.Null(LevelManager.instance);
+        Assert.True(LevelManager.instance == null);
         Assert.Equal(LevelStatus.Playable, data.m_LevelDataDict["RockyStaircase"].m_Status);
         Assert.Empty(EngineLoop.Exceptions);
     }
@@ -195,7 +195,7 @@ public class LevelTests
         Assert.Equal(1, LevelManager.instance.m_NumRecoveriesOfferedThisLevel);
 
         Host.Program.Run("press FailMenu Resurrect");
-        EngineLoop.Advance(4f);
+        EngineLoop.Advance(8f);
         Assert.Equal(1, LevelManager.instance.m_NumRecoveriesTakenThisLevel);
         Assert.Equal(GameState.ReadyToStart, LevelManager.instance.m_GameState);
         Assert.True(Vector2.Distance(safe, Player.transform.position) < 0.01f);

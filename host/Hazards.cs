@@ -266,7 +266,7 @@ namespace Host
         static void Ground(Animal animal)
         {
             Collider2D ground = Object.FindObjectOfType<PolyMesh>().GetComponentInChildren<Collider2D>();
-            animal.gameObject.SendMessage("OnCollisionEnter2D", new Collision2D(ground, animal.transform.Find("Collision_Main").GetComponent<Collider2D>(), Vector2.zero, null));
+            animal.gameObject.SendMessage("OnCollisionEnter2D", new Collision2D(ground, animal.transform.Find("Collision_Main").GetComponent<Collider2D>(), Vector2.zero));
         }
 
         // ---------------- areas and triggered effects ----------------

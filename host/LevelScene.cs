@@ -89,7 +89,7 @@ namespace Host
             SceneFields.Set(intro, "m_HeliFlyToReadPosAnim", heliAnimator);
             SceneFields.Set(intro, "m_HeliRigidBody", heliBody);
             SceneFields.Set(intro, "m_IntroCamera", introCamera.GetComponent<Camera>());
-            SceneFields.Set(intro, "m_CameraPosOverTime", Linear(0f, 0f, 1f, 1f));
+            SceneFields.Set(intro, "m_CameraPosOverTime", AnimationCurve.Linear(0f, 0f, 1f, 1f));
 
             LevelManager levelManager = Child(level, "LevelManager", Vector3.zero).AddComponent<LevelManager>();
             levelManager.m_PlayerSpawnPosition = spawn.transform;
@@ -159,18 +159,18 @@ namespace Host
             SceneFields.Set(hook, "m_GrappleHookTravellingObj", travelling);
             SceneFields.Set(hook, "m_GrappleHookConnectedObj", connected);
             SceneFields.Set(hook, "m_DummyEndTarget", Child(hookRoot.transform, "GrappleDummyEndTarget", Vector3.zero).transform);
-            SceneFields.Set(hook, "m_GrappleSpeedModifierOverDist", Linear(0f, 1f, 1f, 1f));
+            SceneFields.Set(hook, "m_GrappleSpeedModifierOverDist", AnimationCurve.Linear(0f, 1f, 1f, 1f));
 
             SceneFields.Set(grapple, "m_GrappleHookEnd", hook);
             SceneFields.Set(grapple, "m_MinimumSpeedToApplyForcesAt", 0.5f);
             SceneFields.Set(grapple, "m_TimeToBoostFor", 0.3f);
             SceneFields.Set(grapple, "m_TimeToAccelerate", 0.1f);
             SceneFields.Set(grapple, "m_ReelInSpeedMax", 30f);
-            SceneFields.Set(grapple, "m_SpeedToRopeLength", Linear(0f, 0f, 1f, 1f));
-            SceneFields.Set(grapple, "m_SpeedToRopeLengthPullingInObjects", Linear(0f, 0f, 1f, 1f));
-            SceneFields.Set(grapple, "m_SpeedBoostToRopeLength", Linear(1f, 0f, 3f, 1f));
-            SceneFields.Set(grapple, "m_ReelInSpeedOverTimeForFirstConnectingToDynamic", Linear(0f, 0.2f, 1f, 1f));
-            SceneFields.Set(input, "m_PlayerPosZTransitionOnStartingClimbing", Linear(0f, 1f, 1f, 1f));
+            SceneFields.Set(grapple, "m_SpeedToRopeLength", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+            SceneFields.Set(grapple, "m_SpeedToRopeLengthPullingInObjects", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+            SceneFields.Set(grapple, "m_SpeedBoostToRopeLength", AnimationCurve.Linear(1f, 0f, 3f, 1f));
+            SceneFields.Set(grapple, "m_ReelInSpeedOverTimeForFirstConnectingToDynamic", AnimationCurve.Linear(0f, 0.2f, 1f, 1f));
+            SceneFields.Set(input, "m_PlayerPosZTransitionOnStartingClimbing", AnimationCurve.Linear(0f, 1f, 1f, 1f));
         }
 
         static GameObject SwingableCharacterPrefab()
@@ -185,7 +185,7 @@ namespace Host
             SceneFields.Set(follower, "m_3DRigidBodyGrappleArm", armBody);
             SceneFields.Set(follower, "m_UseMoveToPositionDirectly", true);
             SceneFields.Set(follower, "m_GrappleHookMesh", Child(arm.transform, "GrappleHookMesh", Vector3.zero).AddComponent<MeshRenderer>());
-            return Prefab(character);
+            return EngineLoop.MarkAsPrefab(character);
         }
 
         static void BuildCamera(Transform level)
@@ -200,8 +200,8 @@ namespace Host
             uiCamera.AddComponent<PostProcessingBehaviour>();
             CameraManager cameraManager = cameraObject.AddComponent<CameraManager>();
             SceneFields.Set(cameraManager, "m_CameraUI", uiCamera.GetComponent<Camera>());
-            SceneFields.Set(cameraManager, "m_CamTrackSpeedToDist", Linear(0f, 0f, 1f, 1f));
-            SceneFields.Set(cameraManager, "m_CamTrackSpeedToTimeOnStartingToClimb", Linear(0f, 0.1f, 1f, 1f));
+            SceneFields.Set(cameraManager, "m_CamTrackSpeedToDist", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+            SceneFields.Set(cameraManager, "m_CamTrackSpeedToTimeOnStartingToClimb", AnimationCurve.Linear(0f, 0.1f, 1f, 1f));
 
             // One shake config a shake type: position and rotation noise fading out over its duration.
             List<CameraShaker.CamShakeConfig> shakes = new List<CameraShaker.CamShakeConfig>();
@@ -211,8 +211,8 @@ namespace Host
                 shake.m_ShakeType = type;
                 shake.m_ShakePosition = true;
                 shake.m_Duration = type == ShakeType.Avalanche || type == ShakeType.GiantBoulderRolling ? 3f : 0.4f;
-                shake.m_NormalisedIntensityOverTime = Linear(0f, 1f, 1f, 0f);
-                shake.m_NormalisedIntensityOverDistance = Linear(0f, 1f, 1f, 0f);
+                shake.m_NormalisedIntensityOverTime = AnimationCurve.Linear(0f, 1f, 1f, 0f);
+                shake.m_NormalisedIntensityOverDistance = AnimationCurve.Linear(0f, 1f, 1f, 0f);
                 shakes.Add(shake);
             }
             SceneFields.Set(cameraObject.AddComponent<CameraShaker>(), "m_CamShakes", shakes.ToArray());
@@ -232,7 +232,10 @@ namespace Host
                 "m_UIGroupEndlessModeBeatBestHeight");
             SceneFields.Set(hud, "m_LevelStarRating", StarRating(hud.transform, "LevelStarRating"));
             SceneFields.Set(hud, "m_Prefab_StarIcon", StarIconPrefab());
-            SceneFields.Set(hud, "m_ParamEndlessModeNewStageReached", Child(hud.transform, "EndlessModeNewStageReached", Vector3.zero).AddComponent<LocalizationParamsManager>());
+            GameObject stageReached = Child(hud.transform, "EndlessModeNewStageReached", Vector3.zero);
+            stageReached.AddComponent<Text>();
+            stageReached.AddComponent<Localize>().mTerm = "EndlessMode_StageReached";
+            SceneFields.Set(hud, "m_ParamEndlessModeNewStageReached", stageReached.AddComponent<LocalizationParamsManager>());
             SceneFields.Set(hud, "m_ColorWarningText", Color.red);
 
             LevelObjective objective = Group<LevelObjective>(canvas, "LevelObjective", false);
@@ -283,7 +286,7 @@ namespace Host
             s_StarIcon = star.AddComponent<StarIcon>();
             SetGroups(s_StarIcon, "m_UIGroupStarEarned", "m_UIGroupStarGreyedOut");
             FillAll(star);
-            Prefab(star);
+            EngineLoop.MarkAsPrefab(star);
             return s_StarIcon;
         }
 
@@ -313,13 +316,8 @@ namespace Host
             T group = Group<T>(null, name, false);
             SetGroups(group, groupFields);
             FillAll(group.gameObject);
-            Prefab(group.gameObject);
+            EngineLoop.MarkAsPrefab(group.gameObject);
             return group;
-        }
-
-        static GameObject Prefab(GameObject root)
-        {
-            return EngineLoop.MarkAsPrefab(root);
         }
 
         // ---------------- helpers ----------------
@@ -359,12 +357,6 @@ namespace Host
             SceneFields.Set(rating, "m_StarPositionAnchors", anchors);
             SceneFields.Set(rating, "m_Prefab_StarIcon", StarIconPrefab());
             return rating;
-        }
-
-        static AnimationCurve Linear(float time0, float value0, float time1, float value1)
-        {
-            float slope = (value1 - value0) / (time1 - time0);
-            return new AnimationCurve(new Keyframe(time0, value0, slope, slope), new Keyframe(time1, value1, slope, slope));
         }
 
         /// <summary>The blanks a scene has for every engine-typed reference still unset, on every script under root.</summary>

@@ -161,9 +161,10 @@ namespace Host
                 "m_Prefab_EndlessModeInfoPanel", endlessPanel.transform,
                 "m_UIGroupSpawnedUIPopups", spawnedPopups);
 
-            Make<UILevelLauncher>("UILevelLauncher", canvas.transform);
+            TextOnLocalize(Make<UILevelLauncher>("UILevelLauncher", canvas.transform), "m_TextLevelName", "m_LocalizeLevelName");
             Make<UIInfoPopup>("UIInfoPopup", canvas.transform);
-            Make<UIDialogueBox>("UIDialogueBox", canvas.transform, "m_Prefab_AdButtonEarnExtraCoins", Prefab<AdButton>("AdButtonEarnExtraCoins"));
+            TextOnLocalize(Make<UIDialogueBox>("UIDialogueBox", canvas.transform, "m_Prefab_AdButtonEarnExtraCoins", Prefab<AdButton>("AdButtonEarnExtraCoins")),
+                "m_TextInfoHeading", "m_LocalizeInfoHeading");
 
             // Settings: a heading and the language button are localised texts.
             SettingsMenu settings = Make<SettingsMenu>("SettingsMenu", canvas.transform);
@@ -171,8 +172,27 @@ namespace Host
             LocalizedText("Text_SaveBattery", settings.transform, "Settings_Button_SaveBattery");
             LocalizedText("Text_RestorePurchases", settings.transform, "Settings_Button_RestorePurchases");
             Make<SoundOptions>("SoundOptions", canvas.transform);
-            Make<UICurrencyShop>("UICurrencyShop", canvas.transform);
+            // Each shop entry's buy button calls the entry's Button_BuyConsumable (its persistent listener).
+            foreach (UICurrencyShopEntry entry in Make<UICurrencyShop>("UICurrencyShop", canvas.transform).GetComponentsInChildren<UICurrencyShopEntry>(true))
+            {
+                TextOnLocalize(entry, "m_TextPercentageFree", "m_LocalizeConsumablePercentageFree");
+                ((Button)Field(entry, "m_ButtonBuyConsumable")).onClick.AddListener(entry.Button_BuyConsumable);
+            }
             Make<DebugMenu>("DebugMenu", canvas.transform);
+        }
+
+        /// <summary>The text a Localize fills is the Text on the Localize's own object: points textField at it (the
+        /// blank made for the field goes).</summary>
+        static void TextOnLocalize(Component owner, string textField, string localizeField)
+        {
+            Text blank = (Text)Field(owner, textField);
+            SceneFields.Set(owner, textField, ((Localize)Field(owner, localizeField)).GetComponent<Text>());
+            Object.DestroyImmediate(blank.gameObject);
+        }
+
+        static object Field(Component owner, string name)
+        {
+            return owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(owner);
         }
 
         static Text LocalizedText(string name, Transform parent, string term)

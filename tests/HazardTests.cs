@@ -44,7 +44,7 @@ public class HazardTests
     static void Hit(PhysicalObject thing, float speed)
     {
         Collider2D ground = UnityEngine.Object.FindObjectOfType<PolyMesh>().GetComponentInChildren<Collider2D>();
-        thing.gameObject.SendMessage("OnCollisionEnter2D", new Collision2D(ground, null, new Vector2(0f, speed), null));
+        thing.gameObject.SendMessage("OnCollisionEnter2D", new Collision2D(ground, null, new Vector2(0f, speed)));
     }
 
     static bool Killed(string cause)

@@ -87,7 +87,7 @@ public class MapTests
             Assert.Equal(coins[i], TextOf("m_CurrencyShopEntry" + (i + 1) + "/m_TextConsumableNumCoinsAwarded"));
             Assert.Equal("$0.99", TextOf("m_CurrencyShopEntry" + (i + 1) + "/m_TextConsumableCashCost"));
         }
-        Host.Program.Run("press m_CurrencyShopEntry2 Button_BuyConsumable");
+        Host.Program.Run("click m_CurrencyShopEntry2/m_ButtonBuyConsumable");
         Assert.True(Logged("Purchase of product: com.vallanix.hangline.coinspackage2 failed"));
         Assert.Equal(80, Data.m_NumCredits);
 
@@ -208,6 +208,7 @@ public class MapTests
         Assert.Equal("EL_Easy1", endless.GetCurrentSubSceneName());
         Assert.True(endless.m_MaxHeightReachedThisAttempt > 100f);
         Assert.True(Logged("now climbing sub-scene 2: EL_Easy1, stage 2"));
+        Assert.Equal("Stage 2 reached!", TextOf("Hud/EndlessModeNewStageReached"));
         Assert.True(Logged("Beat previous best endless height of 50"));
 
         int credits = Data.m_NumCredits;
@@ -220,7 +221,7 @@ public class MapTests
     }
 
     [Fact]
-    public void Challenge_SetAfterCompletionsShownLaunchedAndFailedPastItsTimeLimit()
+    public void Challenge_SetAfterCompletionsShownLaunchedFailsPastItsTimeLimitAndPaysWithinIt()
     {
         BootWithCompleted(FirstPeak);
         SceneFields.Set(ChallengeBuilder.instance, "m_ChanceOfTimeChallenge", 1f);
@@ -246,5 +247,19 @@ public class MapTests
         Wait(40f);
         Assert.True(ChallengeManager.instance.m_FailedChallenge);
         Assert.Equal("Out of time", TextOf("FailMenu/m_TextChallengeFailReason"));
+
+        // A retry finished within the limit (the peak's face, then the flag) pays the challenge's reward.
+        int credits = Data.m_NumCredits;
+        Host.Program.Run("press FailMenu Button_RestartLevel");
+        EngineLoop.Advance(1f);
+        Host.Program.Run("tap 915 1215");
+        EngineLoop.Advance(0.1f);
+        Host.Program.Run("tap 878 1367");
+        Wait(14f);
+        Assert.False(ChallengeManager.instance.m_FailedChallenge);
+        Text[] bonus = GameObject.Find("EndLevelScreen").GetComponentsInChildren<Text>().Where(t => t.name.StartsWith("m_Text_LevelBonus")).ToArray();
+        Assert.Equal("Challenge complete", bonus[0].text);
+        Assert.Equal("+ 50", bonus[1].text);
+        Assert.Equal(credits + 50 + 39 + 30, Data.m_NumCredits);
     }
 }

@@ -1,12 +1,5 @@
-// Stand-in for the ArabicSupport library (ArabicSupport.ArabicFixer): only imported by the game; the languages in use
-// are left to right, so text passes through unchanged.
+// Stand-in for the ArabicSupport library: only imported by the game (LevelMenu's using directive); the languages in use
+// are left to right, so nothing of it is called.
 namespace ArabicSupport
 {
-    public static class ArabicFixer
-    {
-        public static string Fix(string str)
-        {
-            return str;
-        }
-    }
 }

@@ -36,7 +36,6 @@ namespace FMOD.Studio
         }
 
         public string path { get { return m_Path; } }
-        public bool isReleased { get { return m_Released; } }
         public IDictionary<string, float> parameters { get { return m_Parameters; } }
 
         public RESULT start()
@@ -75,18 +74,10 @@ namespace FMOD.Studio
             return RESULT.OK;
         }
 
-        public RESULT getParameterValue(string name, out float value, out float finalValue)
-        {
-            bool found = m_Parameters.TryGetValue(name, out value);
-            finalValue = value;
-            return found ? RESULT.OK : RESULT.ERR_EVENT_NOTFOUND;
-        }
-
         public RESULT setVolume(float volume) { m_Volume = volume; return RESULT.OK; }
         public RESULT getVolume(out float volume, out float finalVolume) { volume = m_Volume; finalVolume = volume; return RESULT.OK; }
 
         public RESULT set3DAttributes(ATTRIBUTES_3D attributes) { m_Attributes = attributes; return RESULT.OK; }
-        public RESULT get3DAttributes(out ATTRIBUTES_3D attributes) { attributes = m_Attributes; return RESULT.OK; }
 
         public override string ToString() { return "EventInstance(" + m_Path + ", " + m_State + ")"; }
     }

@@ -3,9 +3,9 @@
 using System;
 using UnityEngine;
 
+// Only imported by the game (DebugMenu's using directive).
 namespace GooglePlayGames.BasicApi
 {
-    public enum SignInStatus { Success, UiSignInRequired, DeveloperError, NetworkError, InternalError, Canceled, AlreadyInProgress, Failed, NotAuthenticated }
 }
 
 namespace GooglePlayGames

@@ -6,6 +6,5 @@ namespace UnityStandardAssets.ImageEffects
 {
     public class Grayscale : MonoBehaviour
     {
-        public float rampOffset;
     }
 }

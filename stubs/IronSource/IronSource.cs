@@ -18,7 +18,6 @@ public class IronSourceError
 
     public int getErrorCode() { return m_Code; }
     public string getDescription() { return m_Description; }
-    public int getCode() { return m_Code; }
 
     public override string ToString() { return m_Code + " : " + m_Description; }
 }
@@ -32,10 +31,6 @@ public class IronSourcePlacement
     {
         m_Name = placementName; m_RewardName = rewardName; m_RewardAmount = rewardAmount;
     }
-
-    public string getPlacementName() { return m_Name; }
-    public string getRewardName() { return m_RewardName; }
-    public int getRewardAmount() { return m_RewardAmount; }
 
     public override string ToString() { return m_Name + " : " + m_RewardName + " : " + m_RewardAmount; }
 }
@@ -66,9 +61,6 @@ public class IronSource
 
     // Test hook: when false no ad is available, loads and shows fail with error 509.
     public static bool AdsAvailable = true;
-    // Test hooks: how many ads were actually shown.
-    public static int RewardedVideosShown;
-    public static int InterstitialsShown;
 
     private static IronSource s_Agent;
     private static IronSourceEventRunner s_Runner;
@@ -98,8 +90,6 @@ public class IronSource
 
     public bool isRewardedVideoAvailable() { return AdsAvailable; }
 
-    public bool isInterstitialReady() { return m_InterstitialReady; }
-
     public void loadInterstitial()
     {
         if (AdsAvailable)
@@ -113,7 +103,6 @@ public class IronSource
         if (AdsAvailable && m_InterstitialReady)
         {
             m_InterstitialReady = false;
-            InterstitialsShown++;
             Later(IronSourceEvents.RaiseInterstitialAdClosed);
         }
         else
@@ -124,7 +113,6 @@ public class IronSource
     {
         if (AdsAvailable)
         {
-            RewardedVideosShown++;
             Later(delegate
             {
                 IronSourceEvents.RaiseRewardedVideoAdRewarded(new IronSourcePlacement("DefaultRewardedVideo", "Virtual Item", 1));
@@ -135,10 +123,10 @@ public class IronSource
             Later(delegate { IronSourceEvents.RaiseRewardedVideoAdShowFailed(NoAdsError()); });
     }
 
-    /// <summary>Test hook: forget loaded ads and counters, make ads available again.</summary>
+    /// <summary>Test hook: forget loaded ads, make ads available again.</summary>
     public static void ResetForTests()
     {
-        AdsAvailable = true; RewardedVideosShown = 0; InterstitialsShown = 0; s_Agent = null;
+        AdsAvailable = true; s_Agent = null;
     }
 
     static IronSourceError NoAdsError() { return new IronSourceError(ErrorCodeNoAdsToShow, "No ads to show"); }

@@ -55,11 +55,6 @@ namespace TriangleNet.Data
             get { return m_V2.ID; }
         }
 
-        public Vertex GetVertex(int index)
-        {
-            return index == 0 ? m_V0 : (index == 1 ? m_V1 : m_V2);
-        }
-
         public double Area
         {
             get

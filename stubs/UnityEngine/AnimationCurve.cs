@@ -1,17 +1,7 @@
-// Stand-in for the Unity engine API (UnityEngine.AnimationCurve, Keyframe, WrapMode): keyed curves evaluated by cubic Hermite
-// interpolation with each key's tangents, as Unity does; outside the keys the end value holds unless a wrap mode loops.
+// Stand-in for the Unity engine API (UnityEngine.AnimationCurve, Keyframe): keyed curves evaluated by cubic Hermite
+// interpolation with each key's tangents, as Unity does; outside the keys the end value holds.
 namespace UnityEngine
 {
-    public enum WrapMode
-    {
-        Once = 1,
-        Loop = 2,
-        PingPong = 4,
-        Default = 0,
-        ClampForever = 8,
-        Clamp = 1
-    }
-
     [System.Serializable]
     public struct Keyframe
     {
@@ -36,8 +26,6 @@ namespace UnityEngine
     public class AnimationCurve
     {
         private Keyframe[] m_Keys;
-        private WrapMode m_PreWrapMode = WrapMode.ClampForever;
-        private WrapMode m_PostWrapMode = WrapMode.ClampForever;
 
         public AnimationCurve() { m_Keys = new Keyframe[0]; }
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
@@ -53,8 +41,6 @@ namespace UnityEngine
         }
         public int length { get { return m_Keys.Length; } }
         public Keyframe this[int index] { get { return m_Keys[index]; } }
-        public WrapMode preWrapMode { get { return m_PreWrapMode; } set { m_PreWrapMode = value; } }
-        public WrapMode postWrapMode { get { return m_PostWrapMode; } set { m_PostWrapMode = value; } }
 
         private void SortKeys()
         {
@@ -74,25 +60,11 @@ namespace UnityEngine
             if (n == 0) return 0f;
             if (n == 1) return m_Keys[0].value;
             float start = m_Keys[0].time, end = m_Keys[n - 1].time, span = end - start;
-            if (time < start)
-            {
-                if (span > 0f && (m_PreWrapMode == WrapMode.Loop || m_PreWrapMode == WrapMode.PingPong)) time = Wrap(time, start, span, m_PreWrapMode);
-                else return m_Keys[0].value;
-            }
-            else if (time > end)
-            {
-                if (span > 0f && (m_PostWrapMode == WrapMode.Loop || m_PostWrapMode == WrapMode.PingPong)) time = Wrap(time, start, span, m_PostWrapMode);
-                else return m_Keys[n - 1].value;
-            }
+            if (time < start) return m_Keys[0].value;
+            if (time > end) return m_Keys[n - 1].value;
             int i = 0;
             while (i < n - 2 && time > m_Keys[i + 1].time) i++;
             return Hermite(m_Keys[i], m_Keys[i + 1], time);
-        }
-
-        private static float Wrap(float time, float start, float span, WrapMode mode)
-        {
-            if (mode == WrapMode.Loop) return start + Mathf.Repeat(time - start, span);
-            return start + Mathf.PingPong(time - start, span);
         }
 
         private static float Hermite(Keyframe k0, Keyframe k1, float time)
@@ -140,31 +112,10 @@ namespace UnityEngine
             return index;
         }
 
-        public int MoveKey(int index, Keyframe key)
-        {
-            RemoveKey(index);
-            return AddKey(key);
-        }
-
-        public void RemoveKey(int index)
-        {
-            Keyframe[] k = new Keyframe[m_Keys.Length - 1];
-            for (int i = 0, j = 0; i < m_Keys.Length; i++) if (i != index) k[j++] = m_Keys[i];
-            m_Keys = k;
-        }
-
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
             float slope = timeEnd != timeStart ? (valueEnd - valueStart) / (timeEnd - timeStart) : 0f;
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
-        }
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
-        }
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, value, 0f, 0f), new Keyframe(timeEnd, value, 0f, 0f));
         }
     }
 }

@@ -11,8 +11,6 @@ namespace UnityEngine
         [SerializeField] private float m_OrthographicSize = 5f;
         [SerializeField] private float m_FieldOfView = 60f;
         [SerializeField] private CameraClearFlags m_ClearFlags = CameraClearFlags.Skybox;
-        [SerializeField] private Color m_BackgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
-        [SerializeField] private int m_CullingMask = -1;
         [SerializeField] private float m_Depth = 0f;
         [SerializeField] private bool m_UseOcclusionCulling = true;
         private float m_Aspect = -1f; // negative: follows the screen
@@ -33,8 +31,6 @@ namespace UnityEngine
         public float orthographicSize { get { return m_OrthographicSize; } set { m_OrthographicSize = value; } }
         public float fieldOfView { get { return m_FieldOfView; } set { m_FieldOfView = Mathf.Clamp(value, 0.00001f, 179f); } }
         public CameraClearFlags clearFlags { get { return m_ClearFlags; } set { m_ClearFlags = value; } }
-        public Color backgroundColor { get { return m_BackgroundColor; } set { m_BackgroundColor = value; } }
-        public int cullingMask { get { return m_CullingMask; } set { m_CullingMask = value; } }
         public float depth { get { return m_Depth; } set { m_Depth = value; } }
         public bool useOcclusionCulling { get { return m_UseOcclusionCulling; } set { m_UseOcclusionCulling = value; } }
         public int pixelWidth { get { return Screen.width; } }
@@ -45,8 +41,6 @@ namespace UnityEngine
             get { return m_Aspect > 0f ? m_Aspect : (float)Screen.width / Screen.height; }
             set { m_Aspect = value; }
         }
-
-        public void ResetAspect() { m_Aspect = -1f; }
 
         // Half the view's height at a depth along the camera's forward axis.
         private float HalfHeightAt(float depth)

@@ -47,12 +47,6 @@ namespace UnityEngine
             return m_Alpha;
         }
 
-        public void SetAlpha(float alpha)
-        {
-            m_Tweening = false;
-            m_Alpha = alpha;
-        }
-
         // Used by Graphic.CrossFadeAlpha: the fade starts from the alpha shown now.
         internal void StartAlphaTween(float targetAlpha, float duration, bool ignoreTimeScale)
         {

@@ -135,40 +135,10 @@ namespace UnityEngine
             new Vector2[] { new Vector2(0f, 0.5f), new Vector2(-0.4755f, 0.1545f), new Vector2(-0.2939f, -0.4045f), new Vector2(0.2939f, -0.4045f), new Vector2(0.4755f, 0.1545f) }
         };
 
-        public int pathCount
-        {
-            get { return m_Paths.Length; }
-            set
-            {
-                Vector2[][] paths = new Vector2[System.Math.Max(0, value)][];
-                for (int i = 0; i < paths.Length; i++) paths[i] = i < m_Paths.Length ? m_Paths[i] : new Vector2[0];
-                m_Paths = paths;
-            }
-        }
-
         public Vector2[] points
         {
             get { return m_Paths.Length > 0 ? (Vector2[])m_Paths[0].Clone() : new Vector2[0]; }
             set { m_Paths = new Vector2[][] { value == null ? new Vector2[0] : (Vector2[])value.Clone() }; }
-        }
-
-        public Vector2[] GetPath(int index) { return (Vector2[])m_Paths[index].Clone(); }
-
-        public void SetPath(int index, Vector2[] points)
-        {
-            if (index >= m_Paths.Length) pathCount = index + 1;
-            Vector2[][] paths = (Vector2[][])m_Paths.Clone();
-            paths[index] = points == null ? new Vector2[0] : (Vector2[])points.Clone();
-            m_Paths = paths;
-        }
-
-        public void SetPath(int index, List<Vector2> points) { SetPath(index, points == null ? null : points.ToArray()); }
-
-        public int GetTotalPointCount()
-        {
-            int n = 0;
-            foreach (Vector2[] p in m_Paths) n += p.Length;
-            return n;
         }
 
         internal override void BuildShape(Shape2D shape)
@@ -192,8 +162,6 @@ namespace UnityEngine
             get { return (Vector2[])m_Points.Clone(); }
             set { m_Points = value == null ? new Vector2[0] : (Vector2[])value.Clone(); }
         }
-        public int pointCount { get { return m_Points.Length; } }
-        public int edgeCount { get { return System.Math.Max(0, m_Points.Length - 1); } }
 
         internal override void BuildShape(Shape2D shape)
         {

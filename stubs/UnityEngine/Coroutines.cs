@@ -1,11 +1,10 @@
 // Stand-in for the Unity engine API (UnityEngine.YieldInstruction, Coroutine, WaitForSeconds, WaitForSecondsRealtime,
 // WaitForEndOfFrame, WaitForFixedUpdate, AsyncOperation) and the scheduler that resumes coroutines in the player
 // loop: null = next frame, WaitForSeconds on scaled time, WaitForSecondsRealtime on unscaled time, end of frame,
-// after a fixed step, and nested IEnumerator / Coroutine yields. Also runs MonoBehaviour.Invoke calls.
+// after a fixed step, and nested IEnumerator / Coroutine yields.
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -37,7 +36,6 @@ namespace UnityEngine
     {
         internal bool m_IsDone;
         public bool isDone { get { return m_IsDone; } }
-        public float progress { get { return m_IsDone ? 1f : 0f; } }
     }
 
     public sealed class Coroutine : YieldInstruction
@@ -62,22 +60,12 @@ namespace UnityEngine
         internal enum Wait { NextFrame, Seconds, Realtime, EndOfFrame, FixedUpdate, Coroutine, Async }
         internal enum Phase { Fixed, Update, EndOfFrame }
 
-        internal class PendingInvoke
-        {
-            internal MonoBehaviour m_Owner;
-            internal string m_MethodName;
-            internal double m_At;
-            internal PendingInvoke(MonoBehaviour owner, string methodName, double at) { m_Owner = owner; m_MethodName = methodName; m_At = at; }
-        }
-
         internal static List<Coroutine> s_Active = new List<Coroutine>();
-        internal static List<PendingInvoke> s_Invokes = new List<PendingInvoke>();
         static long s_Serial;
 
         internal static void Reset()
         {
             s_Active.Clear();
-            s_Invokes.Clear();
         }
 
         // Runs the routine at once up to its first yield, as Unity's StartCoroutine does.
@@ -197,30 +185,7 @@ namespace UnityEngine
                 }
                 if (resume) Advance(co);
             }
-            if (phase == Phase.Update) RunInvokes();
             if (phase == Phase.EndOfFrame) s_Active.RemoveAll(c => c.m_Done);
-        }
-
-        static void RunInvokes()
-        {
-            foreach (PendingInvoke inv in s_Invokes.ToArray())
-            {
-                if (!s_Invokes.Contains(inv)) continue;
-                if (inv.m_Owner.m_Destroyed)
-                {
-                    s_Invokes.Remove(inv);
-                    continue;
-                }
-                if (Time.s_Time < inv.m_At) continue;
-                s_Invokes.Remove(inv);
-                MethodInfo m = EngineLoop.FindMethod(inv.m_Owner.GetType(), inv.m_MethodName, null, false);
-                if (m == null)
-                {
-                    Debug.LogError("Trying to Invoke method: " + inv.m_Owner.GetType().Name + "." + inv.m_MethodName + " couldn't be called.");
-                    continue;
-                }
-                EngineLoop.Call(inv.m_Owner, m, m.GetParameters().Length == 1 ? new object[] { EngineLoop.ConvertArg(null, m) } : null);
-            }
         }
 
         // Stops every coroutine of a behaviour (its GameObject was deactivated or it was destroyed).

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine API (UnityEngine.Debug): Log/LogWarning/LogError (and the Format and Exception
-// forms) print to the console with a prefix ("", "WARNING: ", "ERROR: ") and keep the last lines in History (a test
+// Stand-in for the Unity engine API (UnityEngine.Debug): Log/LogWarning/LogError (and the Exception
+// form) print to the console with a prefix ("", "WARNING: ", "ERROR: ") and keep the last lines in History (a test
 // hook). DrawLine draws nothing, as no frame is rendered.
 using System;
 using System.Collections.Generic;
@@ -27,9 +27,6 @@ namespace UnityEngine
         public static void LogWarning(object message, Object context) { Write("WARNING: ", message); }
         public static void LogError(object message) { Write("ERROR: ", message); }
         public static void LogError(object message, Object context) { Write("ERROR: ", message); }
-        public static void LogFormat(string format, params object[] args) { Write("", string.Format(format, args)); }
-        public static void LogWarningFormat(string format, params object[] args) { Write("WARNING: ", string.Format(format, args)); }
-        public static void LogErrorFormat(string format, params object[] args) { Write("ERROR: ", string.Format(format, args)); }
         public static void LogException(Exception exception) { Write("ERROR: ", exception); }
 
         public static void DrawLine(Vector3 start, Vector3 end) { }

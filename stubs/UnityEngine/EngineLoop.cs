@@ -61,6 +61,10 @@ namespace UnityEngine
             Application.Reset();
             PlayerPrefs.Reset();
             Resources.Reset();
+            Physics2D.ResetState();
+            Physics.ResetState();
+            Random.InitState(0);
+            EventSystems.EventSystem.PointerOverUI = false;
             Debug.History.Clear();
             Exceptions.Clear();
         }
@@ -135,7 +139,6 @@ namespace UnityEngine
         {
             Time.s_FrameCount++;
             float dt = FrameDeltaTime;
-            Time.s_UnscaledDeltaTime = dt;
             Time.s_UnscaledTime += dt;
             Time.s_Realtime += dt;
             Time.s_DeltaTime = dt * Time.s_TimeScale;
@@ -431,7 +434,6 @@ namespace UnityEngine
                 if (onDisable != null) Call(mb, onDisable, null);
             }
             CoroutineScheduler.StopAll(mb);
-            CoroutineScheduler.s_Invokes.RemoveAll(i => ReferenceEquals(i.m_Owner, mb));
         }
 
         // ---------------- reflection ----------------
@@ -479,7 +481,7 @@ namespace UnityEngine
             return null;
         }
 
-        // For SendMessage, StartCoroutine(string) and Invoke: the most derived method of that name (any access level)
+        // For SendMessage and StartCoroutine(string): the most derived method of that name (any access level)
         // taking no parameter or one that value fits; with preferParam a one-parameter method wins.
         internal static MethodInfo FindMethod(Type type, string name, object value, bool preferParam)
         {

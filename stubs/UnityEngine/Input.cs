@@ -58,7 +58,6 @@ namespace UnityEngine
 
         public static bool GetMouseButtonDown(int button) { return button >= 0 && button < 3 && s_Down[button]; }
         public static bool GetMouseButtonUp(int button) { return button >= 0 && button < 3 && s_Up[button]; }
-        public static bool GetMouseButton(int button) { return button >= 0 && button < 3 && s_Held[button]; }
         public static bool GetKeyDown(KeyCode key) { return s_KeysDown.Contains(key); }
 
         // Test/host hook: the button goes down on the next frame at screenPosition and up on the frame after.

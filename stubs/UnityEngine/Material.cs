@@ -60,11 +60,5 @@ namespace UnityEngine
         }
 
         public void SetTextureOffset(string name, Vector2 value) { m_TextureOffsets[name] = value; }
-
-        public Vector2 GetTextureOffset(string name)
-        {
-            Vector2 value;
-            return m_TextureOffsets.TryGetValue(name, out value) ? value : Vector2.zero;
-        }
     }
 }

@@ -8,9 +8,7 @@ namespace UnityEngine
     {
         private Vector3[] m_Vertices = new Vector3[0];
         private Vector3[] m_Normals = new Vector3[0];
-        private Vector4[] m_Tangents = new Vector4[0];
         private Vector2[] m_UV = new Vector2[0];
-        private Vector2[] m_UV2 = new Vector2[0];
         private Color[] m_Colors = new Color[0];
         private List<int[]> m_SubMeshes = new List<int[]> { new int[0] };
         private Bounds m_Bounds;
@@ -24,9 +22,7 @@ namespace UnityEngine
             copy.name = name;
             copy.m_Vertices = (Vector3[])m_Vertices.Clone();
             copy.m_Normals = (Vector3[])m_Normals.Clone();
-            copy.m_Tangents = (Vector4[])m_Tangents.Clone();
             copy.m_UV = (Vector2[])m_UV.Clone();
-            copy.m_UV2 = (Vector2[])m_UV2.Clone();
             copy.m_Colors = (Color[])m_Colors.Clone();
             copy.m_SubMeshes = new List<int[]>();
             foreach (int[] triangles in m_SubMeshes) copy.m_SubMeshes.Add((int[])triangles.Clone());
@@ -57,17 +53,13 @@ namespace UnityEngine
                 // Channels of another length no longer fit the vertices and are dropped.
                 int count = m_Vertices.Length;
                 if (m_Normals.Length != count) m_Normals = new Vector3[0];
-                if (m_Tangents.Length != count) m_Tangents = new Vector4[0];
                 if (m_UV.Length != count) m_UV = new Vector2[0];
-                if (m_UV2.Length != count) m_UV2 = new Vector2[0];
                 if (m_Colors.Length != count) m_Colors = new Color[0];
             }
         }
 
         public Vector3[] normals { get { return (Vector3[])m_Normals.Clone(); } set { m_Normals = SetChannel(value, m_Normals, "normals"); } }
-        public Vector4[] tangents { get { return (Vector4[])m_Tangents.Clone(); } set { m_Tangents = SetChannel(value, m_Tangents, "tangents"); } }
         public Vector2[] uv { get { return (Vector2[])m_UV.Clone(); } set { m_UV = SetChannel(value, m_UV, "uv"); } }
-        public Vector2[] uv2 { get { return (Vector2[])m_UV2.Clone(); } set { m_UV2 = SetChannel(value, m_UV2, "uv2"); } }
         public Color[] colors { get { return (Color[])m_Colors.Clone(); } set { m_Colors = SetChannel(value, m_Colors, "colors"); } }
 
         public Color32[] colors32
@@ -128,16 +120,6 @@ namespace UnityEngine
             }
         }
 
-        public int[] GetTriangles(int submesh)
-        {
-            if (submesh < 0 || submesh >= m_SubMeshes.Count)
-            {
-                Debug.LogError("Failed getting triangles. Submesh index is out of bounds.");
-                return new int[0];
-            }
-            return (int[])m_SubMeshes[submesh].Clone();
-        }
-
         public void SetTriangles(int[] triangles, int submesh) { SetTriangles(triangles, submesh, true); }
 
         public void SetTriangles(int[] triangles, int submesh, bool calculateBounds)
@@ -181,9 +163,7 @@ namespace UnityEngine
         {
             m_Vertices = new Vector3[0];
             m_Normals = new Vector3[0];
-            m_Tangents = new Vector4[0];
             m_UV = new Vector2[0];
-            m_UV2 = new Vector2[0];
             m_Colors = new Color[0];
             for (int i = 0; i < m_SubMeshes.Count; i++) m_SubMeshes[i] = new int[0];
             m_Bounds = new Bounds(Vector3.zero, Vector3.zero);

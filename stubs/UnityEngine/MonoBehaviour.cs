@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine API (UnityEngine.MonoBehaviour): base of the game's scripts; coroutines by
-// IEnumerator and by method name (with an argument), StopCoroutine / StopAllCoroutines, Invoke / CancelInvoke.
+// IEnumerator and by method name (with an argument), and StopCoroutine.
 // The lifecycle messages (Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy) are
 // found by reflection and called by EngineLoop.
 using System.Collections;
@@ -70,32 +70,6 @@ namespace UnityEngine
             {
                 if (co.m_MethodName == methodName) CoroutineScheduler.Stop(co);
             }
-        }
-
-        public void StopAllCoroutines()
-        {
-            foreach (Coroutine co in m_Coroutines.ToArray()) CoroutineScheduler.Stop(co);
-        }
-
-        // Calls the named method (no parameters) after time seconds of scaled time.
-        public void Invoke(string methodName, float time)
-        {
-            CoroutineScheduler.s_Invokes.Add(new CoroutineScheduler.PendingInvoke(this, methodName, Time.Now + time));
-        }
-
-        public void CancelInvoke()
-        {
-            CoroutineScheduler.s_Invokes.RemoveAll(i => i.m_Owner == this);
-        }
-
-        public void CancelInvoke(string methodName)
-        {
-            CoroutineScheduler.s_Invokes.RemoveAll(i => i.m_Owner == this && i.m_MethodName == methodName);
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return CoroutineScheduler.s_Invokes.Exists(i => i.m_Owner == this && i.m_MethodName == methodName);
         }
     }
 }

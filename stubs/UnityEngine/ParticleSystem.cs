@@ -61,7 +61,6 @@ namespace UnityEngine
 
         public bool isPlaying { get { return m_IsPlaying; } }
         public bool isEmitting { get { return m_IsEmitting; } }
-        public bool isStopped { get { return !m_IsPlaying; } }
         public float time { get { return m_Time; } set { m_Time = value; } }
 
         // withChildren: the systems on child objects follow this one, as in Unity.

@@ -18,7 +18,6 @@ namespace UnityEngine
 
         public static Vector2 gravity { get { return s_Gravity; } set { s_Gravity = value; } }
         public static bool queriesHitTriggers { get { return s_QueriesHitTriggers; } set { s_QueriesHitTriggers = value; } }
-        public static bool queriesStartInColliders { get { return s_QueriesStartInColliders; } set { s_QueriesStartInColliders = value; } }
 
         private sealed class TriggerContact
         {
@@ -97,37 +96,12 @@ namespace UnityEngine
             return CastAll(origin, direction, distance, layerMask).ToArray();
         }
 
-        public static RaycastHit2D Linecast(Vector2 start, Vector2 end) { return Linecast(start, end, DefaultRaycastLayers); }
-        public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask)
-        {
-            return Raycast(start, end - start, (end - start).magnitude, layerMask);
-        }
-
         // ---- overlap queries ----
         public static Collider2D OverlapPoint(Vector2 point) { return OverlapPoint(point, DefaultRaycastLayers); }
         public static Collider2D OverlapPoint(Vector2 point, int layerMask)
         {
             foreach (Collider2D c in WorldColliders()) if (QueryAccepts(c, layerMask) && c.OverlapPoint(point)) return c;
             return null;
-        }
-
-        public static Collider2D OverlapCircle(Vector2 point, float radius) { return OverlapCircle(point, radius, DefaultRaycastLayers); }
-        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask)
-        {
-            Collider2D[] all = OverlapCircleAll(point, radius, layerMask);
-            return all.Length > 0 ? all[0] : null;
-        }
-
-        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius) { return OverlapCircleAll(point, radius, DefaultRaycastLayers); }
-        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask)
-        {
-            Shape2D circle = new Shape2D();
-            circle.CircleCentres.Add(point);
-            circle.CircleRadii.Add(radius);
-            circle.Finish();
-            List<Collider2D> found = new List<Collider2D>();
-            foreach (Collider2D c in WorldColliders()) if (QueryAccepts(c, layerMask) && Shape2D.Overlap(circle, c.GetWorldShape())) found.Add(c);
-            return found.ToArray();
         }
 
         // ---- simulation ----

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine API (UnityEngine.ForceMode2D, RigidbodyType2D, RigidbodySleepMode2D, RigidbodyConstraints2D, RaycastHit2D,
-// ContactPoint2D, Collision2D): the plain 2D physics value types; Collision2D and ContactPoint2D have constructors so the
-// host or a test can raise collision messages.
+// Collision2D): the plain 2D physics value types; Collision2D has a constructor so the host or a test can raise
+// collision messages.
 namespace UnityEngine
 {
     public enum ForceMode2D
@@ -50,7 +50,6 @@ namespace UnityEngine
         public Collider2D collider { get { return m_Collider; } }
         public Vector2 point { get { return m_Point; } set { m_Point = value; } }
         public Vector2 normal { get { return m_Normal; } set { m_Normal = value; } }
-        public Vector2 centroid { get { return m_Point; } }
         public float distance { get { return m_Distance; } set { m_Distance = value; } }
         public float fraction { get { return m_Fraction; } set { m_Fraction = value; } }
         public Rigidbody2D rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
@@ -70,68 +69,26 @@ namespace UnityEngine
         public static implicit operator bool(RaycastHit2D hit) { return hit.m_Collider != null; }
     }
 
-    public struct ContactPoint2D
-    {
-        private Vector2 m_Point;
-        private Vector2 m_Normal;
-        private Vector2 m_RelativeVelocity;
-        private float m_Separation;
-        private float m_NormalImpulse;
-        private float m_TangentImpulse;
-        private Collider2D m_Collider;
-        private Collider2D m_OtherCollider;
-
-        public ContactPoint2D(Vector2 point, Vector2 normal, Collider2D collider, Collider2D otherCollider, Vector2 relativeVelocity, float normalImpulse)
-        {
-            m_Point = point; m_Normal = normal; m_Collider = collider; m_OtherCollider = otherCollider;
-            m_RelativeVelocity = relativeVelocity; m_NormalImpulse = normalImpulse; m_TangentImpulse = 0f; m_Separation = 0f;
-        }
-
-        public Vector2 point { get { return m_Point; } }
-        public Vector2 normal { get { return m_Normal; } }
-        public Vector2 relativeVelocity { get { return m_RelativeVelocity; } }
-        public float separation { get { return m_Separation; } }
-        public float normalImpulse { get { return m_NormalImpulse; } }
-        public float tangentImpulse { get { return m_TangentImpulse; } }
-        public Collider2D collider { get { return m_Collider; } }
-        public Collider2D otherCollider { get { return m_OtherCollider; } }
-        public Rigidbody2D rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
-        public Rigidbody2D otherRigidbody { get { return m_OtherCollider != null ? m_OtherCollider.attachedRigidbody : null; } }
-        public bool enabled { get { return true; } }
-    }
-
     /// <summary>What a receiver of OnCollision*2D is told: collider is the other object's, otherCollider the receiver's own.</summary>
     public class Collision2D
     {
         private Collider2D m_Collider;
         private Collider2D m_OtherCollider;
         private Vector2 m_RelativeVelocity;
-        private ContactPoint2D[] m_Contacts;
 
-        public Collision2D() { m_Contacts = new ContactPoint2D[0]; }
+        public Collision2D() { }
 
-        public Collision2D(Collider2D collider, Collider2D otherCollider, Vector2 relativeVelocity, ContactPoint2D[] contacts)
+        public Collision2D(Collider2D collider, Collider2D otherCollider, Vector2 relativeVelocity)
         {
             m_Collider = collider; m_OtherCollider = otherCollider; m_RelativeVelocity = relativeVelocity;
-            m_Contacts = contacts ?? new ContactPoint2D[0];
         }
 
         public Collider2D collider { get { return m_Collider; } }
         public Collider2D otherCollider { get { return m_OtherCollider; } }
         public Rigidbody2D rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
-        public Rigidbody2D otherRigidbody { get { return m_OtherCollider != null ? m_OtherCollider.attachedRigidbody : null; } }
         public Transform transform { get { Rigidbody2D b = rigidbody; return b != null ? b.transform : (m_Collider != null ? m_Collider.transform : null); } }
         public GameObject gameObject { get { Rigidbody2D b = rigidbody; return b != null ? b.gameObject : (m_Collider != null ? m_Collider.gameObject : null); } }
         public Vector2 relativeVelocity { get { return m_RelativeVelocity; } }
         public bool enabled { get { return true; } }
-        public ContactPoint2D[] contacts { get { return (ContactPoint2D[])m_Contacts.Clone(); } }
-        public int contactCount { get { return m_Contacts.Length; } }
-        public ContactPoint2D GetContact(int index) { return m_Contacts[index]; }
-        public int GetContacts(ContactPoint2D[] contacts)
-        {
-            int n = System.Math.Min(contacts.Length, m_Contacts.Length);
-            System.Array.Copy(m_Contacts, contacts, n);
-            return n;
-        }
     }
 }

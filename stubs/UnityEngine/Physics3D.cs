@@ -30,7 +30,6 @@ namespace UnityEngine
 
         public Vector3 origin { get { return m_Origin; } set { m_Origin = value; } }
         public Vector3 direction { get { return m_Direction; } set { m_Direction = value.normalized; } }
-        public Vector3 GetPoint(float distance) { return m_Origin + m_Direction * distance; }
         public override string ToString() { return "Origin: " + m_Origin + ", Dir: " + m_Direction; }
     }
 
@@ -176,10 +175,8 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         private Mesh m_SharedMesh;
-        private bool m_Convex;
 
         public Mesh sharedMesh { get { return m_SharedMesh; } set { m_SharedMesh = value; } }
-        public bool convex { get { return m_Convex; } set { m_Convex = value; } }
 
         internal override IEnumerable<Vector3> WorldCorners()
         {
@@ -254,7 +251,6 @@ namespace UnityEngine
         public float mass { get { return m_Mass; } set { m_Mass = System.Math.Max(1e-7f, value); } }
         public float drag { get { return m_Drag; } set { m_Drag = value; } }
         public float angularDrag { get { return m_AngularDrag; } set { m_AngularDrag = value; } }
-        public float maxAngularVelocity { get { return m_MaxAngularVelocity; } set { m_MaxAngularVelocity = value; } }
         public bool useGravity { get { return m_UseGravity; } set { m_UseGravity = value; } }
         public bool isKinematic { get { return m_IsKinematic; } set { m_IsKinematic = value; } }
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }

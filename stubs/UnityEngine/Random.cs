@@ -3,21 +3,6 @@ namespace UnityEngine
 {
     public static class Random
     {
-        [System.Serializable]
-        public struct State
-        {
-            private uint s0;
-            private uint s1;
-            private uint s2;
-            private uint s3;
-
-            internal State(uint a, uint b, uint c, uint d) { s0 = a; s1 = b; s2 = c; s3 = d; }
-            internal uint S0 { get { return s0; } }
-            internal uint S1 { get { return s1; } }
-            internal uint S2 { get { return s2; } }
-            internal uint S3 { get { return s3; } }
-        }
-
         private static uint s_0, s_1, s_2, s_3;
 
         static Random() { InitState(0); }
@@ -28,12 +13,6 @@ namespace UnityEngine
             s_1 = s_0 * 1812433253u + 1u;
             s_2 = s_1 * 1812433253u + 1u;
             s_3 = s_2 * 1812433253u + 1u;
-        }
-
-        public static State state
-        {
-            get { return new State(s_0, s_1, s_2, s_3); }
-            set { s_0 = value.S0; s_1 = value.S1; s_2 = value.S2; s_3 = value.S3; }
         }
 
         private static uint NextUInt()

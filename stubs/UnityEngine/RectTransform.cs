@@ -22,8 +22,6 @@ namespace UnityEngine
             rt.m_SizeDelta = m_SizeDelta;
         }
 
-        public Vector2 anchorMin { get { return m_AnchorMin; } set { m_AnchorMin = value; } }
-        public Vector2 anchorMax { get { return m_AnchorMax; } set { m_AnchorMax = value; } }
         public Vector2 pivot { get { return m_Pivot; } set { m_Pivot = value; } }
         public Vector2 sizeDelta { get { return m_SizeDelta; } set { m_SizeDelta = value; } }
 

@@ -103,15 +103,5 @@ namespace UnityEngine
             }
             m_Positions[index] = position;
         }
-
-        public Vector3 GetPosition(int index)
-        {
-            if (index < 0 || index >= m_Positions.Length)
-            {
-                Debug.LogError("LineRenderer.GetPosition index out of bounds!");
-                return Vector3.zero;
-            }
-            return m_Positions[index];
-        }
     }
 }

@@ -110,8 +110,6 @@ namespace UnityEngine
             set { RotateBy(value - rotation); }
         }
 
-        public Vector2 worldCenterOfMass { get { return position; } }
-
         /// <summary>Rotational inertia from the attached solid colliders' areas, scaled to the mass; settable as in Unity.</summary>
         public float inertia
         {
@@ -137,19 +135,6 @@ namespace UnityEngine
             WakeUp();
             if (mode == ForceMode2D.Impulse) m_Velocity += force / m_Mass;
             else m_Force += force;
-        }
-
-        public void AddRelativeForce(Vector2 relativeForce, ForceMode2D mode = ForceMode2D.Force)
-        {
-            AddForce(transform.rotation * relativeForce, mode);
-        }
-
-        public void AddForceAtPosition(Vector2 force, Vector2 position, ForceMode2D mode = ForceMode2D.Force)
-        {
-            if (m_BodyType != RigidbodyType2D.Dynamic) return;
-            AddForce(force, mode);
-            Vector2 r = position - worldCenterOfMass;
-            AddTorque(r.x * force.y - r.y * force.x, mode);
         }
 
         /// <summary>Torque in N·m (impulse: N·m·s); turns into degrees per second through the inertia.</summary>
@@ -191,9 +176,6 @@ namespace UnityEngine
         public void WakeUp() { m_Sleeping = false; m_SleepTime = 0f; }
         public bool IsSleeping() { return m_Sleeping || m_BodyType == RigidbodyType2D.Static; }
         public bool IsAwake() { return !IsSleeping(); }
-
-        public Vector2 GetPoint(Vector2 point) { return transform.InverseTransformPoint(point); }
-        public Vector2 GetRelativePoint(Vector2 relativePoint) { return transform.TransformPoint(relativePoint); }
 
         private void RotateBy(float degrees)
         {

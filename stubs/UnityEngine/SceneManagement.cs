@@ -23,8 +23,6 @@ namespace UnityEngine.SceneManagement
 
         public int handle { get { return m_Handle; } }
         public string name { get { SceneManager.SceneRecord r = Record; return r != null ? r.m_Name : null; } }
-        public int buildIndex { get { SceneManager.SceneRecord r = Record; return r != null ? r.m_BuildIndex : -1; } }
-        public bool isLoaded { get { SceneManager.SceneRecord r = Record; return r != null && r.m_Loaded; } }
         public bool IsValid() { return Record != null; }
 
         public GameObject[] GetRootGameObjects()
@@ -36,8 +34,6 @@ namespace UnityEngine.SceneManagement
             }
             return roots.ToArray();
         }
-
-        public int rootCount { get { return GetRootGameObjects().Length; } }
 
         public static bool operator ==(Scene a, Scene b) { return a.m_Handle == b.m_Handle; }
         public static bool operator !=(Scene a, Scene b) { return a.m_Handle != b.m_Handle; }
@@ -51,13 +47,10 @@ namespace UnityEngine.SceneManagement
         {
             internal int m_Handle;
             internal string m_Name;
-            internal int m_BuildIndex;
-            internal bool m_Loaded = true;
         }
 
         internal const int DontDestroyOnLoadHandle = -1;
 
-        static List<string> s_BuildOrder = new List<string>();
         static Dictionary<string, Action> s_Builders = new Dictionary<string, Action>();
         static List<SceneRecord> s_Scenes = new List<SceneRecord>();
         static List<KeyValuePair<string, LoadSceneMode>> s_Pending = new List<KeyValuePair<string, LoadSceneMode>>();
@@ -76,10 +69,8 @@ namespace UnityEngine.SceneManagement
             SceneRecord ddol = new SceneRecord();
             ddol.m_Handle = DontDestroyOnLoadHandle;
             ddol.m_Name = "DontDestroyOnLoad";
-            ddol.m_BuildIndex = -1;
             s_Scenes.Add(ddol);
             SceneRecord untitled = NewRecord("Untitled");
-            untitled.m_BuildIndex = -1;
             s_ActiveHandle = untitled.m_Handle;
             s_BuildingHandle = 0;
         }
@@ -89,7 +80,6 @@ namespace UnityEngine.SceneManagement
             SceneRecord r = new SceneRecord();
             r.m_Handle = s_NextHandle++;
             r.m_Name = name;
-            r.m_BuildIndex = s_BuildOrder.IndexOf(name);
             s_Scenes.Add(r);
             return r;
         }
@@ -108,7 +98,6 @@ namespace UnityEngine.SceneManagement
 
         internal static void RegisterBuilder(string sceneName, Action builder)
         {
-            if (!s_BuildOrder.Contains(sceneName)) s_BuildOrder.Add(sceneName);
             s_Builders[sceneName] = builder;
         }
 
@@ -149,7 +138,6 @@ namespace UnityEngine.SceneManagement
                 if (load.Value == LoadSceneMode.Single)
                 {
                     s_ActiveHandle = record.m_Handle;
-                    Time.s_LevelLoadTime = Time.s_Time;
                 }
                 int previous = s_BuildingHandle;
                 s_BuildingHandle = record.m_Handle;

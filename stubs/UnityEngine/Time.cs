@@ -8,9 +8,7 @@ namespace UnityEngine
         internal static double s_FixedTime;
         internal static double s_UnscaledTime;
         internal static double s_Realtime;
-        internal static double s_LevelLoadTime;
         internal static float s_DeltaTime;
-        internal static float s_UnscaledDeltaTime;
         internal static float s_FixedDeltaTime = 0.02f;
         internal static float s_TimeScale = 1f;
         internal static int s_FrameCount;
@@ -22,9 +20,7 @@ namespace UnityEngine
             s_FixedTime = 0;
             s_UnscaledTime = 0;
             s_Realtime = 0;
-            s_LevelLoadTime = 0;
             s_DeltaTime = 0f;
-            s_UnscaledDeltaTime = 0f;
             s_FixedDeltaTime = 0.02f;
             s_TimeScale = 1f;
             s_FrameCount = 0;
@@ -39,9 +35,7 @@ namespace UnityEngine
         public static float fixedDeltaTime { get { return s_FixedDeltaTime; } set { s_FixedDeltaTime = value > 0.0001f ? value : 0.0001f; } }
         public static float timeScale { get { return s_TimeScale; } set { s_TimeScale = value < 0f ? 0f : value; } }
         public static float unscaledTime { get { return (float)s_UnscaledTime; } }
-        public static float unscaledDeltaTime { get { return s_UnscaledDeltaTime; } }
         public static float realtimeSinceStartup { get { return (float)s_Realtime; } }
-        public static float timeSinceLevelLoad { get { return (float)(s_Time - s_LevelLoadTime); } }
         public static int frameCount { get { return s_FrameCount; } }
     }
 }

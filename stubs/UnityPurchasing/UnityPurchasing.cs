@@ -21,38 +21,31 @@ namespace UnityEngine.Purchasing
     {
         public decimal localizedPrice { get; internal set; }
         public string localizedPriceString { get; internal set; }
-        public string isoCurrencyCode { get; internal set; }
     }
 
     public class Product
     {
         public ProductDefinition definition { get; internal set; }
         public ProductMetadata metadata { get; internal set; }
-        public bool availableToPurchase { get; internal set; }
-        public string transactionID { get; internal set; }
     }
 
     public static class UnityPurchasing
     {
-        // The store's price list (USD); a product missing from it costs DefaultPrice.
-        public static Dictionary<string, decimal> StorePrices = new Dictionary<string, decimal>();
-        public static decimal DefaultPrice = 0.99m;
+        // Every product costs the same (USD).
+        private const decimal Price = 0.99m;
         // Test hook: the next purchase is paid (then the flag clears).
         public static bool NextPurchaseSucceeds;
         public static bool IsInitialized { get; private set; }
         public static List<Product> Products = new List<Product>();
-        private static int s_NextTransaction = 1;
 
         public static void Initialize(IEnumerable<ProductDefinition> definitions, Action onInitialized)
         {
             Products = new List<Product>();
             foreach (ProductDefinition d in definitions)
             {
-                decimal price;
-                if (!StorePrices.TryGetValue(d.id, out price)) price = DefaultPrice;
-                ProductMetadata meta = new ProductMetadata { localizedPrice = price, isoCurrencyCode = "USD",
-                    localizedPriceString = "$" + price.ToString("0.00", CultureInfo.InvariantCulture) };
-                Products.Add(new Product { definition = d, metadata = meta, availableToPurchase = true });
+                ProductMetadata meta = new ProductMetadata { localizedPrice = Price,
+                    localizedPriceString = "$" + Price.ToString("0.00", CultureInfo.InvariantCulture) };
+                Products.Add(new Product { definition = d, metadata = meta });
             }
             IsInitialized = true;
             Debug.Log("[UnityPurchasing stand-in] initialised with " + Products.Count + " products");
@@ -76,7 +69,6 @@ namespace UnityEngine.Purchasing
             NextPurchaseSucceeds = false;
             if (paid)
             {
-                product.transactionID = "standin-" + s_NextTransaction++;
                 Debug.Log("[UnityPurchasing stand-in] purchase paid: " + productId);
                 if (onPurchased != null) onPurchased(product);
             }
@@ -95,7 +87,7 @@ namespace UnityEngine.Purchasing
 
         public static void ResetForTests()
         {
-            IsInitialized = false; NextPurchaseSucceeds = false; Products = new List<Product>(); StorePrices.Clear();
+            IsInitialized = false; NextPurchaseSucceeds = false; Products = new List<Product>();
         }
     }
 }

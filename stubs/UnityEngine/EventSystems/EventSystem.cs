@@ -24,12 +24,7 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData
     {
-        protected EventSystem m_EventSystem;
-        private bool m_Used;
-
-        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-        public bool used { get { return m_Used; } }
-        public void Use() { m_Used = true; }
+        public BaseEventData(EventSystem eventSystem) { }
     }
 
     public class PointerEventData : BaseEventData
@@ -40,11 +35,8 @@ namespace UnityEngine.EventSystems
 
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
         public Vector2 scrollDelta { get; set; }
         public InputButton button { get; set; }
-        public int pointerId { get; set; }
-        public bool dragging { get; set; }
     }
 
     public struct RaycastResult
@@ -61,9 +53,6 @@ namespace UnityEngine.EventSystems
     {
         /// Host/test hook: true when the pointer is over UI (nothing is hit otherwise).
         public static bool PointerOverUI;
-        /// Host/test hook: the UI object reported under the pointer while PointerOverUI is set
-        /// (the event system's own object when left null).
-        public static GameObject PointerOverObject;
 
         private static List<EventSystem> s_EventSystems = new List<EventSystem>();
 
@@ -81,7 +70,6 @@ namespace UnityEngine.EventSystems
                 s_EventSystems.Insert(0, value);
             }
         }
-
 
         protected override void OnEnable()
         {
@@ -103,7 +91,7 @@ namespace UnityEngine.EventSystems
             raycastResults.Clear();
             if (!PointerOverUI) return;
             RaycastResult result = new RaycastResult();
-            result.gameObject = PointerOverObject != null ? PointerOverObject : gameObject;
+            result.gameObject = gameObject;
             result.screenPosition = eventDataCurrentPosition.position;
             raycastResults.Add(result);
         }

@@ -7,20 +7,13 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
-    public abstract class UnityEventBase
-    {
-        public abstract int GetPersistentEventCount();
-    }
-
-    public class UnityEvent : UnityEventBase
+    public class UnityEvent
     {
         private List<UnityAction> m_Calls = new List<UnityAction>();
 
         public void AddListener(UnityAction call) { m_Calls.Add(call); }
         public void RemoveListener(UnityAction call) { m_Calls.Remove(call); }
         public void RemoveAllListeners() { m_Calls.Clear(); }
-        public override int GetPersistentEventCount() { return 0; }
-        public int ListenerCount { get { return m_Calls.Count; } }
 
         public void Invoke()
         {
@@ -29,15 +22,13 @@ namespace UnityEngine.Events
         }
     }
 
-    public class UnityEvent<T0> : UnityEventBase
+    public class UnityEvent<T0>
     {
         private List<UnityAction<T0>> m_Calls = new List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call) { m_Calls.Add(call); }
         public void RemoveListener(UnityAction<T0> call) { m_Calls.Remove(call); }
         public void RemoveAllListeners() { m_Calls.Clear(); }
-        public override int GetPersistentEventCount() { return 0; }
-        public int ListenerCount { get { return m_Calls.Count; } }
 
         public void Invoke(T0 arg0)
         {

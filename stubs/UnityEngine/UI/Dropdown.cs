@@ -34,8 +34,6 @@ namespace UnityEngine.UI
             m_OnValueChanged = new DropdownEvent();
         }
 
-        public Text captionText { get { return m_CaptionText; } set { m_CaptionText = value; RefreshShownValue(); } }
-
         public List<OptionData> options
         {
             get { EnsureOwnState(); return m_Options; }

@@ -22,7 +22,6 @@ namespace UnityEngine.UI
         public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
         public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
         public MovementType movementType { get { return m_MovementType; } set { m_MovementType = value; } }
-        public float scrollSensitivity { get { return m_ScrollSensitivity; } set { m_ScrollSensitivity = value; } }
 
         /// (0,0) is the bottom-left of the content in view, (1,1) the top-right. Setting it moves the content.
         public Vector2 normalizedPosition

@@ -714,6 +714,7 @@ public class GrappleScript : MonoBehaviour {
       RecordLastSafeGrapplePosition(m_PlayerController.m_RigidBody.transform.position);
       m_MaxDistanceClimbedSoFar = 0;
       m_PosStartedClimbingFrom = m_RigidBody.position;
+      m_MovingAllTheWayToTarget = false;
    }
 
    private void HandleEventPlayerKilled(CauseOfDeath causeOfDeath) {
@@ -728,7 +729,8 @@ public class GrappleScript : MonoBehaviour {
    }
 
    /// <summary>
-   /// From here on the desired length is 0, so the player is pulled all the way to the end marker.
+   /// Until the next attempt starts climbing the desired length is 0, so the player is pulled all
+   /// the way to the end marker.
    /// </summary>
    private void HandleEventConnectedToEndMarker(Vector3 target) {
       m_MovingAllTheWayToTarget = true;

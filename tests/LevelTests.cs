@@ -149,6 +149,10 @@ public class LevelTests
         Assert.Equal(0f, LevelManager.instance.GetTimeBeenPlayingLevel());
         Assert.Equal(LevelManager.instance.m_PlayerSpawnPosition.position, Player.transform.position);
         Assert.False(GameObject.Find("EndLevelScreen").GetComponent<EndLevelScreen>().m_GroupActive);
+        // The rope of the new attempt reels in to its desired length, not all the way as it did to the flag.
+        TapWorld(new Vector3(-9f, 40.5f, 0f));
+        EngineLoop.Advance(1.5f);
+        Assert.True(Player.m_Grapple.m_CurrentDesiredReelInSpeed < 1f);
     }
 
     [Fact]

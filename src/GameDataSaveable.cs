@@ -644,9 +644,9 @@ public class GameDataSaveable {
 				serialisedLevelDataStructure[m_KEY_PreviousStarRating] = sourceLevelDataPair.Value.m_PreviousStarRating;
 				serialisedLevelDataStructure[m_KEY_NumTimesCompletedLevel] = sourceLevelDataPair.Value.m_NumTimesCompletedLevel;
 
-				// This requires the pickup entry to already exist, because the indexer read throws
-				// KeyNotFoundException when it is absent. The existing stored array is written
-				// into in place, not replaced.
+				// An older entry without pickups gets an array of the game data's length, filled
+				// below. The existing stored array is written into in place, not replaced.
+				serialisedLevelDataStructure.TryAdd(m_KEY_PickupsCollected, new bool[sourceLevelDataPair.Value.m_PickupsCollected.Length]);
 				bool[] sourcePickupArray = (bool[])serialisedLevelDataStructure[m_KEY_PickupsCollected];
 				// When the lengths differ, the stored pickups keep their old values. Only an error
 				// is logged.
@@ -684,6 +684,7 @@ public class GameDataSaveable {
 				
 				// As with pickups, the links are copied into the existing stored array. A zone
 				// whose link count has changed keeps its old links.
+				serialisedZoneDataStructure.TryAdd(m_KEY_LinkedZones, new int[gameDataToStore.m_Zones[i].m_LinkedZones.Length]);
 				int[] sourceLinks = (int[])serialisedZoneDataStructure[m_KEY_LinkedZones];
 				if (gameDataToStore.m_Zones[i].m_LinkedZones.Length == sourceLinks.Length)
 				{

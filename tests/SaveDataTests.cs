@@ -90,6 +90,27 @@ public class SaveDataTests
     }
 
     [Fact]
+    public void OlderSaveWithoutALevelsPickupsOrAZonesLinksSavesAgain()
+    {
+        GameDataSaveable saveable = new GameDataSaveable();
+        saveable.Initialise(MakeGameData());
+        System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+        ((Dictionary<string, Dictionary<string, object>>)typeof(GameDataSaveable).GetField("m_LevelDataDicts", flags).GetValue(saveable))["LevelB"].Remove("m_PickupsCollected");
+        ((Dictionary<int, Dictionary<string, object>>)typeof(GameDataSaveable).GetField("m_ZoneDataDicts", flags).GetValue(saveable))[0].Remove("m_LinkedZones");
+        GameData loaded = new GameData();
+        saveable.PopulateGameDataFromSaveable(loaded);
+        loaded.m_LevelDataDict["LevelB"].m_PickupsCollected[2] = true;
+        loaded.m_Zones[0].m_LinkedZones = new int[] { 1 };
+
+        saveable.StoreGameDataToSaveable(loaded);
+        GameData again = ThroughFile(saveable);
+
+        Assert.Equal(LevelStatus.Completed, again.m_LevelDataDict["LevelB"].m_Status);
+        Assert.True(again.m_LevelDataDict["LevelB"].m_PickupsCollected[2]);
+        Assert.Equal(new int[] { 1 }, again.m_Zones[0].m_LinkedZones);
+    }
+
+    [Fact]
     public void ZoneAndChallengeCopiesAreIndependent()
     {
         ZoneData zone = new ZoneData();

@@ -101,6 +101,27 @@ public class MapTests
     }
 
     [Fact]
+    public void Shop_PaidPurchaseAddsThePacksCoinsCountsItSavesAndTheShopReportsIt()
+    {
+        string save = BootWithCompleted(FirstPeak);
+        Host.Program.Run("press ZoneInfoPanel_PeakName_2 AttemptUnlockZone");
+        UnityEngine.Purchasing.UnityPurchasing.NextPurchaseSucceeds = true;
+        Host.Program.Run("click m_CurrencyShopEntry2/m_ButtonBuyConsumable");
+        Assert.Equal(80 + 250, Data.m_NumCredits);
+        Assert.Equal(1, Data.m_NumPurchasesMade);
+
+        // The shop recorded the purchase (OnPurchaseMadeSuccessfully) and reports it when closed.
+        Host.Program.Run("press UICurrencyShop SetActiveState False");
+        var exited = UnityEngine.Analytics.Analytics.RecordedEvents.Last(e => e.name == "ExitedShop").data;
+        Assert.Equal("com.vallanix.hangline.coinspackage2", exited["LastProductPurchasedWhilstOpen"]);
+        Assert.Equal(99, exited["LastProductPurchasedWhilstOpenPrice"]);
+
+        TestGame.Boot(save);
+        Assert.Equal(80 + 250, Data.m_NumCredits);
+        Assert.Equal(1, Data.m_NumPurchasesMade);
+    }
+
+    [Fact]
     public void AdTiming_CoinAdOfferedOnlyWithAdsAndAMinuteAfterTheLast()
     {
         BootWithCompleted(FirstPeak);

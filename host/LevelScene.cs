@@ -210,7 +210,8 @@ namespace Host
                 CameraShaker.CamShakeConfig shake = new CameraShaker.CamShakeConfig();
                 shake.m_ShakeType = type;
                 shake.m_ShakePosition = true;
-                shake.m_Duration = type == ShakeType.Avalanche || type == ShakeType.GiantBoulderRolling ? 3f : 0.4f;
+                // The avalanche stops its own shake after about 6.2 s (warning 2, particles 3, fade 1.2).
+                shake.m_Duration = type == ShakeType.Avalanche ? 8f : type == ShakeType.GiantBoulderRolling ? 3f : 0.4f;
                 shake.m_NormalisedIntensityOverTime = AnimationCurve.Linear(0f, 1f, 1f, 0f);
                 shake.m_NormalisedIntensityOverDistance = AnimationCurve.Linear(0f, 1f, 1f, 0f);
                 shakes.Add(shake);
@@ -251,10 +252,20 @@ namespace Host
             SceneFields.Set(pause, "m_Prefab_CreditsDisplay", CreditsDisplayPrefab());
             SceneFields.Set(pause, "m_LevelStarRating", StarRating(pause.transform, "LevelStarRating"));
             SetGroups(pause, "m_UIGroupDebugPauseMenu");
+            // The listeners the scene gives the HUD's pause button and the pause menu's buttons (restart also closes it).
+            pauseButton.gameObject.AddComponent<Button>().onClick.AddListener(() => pause.SetActiveState(true));
+            Child(pause.transform, "ButtonResume", Vector3.zero).AddComponent<Button>().onClick.AddListener(() => pause.SetActiveState(false));
+            Button restart = Child(pause.transform, "ButtonRestart", Vector3.zero).AddComponent<Button>();
+            restart.onClick.AddListener(pause.RestartLevel);
+            restart.onClick.AddListener(() => pause.SetActiveState(false));
+            Child(pause.transform, "ButtonReturnToMenu", Vector3.zero).AddComponent<Button>().onClick.AddListener(pause.ReturnToMenu);
 
             FailMenu fail = Group<FailMenu>(canvas, "FailMenu", false);
             SetGroups(fail, "m_UIGroup_Resurrect", "m_UIGroupRecoveryCountdown", "m_UIGroupRecoveryButton", "m_UIGroup_EndlessOnly",
                 "m_UIGroup_ChallengeOnly", "m_UIGroup_NormalModeOnly");
+            // The recovery countdown and button are inside the resurrect group, which FailMenu hides when no recovery is offered.
+            foreach (string group in new[] { "UIGroupRecoveryCountdown", "UIGroupRecoveryButton" })
+                fail.transform.Find(group).SetParent(fail.transform.Find("UIGroup_Resurrect"), false);
 
             EndLevelScreen end = Group<EndLevelScreen>(canvas, "EndLevelScreen", false);
             SceneFields.Set(end, "m_Prefab_LevelBonusLine", LevelBonusLinePrefab());

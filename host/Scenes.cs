@@ -173,4 +173,17 @@ namespace Host
             return f.IsPublic || f.IsDefined(typeof(SerializeField), true);
         }
     }
+
+    /// <summary>A listener a prefab gives the button on its object: calls the target's method when clicked. Kept in
+    /// fields, so a copy made by Instantiate calls its own copy of the target (listeners added in code stay behind).</summary>
+    public class PersistentListener : MonoBehaviour
+    {
+        public MonoBehaviour m_Target;
+        public string m_Method;
+
+        void Awake()
+        {
+            GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => m_Target.SendMessage(m_Method));
+        }
+    }
 }

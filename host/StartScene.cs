@@ -153,6 +153,7 @@ namespace Host
             zonePanel.transform.Find("m_ButtonUnlock").SetParent(zonePanel.transform.Find("m_UIGroupLocked"), false);
             EndlessModeInfoPanel endlessPanel = Prefab<EndlessModeInfoPanel>("EndlessModeInfoPanel");
             endlessPanel.gameObject.AddComponent<UIFollowWorldObject>();
+            Add<PersistentListener>(endlessPanel.GetLevelSelectButton().gameObject, "m_Target", endlessPanel, "m_Method", "Button_DisplayLevelLauncher");
 
             UIGroup spawnedPopups = Make<UIGroup>("SpawnedUIPopups", content, "m_ActiveOnStartup", true);
             Make<LevelMenu>("LevelMenu", canvas.transform,

@@ -1,5 +1,5 @@
 // Stand-in for the FMOD Studio API (FMOD.Studio.EventInstance, PLAYBACK_STATE, RESULT): an event instance holds
-// its path, playback state, parameters and volume; nothing sounds.
+// its path, playback state, parameters and volume; nothing sounds. A fade-out stop is STOPPING until the next frame.
 using System.Collections.Generic;
 
 namespace FMOD
@@ -22,6 +22,7 @@ namespace FMOD.Studio
         private readonly string m_Path;
         private PLAYBACK_STATE m_State = PLAYBACK_STATE.STOPPED;
         private bool m_Released;
+        private int m_StopFrame;
         private float m_Volume = 1f;
         private ATTRIBUTES_3D m_Attributes;
         private readonly Dictionary<string, float> m_Parameters = new Dictionary<string, float>();
@@ -48,14 +49,15 @@ namespace FMOD.Studio
         public RESULT stop(STOP_MODE mode)
         {
             if (m_Released) return RESULT.ERR_INVALID_HANDLE;
-            m_State = PLAYBACK_STATE.STOPPED;
+            m_State = mode == STOP_MODE.ALLOWFADEOUT && m_State == PLAYBACK_STATE.PLAYING ? PLAYBACK_STATE.STOPPING : PLAYBACK_STATE.STOPPED;
+            m_StopFrame = UnityEngine.Time.frameCount;
             return RESULT.OK;
         }
 
         public RESULT release()
         {
             m_Released = true;
-            m_State = PLAYBACK_STATE.STOPPED;
+            if (m_State != PLAYBACK_STATE.STOPPING) m_State = PLAYBACK_STATE.STOPPED;
             return RESULT.OK;
         }
 
@@ -63,6 +65,7 @@ namespace FMOD.Studio
 
         public RESULT getPlaybackState(out PLAYBACK_STATE state)
         {
+            if (m_State == PLAYBACK_STATE.STOPPING && UnityEngine.Time.frameCount > m_StopFrame) m_State = PLAYBACK_STATE.STOPPED;
             state = m_State;
             return m_Released ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
         }

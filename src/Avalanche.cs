@@ -66,7 +66,7 @@ public class Avalanche : SceneObject, ITriggerable
 
     /// <summary>
     /// A hard stop cuts both sound events at once and skips the fade-out coroutine. A soft stop
-    /// lets the sounds and the camera shake run m_ShakeFadeOutTime longer, then fades the sounds out.
+    /// leaves the sounds running and lets the camera shake run m_ShakeFadeOutTime longer.
     /// </summary>
     private void StopAvalanche(bool HardStop)
     {
@@ -95,8 +95,6 @@ public class Avalanche : SceneObject, ITriggerable
     {
         yield return new WaitForSeconds(m_ShakeFadeOutTime);
         CameraShaker.instance.StopCamShake(ShakeType.Avalanche);
-        SoundManager.Instance.StopEvent(m_SoundEventAvalancheWarning, true);
-        SoundManager.Instance.StopEvent(m_SoundEventAvalancheSequence, true);
     }
     protected override void Reset()
     {

@@ -1,8 +1,7 @@
 // Hazards and animals as a level scene holds them (issue 6): each maker builds one object the way its prefab is made
 // (body, named collision children, particles, animator clips with their animation events) and sets its scene values.
 // Build adds a few to some levels (TheStick, FreezingFalls, FieryCrack) so each can be tried in the host; tests use the
-// makers too. There is no collision response, so resting bodies start asleep and the animals, which stand on ledges,
-// are kinematic bodies whose resting ground contact the host reports once as Unity's physics would.
+// makers too. Resting bodies start asleep; the animals stand on ledges of their own.
 using UnityEngine;
 
 namespace Host
@@ -22,18 +21,19 @@ namespace Host
             switch (sceneName)
             {
                 case "TheStick":
-                    // A loose rock on the left face, dynamite on the floor whose blast sets off an avalanche, a goat on a
-                    // ledge, a cat on a higher ledge, and the manager that lets the nearest animals make idle sounds.
-                    Collapser(levelRoot, new Vector2(-9.6f, 41.5f), true);
-                    Explosive(levelRoot, new Vector2(-8.8f, 37.5f), true);
-                    Avalanche(levelRoot, new Vector2(0f, 70f));
-                    Ground(Goat(levelRoot, new Vector2(-5.5f, 47.6f), true));
-                    Ground(MountainCat(levelRoot, new Vector2(-7.6f, 50.5f), true));
+                    // A loose rock on the slab above the lip, dynamite under the overhang whose blast sets off an avalanche,
+                    // a goat on a ledge out to the left, a cat on a ledge up the face, and the manager that lets the
+                    // nearest animals make idle sounds.
+                    Collapser(levelRoot, new Vector2(-5.6f, 45.3f), true);
+                    Explosive(levelRoot, new Vector2(-8.9f, 37.5f), true);
+                    Avalanche(levelRoot, new Vector2(-25f, 75f));
+                    Goat(levelRoot, new Vector2(-26f, 20f), false);
+                    MountainCat(levelRoot, new Vector2(-7.6f, 50.5f), false);
                     new GameObject("AnimalManager", typeof(AnimalManager)).transform.SetParent(levelRoot, false);
                     break;
                 case "FreezingFalls":
-                    // An icicle and a snow panel on the left face, and a waterfall down the right one.
-                    IceCollapser(levelRoot, new Vector2(-6.2f, 10f));
+                    // An icicle under the overhang, a snow panel on the left face, and a waterfall down the right one.
+                    IceCollapser(levelRoot, new Vector2(-8.4f, 36.2f));
                     CollapsingPanel(levelRoot, new Vector2(-7f, 16f));
                     Waterfall(levelRoot, new Vector2(10f, 14f), new Vector2(4f, 28f));
                     break;
@@ -42,7 +42,7 @@ namespace Host
                     // the level sends down every 20 to 25 seconds, with a snow flurry that its trigger stops.
                     LavaPatch(levelRoot, new Vector2(-13f, 0.25f), new Vector2(6f, 0.5f));
                     InstaDeathZone(levelRoot, new Vector2(-7.5f, 45f), new Vector2(2f, 2f));
-                    TriggerSequencer(Avalanche(levelRoot, new Vector2(0f, 70f)).gameObject, 20f, 25f);
+                    TriggerSequencer(Avalanche(levelRoot, new Vector2(-25f, 75f)).gameObject, 20f, 25f);
                     TriggerSequencer(ParticleAction(levelRoot, new Vector2(0f, 30f)).gameObject, 8f, 8f);
                     LevelManager().m_LavaPatchHeatTransferRate = 600f;
                     break;
@@ -218,6 +218,8 @@ namespace Host
         {
             GameObject go = Body(name, parent, position, mass, new Vector2(1.2f, 1f), true, AnimalLayer);
             go.GetComponent<Rigidbody2D>().isKinematic = kinematic;
+            // The rock ledge it stands on, wide enough for its hops.
+            Box(parent, name + "Ledge", position + new Vector2(0f, -0.75f), new Vector2(8f, 0.5f), false, 0);
             attackZone = Circle(go.transform, "AttackZone", 2f, IgnoredLayer);
             return go;
         }
@@ -262,13 +264,6 @@ namespace Host
             return cat;
         }
 
-        /// <summary>The ground contact of an animal resting on its ledge, reported once as the physics would.</summary>
-        static void Ground(Animal animal)
-        {
-            Collider2D ground = Object.FindObjectOfType<PolyMesh>().GetComponentInChildren<Collider2D>();
-            animal.gameObject.SendMessage("OnCollisionEnter2D", new Collision2D(ground, animal.transform.Find("Collision_Main").GetComponent<Collider2D>(), Vector2.zero));
-        }
-
         // ---------------- areas and triggered effects ----------------
 
         static GameObject Area(string name, Transform parent, Vector2 position, Vector2 size)
@@ -311,6 +306,18 @@ namespace Host
             go.transform.position = position;
             go.AddComponent<CameraFollower>();
             Avalanche avalanche = go.AddComponent<Avalanche>();
+            // The snow pours down from it and pushes what it hits.
+            GameObject snow = Child(go.transform, "AvalancheMainParticles", typeof(ParticleSystem));
+            snow.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+            ParticleSystem particles = snow.GetComponent<ParticleSystem>();
+            ParticleSystem.MainModule main = particles.main;
+            main.startSpeed = 20f;
+            ParticleSystem.EmissionModule emission = particles.emission;
+            emission.rateOverTime = 100f;
+            ParticleSystem.CollisionModule collision = particles.collision;
+            collision.enabled = true;
+            collision.colliderForce = 1000f;
+            SceneFields.Set(avalanche, "m_AvalancheMainParticles", particles);
             SceneFields.FillBlanks(avalanche);
             go.AddComponent<Triggerable>();
             DisasterManager disaster = go.AddComponent<DisasterManager>();

@@ -1,6 +1,8 @@
-// The level's mountain as a scene holds it: a PolyMesh outline (a wide floor with a tall peak on it, corners and
-// overhangs for the rope to bend round) using the "Rock" config of a MeshGenerationManager, whose detailed mesh and
-// colliders are generated from the outline when the scene is built, as the editor tool bakes them into a scene.
+// The level's mountain as a scene holds it: a wide floor with a tall peak on it (corners and overhangs for the rope to
+// bend round), built of rock pieces whose origins lie inside them, as a scene's are (the rope's bends are pushed out
+// from a hit piece's origin): the floor and the peak cut into bands at the heights of its corners. Each piece is a
+// PolyMesh outline using the "Rock" config of a MeshGenerationManager, whose detailed mesh and colliders are generated
+// from the outlines when the scene is built, as the editor tool bakes them into a scene.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -11,7 +13,7 @@ namespace Host
         /// <summary>Top of the peak, where issue 4's flag stands.</summary>
         public static readonly Vector3 Peak = new Vector3(0f, 60f, 0f);
 
-        /// <summary>The outline, anticlockwise: floor at y=0 from x=-40 to 40 (the climber starts at about (-8, 2)),
+        /// <summary>The whole outline, anticlockwise: floor at y=0 from x=-40 to 40 (the climber starts at about (-8, 2)),
         /// the right face, the peak at (0, 60), then the left face with overhangs.</summary>
         public static readonly Vector3[] Outline =
         {
@@ -54,8 +56,39 @@ namespace Host
             return config;
         }
 
-        /// <summary>Builds the manager and the mountain under levelRoot (null: scene root), generates the detailed
-        /// mesh and the colliders from the outline, and returns the mountain's GameObject.</summary>
+        /// <summary>The pieces in world space, anticlockwise: the floor, then the peak's bands from the bottom up.</summary>
+        public static List<Vector3[]> Pieces()
+        {
+            List<Vector3[]> pieces = new List<Vector3[]> { new[] { Outline[0], Outline[1], Outline[2], Outline[23] } };
+            List<Vector3> right = new List<Vector3>(Outline).GetRange(3, 10), left = new List<Vector3>(Outline).GetRange(12, 11);
+            left.Reverse();
+            SortedSet<float> heights = new SortedSet<float>();
+            foreach (Vector3 p in right) heights.Add(p.y);
+            foreach (Vector3 p in left) heights.Add(p.y);
+            float below = -1f;
+            foreach (float y in heights)
+            {
+                if (below >= 0f)
+                {
+                    Vector3 topLeft = At(left, y), topRight = At(right, y);
+                    pieces.Add(topLeft == topRight ? new[] { At(left, below), At(right, below), topRight }
+                        : new[] { At(left, below), At(right, below), topRight, topLeft });
+                }
+                below = y;
+            }
+            return pieces;
+        }
+
+        static Vector3 At(List<Vector3> face, float y)
+        {
+            for (int i = 1; i < face.Count; i++)
+                if (face[i].y >= y)
+                    return Vector3.Lerp(face[i - 1], face[i], (y - face[i - 1].y) / (face[i].y - face[i - 1].y));
+            return face[face.Count - 1];
+        }
+
+        /// <summary>Builds the manager and the mountain's pieces under levelRoot (null: scene root), each placed at its
+        /// centre, generates their detailed meshes and colliders, and returns the mountain's GameObject.</summary>
         public static GameObject Build(Transform levelRoot)
         {
             GameObject managerObject = new GameObject("MeshGenerationManager");
@@ -63,13 +96,23 @@ namespace Host
             MeshGenerationManager manager = managerObject.AddComponent<MeshGenerationManager>();
             manager.m_MeshConfigs = new MeshGenerationManager.MeshGeneratorConfig[] { RockConfig() };
 
-            GameObject mountain = new GameObject("Mountain", typeof(MeshFilter), typeof(MeshRenderer));
+            GameObject mountain = new GameObject("Mountain");
             mountain.transform.SetParent(levelRoot, false);
-            mountain.layer = 0;
-            PolyMesh polyMesh = mountain.AddComponent<PolyMesh>();
-            polyMesh.m_KeyPoints = new List<Vector3>(Outline);
-            polyMesh.m_MeshConfigName = "Rock";
-            SceneFields.Set(polyMesh, "m_Seed", 7);
+            List<Vector3[]> pieces = Pieces();
+            for (int i = 0; i < pieces.Count; i++)
+            {
+                Vector3 centre = Vector3.zero;
+                foreach (Vector3 p in pieces[i])
+                    centre += p / pieces[i].Length;
+                GameObject rock = new GameObject("Rock_" + i, typeof(MeshFilter), typeof(MeshRenderer));
+                rock.transform.SetParent(mountain.transform, false);
+                rock.transform.localPosition = centre;
+                PolyMesh polyMesh = rock.AddComponent<PolyMesh>();
+                foreach (Vector3 p in pieces[i])
+                    polyMesh.m_KeyPoints.Add(p - centre);
+                polyMesh.m_MeshConfigName = "Rock";
+                SceneFields.Set(polyMesh, "m_Seed", 7);
+            }
 
             manager.RegenerateAllGeneratedMeshes(false);
             manager.RebuildAllCollisionForMeshType("Rock");

@@ -7,6 +7,7 @@
 //   key <KeyCode>              send a key
 //   text <object>              print the texts under an object
 //   shown <object>             print whether an object's UI group and the groups just inside it are showing
+//   pos <object>               print an object's world position
 //   prefs                      print the PlayerPrefs kept in the save folder
 //   sounds                     print the FMOD events playing, with their volumes
 //   quit
@@ -77,6 +78,10 @@ namespace Host
                             if (group.gameObject == root || group.transform.parent.GetComponentInParent<CanvasGroup>() == null
                                 || group.transform.parent.GetComponentInParent<CanvasGroup>().gameObject == root)
                                 Console.WriteLine(group.name + ": " + (group.alpha > 0f && group.gameObject.activeInHierarchy ? "shown" : "hidden"));
+                    break;
+                case "pos":
+                    GameObject placed = GameObject.Find(words[1]);
+                    Console.WriteLine(placed == null ? "no object named " + words[1] : words[1] + ": " + placed.transform.position);
                     break;
                 case "prefs":
                     string prefsFile = System.IO.Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt");

@@ -41,10 +41,13 @@ public class HazardTests
         thing.m_RigidBody.position = at;
     }
 
+    /// <summary>Drops the thing onto the floor below it at about the given speed; the physics reports the impact.</summary>
     static void Hit(PhysicalObject thing, float speed)
     {
-        Collider2D ground = UnityEngine.Object.FindObjectOfType<PolyMesh>().GetComponentInChildren<Collider2D>();
-        thing.gameObject.SendMessage("OnCollisionEnter2D", new Collision2D(ground, null, new Vector2(0f, speed)));
+        thing.m_RigidBody.isKinematic = false;
+        thing.m_RigidBody.position = new Vector2(thing.m_RigidBody.position.x, 1.4f);
+        thing.m_RigidBody.velocity = new Vector2(0f, -speed);
+        EngineLoop.Advance(0.3f);
     }
 
     static bool Killed(string cause)
@@ -100,38 +103,25 @@ public class HazardTests
     }
 
     [Fact]
-    public void FallingRock_KillsWhatItHitsHardAndCrushesWhatIsPinned()
+    public void FallingRock_LandsWithItsImpactAndCrushesWhatIsPinned()
     {
         PlayerController player = Level("TheStick");
-        ClimbThenHold(player, new Vector2(-20f, 20f));
         Collapser rock = Find<Collapser>();
         rock.PerformTriggeredAction();
-        EngineLoop.Advance(0.6f);
-        // It hits the climber at 16 units a second, and the climber is knocked to 25: a change above 22 kills.
-        player.m_RigidBody.isKinematic = false;
-        rock.m_RigidBody.velocity = new Vector2(0f, -16f);
-        rock.m_RigidBody.position = new Vector2(-20f, 21f);
-        Physics();
-        player.m_RigidBody.velocity = new Vector2(0f, -25f);
-        EngineLoop.Advance(0.1f);
-        Assert.True(Killed("HitHardByObject"));
-        Assert.False(player.m_Alive);
+        Assert.True(Until(() => rock.transform.position.y < 1f && rock.m_RigidBody.velocity.y > -1f, 8f));   // slid off the slab and landed on the floor
+        Assert.Contains(FMOD.Studio.EventInstance.Created, e => e.path == "event:/FX/Enviro/RockHitsGround");
+        var shakes = (CameraShaker.CamShakeConfig[])typeof(CameraShaker).GetField("m_CamShakes", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(CameraShaker.instance);
+        Assert.True(shakes.Single(c => c.m_ShakeType == ShakeType.LargeObjectHitGround).m_IsShakeRunning);
 
-        // Crushed: after a restart a goat pinned against two surfaces is hit by the rock stopping sharply on it.
+        // Crushed: after a restart the rock falls onto the climber standing on the floor, pinned between the two.
         Host.Program.Run("key R");
-        Goat goat = Find<Goat>();
+        ClimbThenHold(player, new Vector2(-20f, 0.7f));
+        player.m_RigidBody.isKinematic = false;
         rock.PerformTriggeredAction();
         EngineLoop.Advance(0.6f);
-        rock.m_RigidBody.position = goat.m_RigidBody.position + new Vector2(0f, 0.5f);
-        rock.m_RigidBody.velocity = new Vector2(0f, -12f);
-        Physics();
-        BeforePhysicsStep();
-        rock.m_RigidBody.velocity = new Vector2(0f, -5f);
-        goat.gameObject.SendMessage("OnCollisionStay2D", new Collision2D());
-        goat.gameObject.SendMessage("OnCollisionStay2D", new Collision2D());
-        EngineLoop.Step();
-        Assert.False(goat.m_Alive);
-        Assert.Equal(BehaviourState.Dead, goat.m_Behaviour);
+        rock.m_RigidBody.position = new Vector2(-20f, 6f);
+        Assert.True(Until(() => !player.m_Alive, 2f));
+        Assert.True(Killed("Crushed"));
     }
 
     [Fact]
@@ -142,9 +132,8 @@ public class HazardTests
         IceCollapser ice = Find<IceCollapser>();
         panel.GetComponent<Triggerable>().AttemptToTrigger();
         ice.PerformTriggeredAction();
-        EngineLoop.Advance(0.3f);
-        Hit(ice, 12f);   // above 8.5 shatters
-        EngineLoop.Advance(1.2f);   // the panel's clip: shatter at 0.6 s, finished at 1.2 s
+        EngineLoop.Advance(1.3f);   // the panel's clip: shatter at 0.6 s, finished at 1.2 s
+        Assert.True(Until(() => ice.m_Shattered, 2f));   // the icicle fell onto the slope below, faster than 8.5
 
         Assert.True(panel.m_Shattered);
         Assert.False(panel.transform.Find("Collision_Background3D").GetComponent<Collider>().enabled);
@@ -189,7 +178,7 @@ public class HazardTests
         Assert.False(near.m_Alive);
         Assert.True(shielded.m_Alive);
         Assert.False(rock.m_RigidBody.isKinematic);   // set loose,
-        Assert.True(rock.m_RigidBody.velocity.x > 0f);   // and pushed away from the blast
+        Assert.True(rock.transform.position.x > -9.45f);   // and pushed away from the blast
         Assert.True(ice.m_Shattered);
         Assert.True(avalanche.m_AvalancheActive);
         Assert.True(avalanche.GetComponent<CameraFollower>().m_Following);
@@ -201,33 +190,39 @@ public class HazardTests
     }
 
     [Fact]
-    public void Avalanche_KillsAnimalsItHitsAndKnocksTheClimberOffTheRope()
+    public void Avalanche_SnowKnocksTheHangingClimberOffTheRope()
     {
         PlayerController player = Level("TheStick");
         Avalanche avalanche = Find<Avalanche>();
         Vector3 start = avalanche.transform.position;
-        Tap(new Vector3(-6.5f, 12f, 0f));
-        avalanche.GetComponent<Triggerable>().AttemptToTrigger();
-        EngineLoop.Advance(2.5f);
-        Assert.NotEqual(start, avalanche.transform.position);   // keeps its place in view as the camera follows the climber
-        GameObject snow = avalanche.transform.Find("m_AvalancheMainParticles").gameObject;
-        Assert.True(snow.GetComponent<ParticleSystem>().isPlaying);
-
-        Goat goat = Find<Goat>();
-        goat.gameObject.SendMessage("OnParticleCollision", snow);
-        Assert.Equal(BehaviourState.Dead, goat.m_Behaviour);
-
+        Tap(new Vector3(-9f, 40.5f, 0f));   // hangs under the lip
+        EngineLoop.Advance(3f);
+        Assert.True(player.m_Grapple.m_GrappleAttached);
         int impacts = LevelManager.instance.m_PlayerNumCollisionImpacts;
-        Physics();
-        Vector2 v = player.m_RigidBody.velocity;
-        player.m_RigidBody.velocity = v.normalized * (v.magnitude + 12f);   // the snow's hit speeds the body up
-        player.gameObject.SendMessage("OnParticleCollision", snow);
-        Assert.Equal(impacts + 1, LevelManager.instance.m_PlayerNumCollisionImpacts);
-        Assert.False(player.m_Grapple.m_GrappleAttached);
+        avalanche.GetComponent<Triggerable>().AttemptToTrigger();
+        Assert.True(Until(() => !player.m_Grapple.m_GrappleAttached, 6f));
+        Assert.True(LevelManager.instance.m_PlayerNumCollisionImpacts > impacts);
+        Assert.NotEqual(start, avalanche.transform.position);   // keeps its place in view as the camera follows the climber
 
         EngineLoop.Advance(4f);
         Assert.False(avalanche.m_AvalancheActive);
         Assert.False(avalanche.GetComponent<CameraFollower>().m_Following);
+    }
+
+    [Fact]
+    public void InjuryChallenge_FailsOnceTheSnowsHitsPassItsLimit()
+    {
+        TestGame.Boot();
+        EngineLoop.Advance(4f);
+        Host.Program.Run("press DebugMenu UnlockAllLevels");
+        Host.Program.Run("press UILevelLauncher LoadLevel FieryCrack");
+        EngineLoop.Advance(9f);
+        Assert.Equal(ChallengeType.Injury, ChallengeManager.instance.m_CurrentChallenge.m_ChallengeType);
+        Tap(new Vector3(-9f, 40.5f, 0f));
+        Assert.True(Until(() => ChallengeManager.instance.m_FailedChallenge, 30f));   // the timed avalanche hits the hanging climber
+        Assert.True(LevelManager.instance.m_PlayerNumCollisionImpacts >= ChallengeManager.instance.m_CurrentChallenge.m_MaxInjuries);
+        Assert.True(Killed("ChallengeFailed"));
+        Assert.Equal("Too many injuries", GameObject.Find("FailMenu/m_TextChallengeFailReason").GetComponent<UnityEngine.UI.Text>().text);
     }
 
     [Fact]
@@ -257,8 +252,12 @@ public class HazardTests
     {
         Level("TheStick");
         Goat goat = Find<Goat>();
-        Assert.Equal(BehaviourState.Idle, goat.m_Behaviour);
-        Func<int> grunts = () => FMOD.Studio.EventInstance.Created.Count(e => e.path == "event:/FX/Goat/Kicked");
+        Assert.True(Until(() => goat.m_Behaviour == BehaviourState.Idle, 3f));
+        float ground = goat.transform.position.y;
+        Assert.True(Until(() => goat.transform.position.y > ground + 2f, 8f));   // its hop lifts it off its ledge
+        Assert.True(Until(() => goat.m_Behaviour == BehaviourState.Idle, 3f));   // and it lands on it again
+        int landings = FMOD.Studio.EventInstance.Created.Count(e => e.path == "event:/FX/Goat/Kicked");
+        Func<int> grunts = () => FMOD.Studio.EventInstance.Created.Count(e => e.path == "event:/FX/Goat/Kicked") - landings;
         Hit(goat, 5f);
         Assert.Equal(0, grunts());
         Hit(goat, 12f);   // above 10: an injury
@@ -308,7 +307,7 @@ public class HazardTests
     {
         PlayerController player = Level("TheStick");
         Goat goat = Find<Goat>();
-        Assert.Equal(BehaviourState.Idle, goat.m_Behaviour);
+        Assert.True(Until(() => goat.m_Behaviour == BehaviourState.Idle, 3f));
         ClimbThenHold(player, goat.m_RigidBody.position + new Vector2(-1.5f, 0f));
         player.m_RigidBody.isKinematic = false;
         int impacts = LevelManager.instance.m_PlayerNumCollisionImpacts;

@@ -45,6 +45,12 @@ public class LevelTests
             EngineLoop.Advance(0.1f);
     }
 
+    /// <summary>The climber let go beyond the floor's left end, so it falls out of the level.</summary>
+    static void OffTheSide()
+    {
+        Player.m_RigidBody.position = new Vector2(-45f, 30f);
+    }
+
     static PlayerController Player { get { return Object.FindObjectOfType<PlayerController>(); } }
 
     static string Texts(string objectName)
@@ -184,6 +190,25 @@ public class LevelTests
     }
 
     [Fact]
+    public void Climb_SwungIntoTheRockTheClimberStaysOutsideWithOneBendAtTheLipAndLandsWhenLetGo()
+    {
+        StartLevel();
+        TapWorld(new Vector3(-9f, 40.5f, 0f));
+        EngineLoop.Advance(5f);
+        Assert.Equal(2, Player.m_Grapple.m_PivotList.Count);   // the hook and one bend round the lip
+        Vector2 bend = Player.m_Grapple.m_CurrentActivePivot;
+        Assert.True(Vector2.Distance(bend, new Vector2(-10f, 40f)) < 0.1f);
+        Assert.Null(Physics2D.OverlapPoint(bend));   // just outside the rock
+        Assert.Null(Physics2D.OverlapPoint(Player.transform.position, 1));
+        Assert.False(Logged("Number of rope bends has hit the maximum"));
+
+        Host.Program.Run("key Q");
+        EngineLoop.Advance(6f);
+        Assert.True(Player.m_Alive);
+        Assert.InRange(Player.transform.position.y, 0.55f, 0.65f);   // standing on the floor
+    }
+
+    [Fact]
     public void Death_FallingOutOfBoundsKillsAndTheAdRecoveryResurrectsAtTheLastSafeGrapple()
     {
         StartLevel();
@@ -191,6 +216,7 @@ public class LevelTests
         EngineLoop.Advance(31f);
         Vector2 safe = Player.m_Grapple.m_LastSafeGrapplePosition;
         Host.Program.Run("key Q");
+        OffTheSide();
         FallUntilDead();
         Assert.True(Logged("Player killed, cause of death: OutOfLevelBounds"));
         Assert.Equal(GameState.DeathSequence, LevelManager.instance.m_GameState);
@@ -215,6 +241,7 @@ public class LevelTests
         TapWorld(new Vector3(-9f, 40.5f, 0f));
         EngineLoop.Advance(0.5f);
         Host.Program.Run("key Q");
+        OffTheSide();
         FallUntilDead();
         Assert.Equal(GameState.DeathSequence, LevelManager.instance.m_GameState);
         Host.Program.Run("press FailMenu Button_SkipCountdown");
@@ -225,6 +252,7 @@ public class LevelTests
 
         TapWorld(new Vector3(-9f, 40.5f, 0f));
         Host.Program.Run("key Q");
+        OffTheSide();
         FallUntilDead();
         Host.Program.Run("press FailMenu Button_ReturnToMenu");
         EngineLoop.Advance(6f);

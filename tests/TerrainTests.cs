@@ -94,33 +94,44 @@ public class TerrainTests
     }
 
     [Fact]
-    public void HostMountainIsGeneratedTerrainWithAGrappleableCollider()
+    public void HostMountainIsGeneratedTerrainInPiecesWithGrappleableColliders()
     {
         TestGame.Reset();
         GameObject mountain = Host.Mountain.Build(null);
-        Mesh mesh = Generated(mountain.GetComponent<PolyMesh>());
+        PolyMesh[] pieces = mountain.GetComponentsInChildren<PolyMesh>();
+        Assert.Equal(Host.Mountain.Pieces().Count, pieces.Length);
 
-        // The front of the detailed mesh covers the outline exactly, finer than the outline itself.
-        Assert.Equal(OutlineArea(Host.Mountain.Outline), FrontArea(mesh), 1);
-        Assert.True(mesh.vertexCount > 2 * Host.Mountain.Outline.Length);
-        Vector3[] v = mesh.vertices;
-        int[] t = mesh.triangles;
-        for (int i = 0; i < t.Length; i += 3)
+        // The fronts of the detailed meshes cover the outline exactly, each finer than its piece's outline.
+        float area = 0f;
+        bool snow = false;
+        foreach (PolyMesh piece in pieces)
         {
-            Vector3 a = v[t[i]], b = v[t[i + 1]], c = v[t[i + 2]];
-            if (Vector3.Cross(b - a, c - a).z < 0f)
-                Assert.True(InsideOutline(Host.Mountain.Outline, (a + b + c) / 3f));
-        }
-        Assert.Equal(mesh.vertexCount, mesh.normals.Length);
-        Assert.Equal(mesh.vertexCount, mesh.colors.Length);
-        Assert.Contains(mesh.colors, c => c == Color.white);
+            Mesh mesh = Generated(piece);
+            area += FrontArea(mesh);
+            Assert.True(mesh.vertexCount > 2 * piece.m_KeyPoints.Count);
+            Vector3[] v = mesh.vertices;
+            int[] t = mesh.triangles;
+            for (int i = 0; i < t.Length; i += 3)
+            {
+                Vector3 a = v[t[i]], b = v[t[i + 1]], c = v[t[i + 2]];
+                if (Vector3.Cross(b - a, c - a).z < 0f)
+                    Assert.True(InsideOutline(Host.Mountain.Outline, piece.transform.position + (a + b + c) / 3f));
+            }
+            Assert.Equal(mesh.vertexCount, mesh.normals.Length);
+            Assert.Equal(mesh.vertexCount, mesh.colors.Length);
+            snow |= mesh.colors.Contains(Color.white);
 
-        PolygonCollider2D collider = mountain.GetComponentInChildren<PolygonCollider2D>();
-        Assert.Equal(0, collider.gameObject.layer);
-        Assert.Equal(Host.Mountain.Outline.Select(p => (Vector2)p), collider.points);
+            // Its collider is its outline, on the grappleable layer, around its origin (where the rope's bends are pushed out from).
+            PolygonCollider2D collider = piece.GetComponentInChildren<PolygonCollider2D>();
+            Assert.Equal(0, collider.gameObject.layer);
+            Assert.Equal(piece.m_KeyPoints.Select(p => (Vector2)p), collider.points);
+            Assert.True(collider.OverlapPoint(collider.transform.position));
+        }
+        Assert.Equal(OutlineArea(Host.Mountain.Outline), area, 1);
+        Assert.True(snow);
         RaycastHit2D hit = Physics2D.Raycast(new Vector2(-8f, 2f), Vector2.right, 20f);
-        Assert.Equal(collider, hit.collider);
-        Assert.Contains("Regenerating polymesh detailed mesh: Mountain", Debug.History);
+        Assert.Equal("Rock_1", hit.collider.transform.parent.name);
+        Assert.Contains("Regenerating polymesh detailed mesh: Rock_1", Debug.History);
     }
 
     [Theory]

@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine API (UnityEngine.Rigidbody2D): a 2D body moved by Physics2D.Simulate by its velocity under
 // Physics2D.gravity * gravityScale and the forces added to it (semi-implicit Euler, Box2D-style drag and sleeping;
-// sleepMode StartAsleep, as a scene sets it, puts the body to sleep at once).
-// There is no collision response.
+// sleepMode StartAsleep, as a scene sets it, puts the body to sleep at once). Physics2D stops it at other colliders.
 namespace UnityEngine
 {
     public class Rigidbody2D : Component
@@ -218,7 +217,12 @@ namespace UnityEngine
             }
             m_Force = Vector2.zero;
             m_Torque = 0f;
+        }
 
+        /// <summary>After the step's contacts: a body slow for long enough goes to sleep.</summary>
+        internal void UpdateSleep(float dt)
+        {
+            if (!m_Simulated || m_BodyType == RigidbodyType2D.Static) return;
             if (!m_Sleeping)
             {
                 bool slow = m_Velocity.sqrMagnitude <= k_LinearSleepTolerance * k_LinearSleepTolerance

@@ -1,5 +1,5 @@
 // Stand-in helper for the Unity engine API's 2D physics: a collider's shape in world space (closed polygons, open edge
-// chains, circles) with the point, ray and overlap tests Physics2D uses.
+// chains, circles) with the point, ray, overlap and penetration tests Physics2D uses.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -183,6 +183,76 @@ namespace UnityEngine
                 }
             }
             return false;
+        }
+
+        // ---- penetration (contacts) ----
+        /// <summary>Deepest overlap of a into b, found from a's vertices and circles against b's parts and b's against a's:
+        /// normal is the direction that pushes a out of b, depth is how far (negative: the gap). False when the shapes are
+        /// farther apart than skin.</summary>
+        internal static bool Penetration(Shape2D a, Shape2D b, float skin, out Vector2 normal, out float depth, out Vector2 point)
+        {
+            normal = Vector2.zero;
+            point = Vector2.zero;
+            depth = float.NegativeInfinity;
+            if (a.Empty || b.Empty) return false;
+            if (a.Max.x + skin < b.Min.x || b.Max.x + skin < a.Min.x || a.Max.y + skin < b.Min.y || b.Max.y + skin < a.Min.y) return false;
+            a.PointsInto(b, 1f, ref normal, ref depth, ref point);
+            b.PointsInto(a, -1f, ref normal, ref depth, ref point);
+            return depth > -skin;
+        }
+
+        // Each vertex (radius 0) and circle of this shape against other; sign -1 turns the normal for the other side.
+        private void PointsInto(Shape2D other, float sign, ref Vector2 normal, ref float depth, ref Vector2 point)
+        {
+            foreach (Vector2[] p in Polygons) foreach (Vector2 v in p) other.PointDepth(v, 0f, sign, ref normal, ref depth, ref point);
+            foreach (Vector2[] c in Chains) foreach (Vector2 v in c) other.PointDepth(v, 0f, sign, ref normal, ref depth, ref point);
+            for (int i = 0; i < CircleCentres.Count; i++) other.PointDepth(CircleCentres[i], CircleRadii[i], sign, ref normal, ref depth, ref point);
+        }
+
+        private void PointDepth(Vector2 p, float r, float sign, ref Vector2 normal, ref float depth, ref Vector2 point)
+        {
+            foreach (Vector2[] poly in Polygons)
+            {
+                bool inside = PointInPolygon(poly, p);
+                float area = 0f, nearest = float.PositiveInfinity;
+                Vector2 escape = Vector2.zero;
+                for (int i = 0; i < poly.Length; i++) area += Cross(poly[i], poly[(i + 1) % poly.Length]);
+                for (int i = 0; i < poly.Length; i++)
+                {
+                    Vector2 q = poly[i], e = poly[(i + 1) % poly.Length] - q;
+                    float t = Mathf.Clamp01(Vector2.Dot(p - q, e) / e.sqrMagnitude);
+                    Vector2 away = p - (q + e * t);
+                    float d = away.magnitude;
+                    if (d >= nearest) continue;
+                    nearest = d;
+                    // Inside: out through the nearest edge, along its outward normal; outside: away from the nearest point.
+                    escape = inside ? (area > 0f ? new Vector2(e.y, -e.x) : new Vector2(-e.y, e.x)).normalized : (d > 1e-6f ? away / d : escape);
+                }
+                if (escape != Vector2.zero) Candidate(inside ? r + nearest : r - nearest, escape * sign, p, ref normal, ref depth, ref point);
+            }
+            foreach (Vector2[] chain in Chains)
+            {
+                for (int i = 0; i + 1 < chain.Length; i++)
+                {
+                    Vector2 q = chain[i], e = chain[i + 1] - q;
+                    float t = Mathf.Clamp01(Vector2.Dot(p - q, e) / e.sqrMagnitude);
+                    Vector2 away = p - (q + e * t);
+                    float d = away.magnitude;
+                    if (d > 1e-6f) Candidate(r - d, away / d * sign, p, ref normal, ref depth, ref point);
+                }
+            }
+            for (int i = 0; i < CircleCentres.Count; i++)
+            {
+                Vector2 away = p - CircleCentres[i];
+                float d = away.magnitude;
+                Candidate(r + CircleRadii[i] - d, (d > 1e-6f ? away / d : Vector2.up) * sign, p, ref normal, ref depth, ref point);
+            }
+        }
+
+        // The deepest point of all decides the contact.
+        private static void Candidate(float d, Vector2 n, Vector2 p, ref Vector2 normal, ref float depth, ref Vector2 point)
+        {
+            if (d > depth) { depth = d; normal = n; point = p; }
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine API (UnityEngine.ForceMode2D, RigidbodyType2D, RigidbodySleepMode2D, RigidbodyConstraints2D, RaycastHit2D,
-// Collision2D): the plain 2D physics value types; Collision2D has a constructor so the host or a test can raise
-// collision messages.
+// Collision2D): the plain 2D physics value types; Physics2D fills in the Collision2D of each collision message.
 namespace UnityEngine
 {
     public enum ForceMode2D
@@ -76,9 +75,7 @@ namespace UnityEngine
         private Collider2D m_OtherCollider;
         private Vector2 m_RelativeVelocity;
 
-        public Collision2D() { }
-
-        public Collision2D(Collider2D collider, Collider2D otherCollider, Vector2 relativeVelocity)
+        internal Collision2D(Collider2D collider, Collider2D otherCollider, Vector2 relativeVelocity)
         {
             m_Collider = collider; m_OtherCollider = otherCollider; m_RelativeVelocity = relativeVelocity;
         }
@@ -89,6 +86,5 @@ namespace UnityEngine
         public Transform transform { get { Rigidbody2D b = rigidbody; return b != null ? b.transform : (m_Collider != null ? m_Collider.transform : null); } }
         public GameObject gameObject { get { Rigidbody2D b = rigidbody; return b != null ? b.gameObject : (m_Collider != null ? m_Collider.gameObject : null); } }
         public Vector2 relativeVelocity { get { return m_RelativeVelocity; } }
-        public bool enabled { get { return true; } }
     }
 }

@@ -167,7 +167,7 @@ namespace Host
         {
             GameObject go = Child(parent, "Shatterable");
             for (int i = 0; i < 3; i++)
-                Child(go.transform, "Fragment" + i, typeof(MeshFilter), typeof(MeshRenderer)).transform.localPosition = new Vector3(i - 1f, 0.3f * i, 0f);
+                Child(go.transform, "Fragment" + i, typeof(MeshFilter), typeof(MeshRenderer), typeof(Rigidbody2D)).transform.localPosition = new Vector3(i - 1f, 0.3f * i, 0f);
             Shatterable shatterable = go.AddComponent<Shatterable>();
             SceneFields.Set(shatterable, "m_IntactRenderer", intact);
             return shatterable;

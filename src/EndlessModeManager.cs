@@ -37,7 +37,6 @@ public class EndlessModeManager : MonoBehaviour
     [SerializeField] private EndlessStage[] m_Stages;
     [SerializeField] private Transform m_FirstSubScenePosition;
     [SerializeField] private float m_MinHeightForBonus = 100.0f;
-    [SerializeField] private float m_DefaultSubSceneHeight = 50.0f;
     [SerializeField] private int m_NumSubScenesToLoadAhead = 1;
     [SerializeField] private int m_NumSubScenesToKeepBelowCurrent = 1;
 
@@ -109,41 +108,12 @@ public class EndlessModeManager : MonoBehaviour
             Destroy(gameObject);
         }
 
-        if (m_LevelSets == null || m_LevelSets.Length == 0 || m_Stages == null || m_Stages.Length == 0)
-        {
-            UseAllEndlessScenesAsOneStage();
-        }
-
         // Each run starts from the same place in every level set.
         m_InitialLevelSetIndices = new int[m_LevelSets.Length];
         for (int i = 0; i < m_LevelSets.Length; i++)
         {
             m_InitialLevelSetIndices[i] = m_LevelSets[i].m_CurrentLevelIndex;
         }
-    }
-
-    /// <summary>
-    /// With no stages set up, every EL_ scene in the build is climbed in build order, over and over.
-    /// </summary>
-    private void UseAllEndlessScenesAsOneStage()
-    {
-        string[] endlessScenes = new string[0];
-        if (ReadSceneNames.instance != null && ReadSceneNames.instance.m_ScenesEndless != null)
-        {
-            endlessScenes = ReadSceneNames.instance.m_ScenesEndless;
-        }
-        Debug.LogWarning("No endless stages set up on EndlessModeManager, using all " + endlessScenes.Length + " endless scenes as a single stage");
-
-        EndlessLevelSet levelSet = new EndlessLevelSet();
-        levelSet.m_LevelNames = endlessScenes;
-        m_LevelSets = new EndlessLevelSet[] { levelSet };
-
-        EndlessLevelConfig levelConfig = new EndlessLevelConfig();
-        levelConfig.m_SetToSpawnFromIndex = 0;
-        levelConfig.m_NumLevelsToSpawn = endlessScenes.Length;
-        EndlessStage stage = new EndlessStage();
-        stage.m_EndlessLevelConfigs = new EndlessLevelConfig[] { levelConfig };
-        m_Stages = new EndlessStage[] { stage };
     }
 
     private void Start()
@@ -255,17 +225,7 @@ public class EndlessModeManager : MonoBehaviour
             {
                 foreach (EndlessLevelConfig levelConfig in stage.m_EndlessLevelConfigs)
                 {
-                    if (levelConfig.m_SetToSpawnFromIndex < 0 || levelConfig.m_SetToSpawnFromIndex >= m_LevelSets.Length)
-                    {
-                        Debug.LogError("Endless stage " + m_NextStageNumToPlan + " refers to level set " + levelConfig.m_SetToSpawnFromIndex + " which does not exist");
-                        continue;
-                    }
-
                     EndlessLevelSet levelSet = m_LevelSets[levelConfig.m_SetToSpawnFromIndex];
-                    if (levelSet.m_LevelNames == null || levelSet.m_LevelNames.Length == 0)
-                    {
-                        continue;
-                    }
 
                     for (int i = 0; i < levelConfig.m_NumLevelsToSpawn; i++)
                     {
@@ -384,15 +344,7 @@ public class EndlessModeManager : MonoBehaviour
             }
         }
 
-        if (highestMarker != null)
-        {
-            subScene.m_TopPosition = new Vector3(subScene.m_BasePosition.x, highestMarker.transform.position.y, subScene.m_BasePosition.z);
-        }
-        else
-        {
-            Debug.LogWarning("Endless sub-scene: " + subScene.m_Name + " has no end marker, stacking the next one " + m_DefaultSubSceneHeight + " above its start");
-            subScene.m_TopPosition = subScene.m_BasePosition + Vector3.up * m_DefaultSubSceneHeight;
-        }
+        subScene.m_TopPosition = new Vector3(subScene.m_BasePosition.x, highestMarker.transform.position.y, subScene.m_BasePosition.z);
     }
 
     private void HandleEventReachedEnd()

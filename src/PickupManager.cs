@@ -48,19 +48,6 @@ public class PickupManager : MonoBehaviour
         {
             Destroy(gameObject);
         }
-
-        if (m_Pickups == null)
-        {
-            m_Pickups = new Pickup[0];
-        }
-
-        // The save file only has room for the economy manager's number of pickups per level.
-        if (P_EconomyManager.instance != null && m_Pickups.Length > P_EconomyManager.instance.m_NumPickupsInEachLevelTotal)
-        {
-            Debug.LogError("Level has " + m_Pickups.Length + " pickups but only " + P_EconomyManager.instance.m_NumPickupsInEachLevelTotal +
-                " can be saved per level. Ignoring the extra ones");
-            System.Array.Resize(ref m_Pickups, P_EconomyManager.instance.m_NumPickupsInEachLevelTotal);
-        }
     }
 
     private void Start()

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// An editable 2D outline (key points, any edge of which may be bent into a curve) that builds its
+/// An editable 2D outline (key points) that builds its
 /// own flat mesh, hands it to MeshGenerationManager to generate the detailed mesh from, and builds
 /// the colliders for it. Runs in edit mode like the manager, which it is driven through.
 /// </summary>
@@ -18,12 +18,8 @@ public class PolyMesh : MonoBehaviour
     /// </summary>
     private const string m_CollisionObjectName = "PolyMeshCollision";
 
-    // Outline, in local space and in order round the shape. Edge i runs from key point i to the
-    // next; when m_IsCurve[i] is set it bends towards m_CurvePoints[i].
+    // Outline, in local space and in order round the shape. Edge i runs from key point i to the next.
     public List<Vector3> m_KeyPoints = new List<Vector3>();
-    public List<Vector3> m_CurvePoints = new List<Vector3>();
-    public List<bool> m_IsCurve = new List<bool>();
-    public int m_CurveSegments = 8;
 
     public string m_MeshConfigName;
 
@@ -48,34 +44,11 @@ public class PolyMesh : MonoBehaviour
     #region Outline
 
     /// <summary>
-    /// The closed outline in order, with each curved edge split into m_CurveSegments straight
-    /// pieces. The last point does not repeat the first.
+    /// The closed outline in order (a copy of the key points). The last point does not repeat the first.
     /// </summary>
     public List<Vector3> GetOutlinePoints()
     {
-        List<Vector3> outline = new List<Vector3>();
-        int numKeyPoints = m_KeyPoints.Count;
-
-        for (int i = 0; i < numKeyPoints; i++)
-        {
-            Vector3 start = m_KeyPoints[i];
-            Vector3 end = m_KeyPoints[(i + 1) % numKeyPoints];
-            outline.Add(start);
-
-            if (i < m_IsCurve.Count && m_IsCurve[i] && i < m_CurvePoints.Count)
-            {
-                // Quadratic Bezier from this key point to the next, pulled by the curve point.
-                Vector3 control = m_CurvePoints[i];
-                for (int s = 1; s < m_CurveSegments; s++)
-                {
-                    float t = (float)s / m_CurveSegments;
-                    float oneMinusT = 1.0f - t;
-                    outline.Add(oneMinusT * oneMinusT * start + 2.0f * oneMinusT * t * control + t * t * end);
-                }
-            }
-        }
-
-        return outline;
+        return new List<Vector3>(m_KeyPoints);
     }
 
     /// <summary>

@@ -23,12 +23,6 @@ public class Shatterable : SceneObject
 
     private void Awake()
     {
-        // The intact mesh is the renderer set in the scene, otherwise the one on this object.
-        if (m_IntactRenderer == null)
-        {
-            m_IntactRenderer = GetComponent<Renderer>();
-        }
-
         int numFragments = transform.childCount;
         m_Fragments = new Transform[numFragments];
         m_FragmentBodies = new Rigidbody2D[numFragments];
@@ -44,17 +38,7 @@ public class Shatterable : SceneObject
             m_FragmentLocalRotations[i] = fragment.localRotation;
             m_FragmentLocalScales[i] = fragment.localScale;
 
-            Rigidbody2D fragmentBody = fragment.GetComponent<Rigidbody2D>();
-            if (fragmentBody == null)
-            {
-                fragmentBody = fragment.gameObject.AddComponent<Rigidbody2D>();
-            }
-            m_FragmentBodies[i] = fragmentBody;
-        }
-
-        if (numFragments == 0)
-        {
-            Debug.LogWarning("Shatterable: " + name + " has no fragment children, shattering will only hide the intact mesh");
+            m_FragmentBodies[i] = fragment.GetComponent<Rigidbody2D>();
         }
 
         PutBackTogether();
@@ -80,10 +64,7 @@ public class Shatterable : SceneObject
         }
         m_Shattered = true;
 
-        if (m_IntactRenderer != null)
-        {
-            m_IntactRenderer.enabled = false;
-        }
+        m_IntactRenderer.enabled = false;
 
         for (int i = 0; i < m_Fragments.Length; i++)
         {
@@ -128,10 +109,7 @@ public class Shatterable : SceneObject
     {
         m_Shattered = false;
 
-        if (m_IntactRenderer != null)
-        {
-            m_IntactRenderer.enabled = true;
-        }
+        m_IntactRenderer.enabled = true;
 
         for (int i = 0; i < m_Fragments.Length; i++)
         {

@@ -12,11 +12,6 @@ namespace CoherentNoise.Generation
     {
         private readonly int m_Seed;
 
-        public GradientNoise(int seed)
-        {
-            m_Seed = seed;
-        }
-
         public override float GetValue(float x, float y, float z)
         {
             return (float)Sample(m_Seed, x, y, z);

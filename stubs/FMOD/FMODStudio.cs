@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace FMOD
 {
-    public enum RESULT { OK, ERR_INVALID_HANDLE, ERR_INVALID_PARAM, ERR_EVENT_NOTFOUND }
+    public enum RESULT { OK, ERR_INVALID_HANDLE }
 
     public struct VECTOR { public float x, y, z; }
 
@@ -13,7 +13,7 @@ namespace FMOD
 
 namespace FMOD.Studio
 {
-    public enum PLAYBACK_STATE { PLAYING, SUSTAINING, STOPPED, STARTING, STOPPING }
+    public enum PLAYBACK_STATE { PLAYING, STOPPED, STOPPING }
 
     public enum STOP_MODE { ALLOWFADEOUT, IMMEDIATE }
 
@@ -37,7 +37,6 @@ namespace FMOD.Studio
         }
 
         public string path { get { return m_Path; } }
-        public IDictionary<string, float> parameters { get { return m_Parameters; } }
 
         public RESULT start()
         {
@@ -60,8 +59,6 @@ namespace FMOD.Studio
             if (m_State != PLAYBACK_STATE.STOPPING) m_State = PLAYBACK_STATE.STOPPED;
             return RESULT.OK;
         }
-
-        public bool isValid() { return !m_Released; }
 
         public RESULT getPlaybackState(out PLAYBACK_STATE state)
         {

@@ -139,20 +139,13 @@ namespace I2.Loc
             return FindLanguage(Language, AllowDiscardRegion) != null;
         }
 
-        public static string GetLanguageFromCode(string Code, bool exactMatch = true)
+        public static string GetLanguageFromCode(string Code, bool exactMatch)
         {
             InitializeIfNeeded();
             if (string.IsNullOrEmpty(Code)) return "";
             foreach (LanguageSource source in Sources)
                 foreach (LanguageData lang in source.mLanguages)
                     if (string.Equals(lang.Code, Code, System.StringComparison.OrdinalIgnoreCase)) return lang.Name;
-            if (!exactMatch)
-            {
-                string baseCode = Code.Split('-')[0];
-                foreach (LanguageSource source in Sources)
-                    foreach (LanguageData lang in source.mLanguages)
-                        if (string.Equals(lang.Code.Split('-')[0], baseCode, System.StringComparison.OrdinalIgnoreCase)) return lang.Name;
-            }
             return "";
         }
 

@@ -11,12 +11,6 @@ namespace I2.Loc
         public string mTerm = string.Empty;
         private string m_LastLocalizedLanguage;
 
-        public string Term
-        {
-            get { return mTerm; }
-            set { SetTerm(value); }
-        }
-
         void OnEnable()
         {
             if (!LocalizationManager.s_Localizers.Contains(this)) LocalizationManager.s_Localizers.Add(this);

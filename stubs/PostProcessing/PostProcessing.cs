@@ -6,7 +6,7 @@ namespace UnityEngine.PostProcessing
     {
         public struct BasicSettings
         {
-            public float postExposure, temperature, tint, hueShift, saturation, contrast;
+            public float saturation, contrast;
         }
 
         public struct Settings

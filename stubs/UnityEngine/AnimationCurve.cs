@@ -39,8 +39,6 @@ namespace UnityEngine
                 SortKeys();
             }
         }
-        public int length { get { return m_Keys.Length; } }
-        public Keyframe this[int index] { get { return m_Keys[index]; } }
 
         private void SortKeys()
         {
@@ -80,36 +78,6 @@ namespace UnityEngine
             float h01 = -2f * t3 + 3f * t2;
             float h11 = t3 - t2;
             return h00 * k0.value + h10 * dt * k0.outTangent + h01 * k1.value + h11 * dt * k1.inTangent;
-        }
-
-        public int AddKey(Keyframe key)
-        {
-            for (int i = 0; i < m_Keys.Length; i++) if (m_Keys[i].time == key.time) return -1;
-            Keyframe[] k = new Keyframe[m_Keys.Length + 1];
-            m_Keys.CopyTo(k, 0);
-            k[m_Keys.Length] = key;
-            m_Keys = k;
-            SortKeys();
-            for (int i = 0; i < m_Keys.Length; i++) if (m_Keys[i].time == key.time) return i;
-            return -1;
-        }
-
-        /// <summary>Adds a key with smooth tangents (the slope through its neighbours).</summary>
-        public int AddKey(float time, float value)
-        {
-            int index = AddKey(new Keyframe(time, value));
-            if (index < 0) return index;
-            float slope = 0f;
-            int n = m_Keys.Length;
-            if (n > 1)
-            {
-                Keyframe a = m_Keys[index > 0 ? index - 1 : index];
-                Keyframe b = m_Keys[index < n - 1 ? index + 1 : index];
-                if (b.time > a.time) slope = (b.value - a.value) / (b.time - a.time);
-            }
-            m_Keys[index].inTangent = slope;
-            m_Keys[index].outTangent = slope;
-            return index;
         }
 
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine API (UnityEngine.Collider2D, BoxCollider2D, CircleCollider2D, PolygonCollider2D,
-// EdgeCollider2D): collider shapes placed by their transform (position, rotation, scale), used by Physics2D for ray,
+// Stand-in for the Unity engine API (UnityEngine.Collider2D, BoxCollider2D, CircleCollider2D, PolygonCollider2D):
+// collider shapes placed by their transform (position, rotation, scale), used by Physics2D for ray,
 // point and trigger-overlap tests. Shape arrays are replaced, never changed in place, so Instantiate's shallow copy is safe.
 using System.Collections.Generic;
 
@@ -8,12 +8,10 @@ namespace UnityEngine
     public class Collider2D : Behaviour
     {
         private bool m_IsTrigger;
-        private Vector2 m_Offset;
         // Bumped each time the collider is disabled, so Physics2D ends its contacts even if it is re-enabled before the next step.
         internal int m_ContactGeneration;
 
         public bool isTrigger { get { return m_IsTrigger; } set { m_IsTrigger = value; } }
-        public Vector2 offset { get { return m_Offset; } set { m_Offset = value; } }
 
         public new bool enabled
         {
@@ -41,22 +39,9 @@ namespace UnityEngine
             }
         }
 
-        public Bounds bounds
-        {
-            get
-            {
-                Shape2D s = GetWorldShape();
-                float z = transform.position.z;
-                if (s.Empty) return new Bounds(new Vector3(transform.position.x, transform.position.y, z), Vector3.zero);
-                Bounds b = new Bounds();
-                b.SetMinMax(new Vector3(s.Min.x, s.Min.y, z), new Vector3(s.Max.x, s.Max.y, z));
-                return b;
-            }
-        }
-
         public bool OverlapPoint(Vector2 point) { return GetWorldShape().ContainsPoint(point); }
 
-        internal Vector2 WorldPoint(Vector2 local) { return transform.TransformPoint(new Vector3(local.x + m_Offset.x, local.y + m_Offset.y, 0f)); }
+        internal Vector2 WorldPoint(Vector2 local) { return transform.TransformPoint(new Vector3(local.x, local.y, 0f)); }
 
         internal Shape2D GetWorldShape()
         {
@@ -151,26 +136,5 @@ namespace UnityEngine
                 shape.Polygons.Add(w);
             }
         }
-    }
-
-    public class EdgeCollider2D : Collider2D
-    {
-        private Vector2[] m_Points = new Vector2[] { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
-
-        public Vector2[] points
-        {
-            get { return (Vector2[])m_Points.Clone(); }
-            set { m_Points = value == null ? new Vector2[0] : (Vector2[])value.Clone(); }
-        }
-
-        internal override void BuildShape(Shape2D shape)
-        {
-            if (m_Points.Length < 2) return;
-            Vector2[] w = new Vector2[m_Points.Length];
-            for (int i = 0; i < m_Points.Length; i++) w[i] = WorldPoint(m_Points[i]);
-            shape.Chains.Add(w);
-        }
-
-        internal override void MassProperties(Vector2 centre, ref float area, ref float moment) { }
     }
 }

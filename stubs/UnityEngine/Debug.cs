@@ -22,15 +22,10 @@ namespace UnityEngine
         }
 
         public static void Log(object message) { Write("", message); }
-        public static void Log(object message, Object context) { Write("", message); }
         public static void LogWarning(object message) { Write("WARNING: ", message); }
-        public static void LogWarning(object message, Object context) { Write("WARNING: ", message); }
         public static void LogError(object message) { Write("ERROR: ", message); }
-        public static void LogError(object message, Object context) { Write("ERROR: ", message); }
         public static void LogException(Exception exception) { Write("ERROR: ", exception); }
 
-        public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
     }
 }

@@ -27,7 +27,6 @@ namespace UnityEngine
         static List<MonoBehaviour> s_StartQueue = new List<MonoBehaviour>();
         static List<Object> s_PendingDestroy = new List<Object>();
         static HashSet<Object> s_PendingDestroySet = new HashSet<Object>(ReferenceEqualityComparer.Instance);
-        static List<KeyValuePair<Object, double>> s_TimedDestroy = new List<KeyValuePair<Object, double>>();
         static HashSet<Object> s_Destroying = new HashSet<Object>(ReferenceEqualityComparer.Instance);
         static int s_BuildDepth;
         static List<GameObject> s_BuildPending = new List<GameObject>();
@@ -47,7 +46,6 @@ namespace UnityEngine
             s_StartQueue.Clear();
             s_PendingDestroy.Clear();
             s_PendingDestroySet.Clear();
-            s_TimedDestroy.Clear();
             s_Destroying.Clear();
             s_BuildDepth = 0;
             s_BuildPending.Clear();
@@ -62,7 +60,6 @@ namespace UnityEngine
             PlayerPrefs.Reset();
             Resources.Reset();
             Physics2D.ResetState();
-            Physics.ResetState();
             Random.InitState(0);
             EventSystems.EventSystem.PointerOverUI = false;
             Debug.History.Clear();
@@ -115,16 +112,6 @@ namespace UnityEngine
             root.m_IsPrefab = true;
             LiveStateMayHaveChanged(root, wasLive);
             return root;
-        }
-
-        // Sends OnApplicationPause(paused) to every running script, as the OS pausing or resuming the app does.
-        public static void ApplicationPause(bool paused)
-        {
-            foreach (MonoBehaviour mb in s_Behaviours.ToArray())
-            {
-                MethodInfo m = GetMethods(mb.GetType()).OnApplicationPause;
-                if (m != null && mb.m_Running) Call(mb, m, new object[] { paused });
-            }
         }
 
         // Runs frames for the given span of unscaled time.
@@ -336,21 +323,14 @@ namespace UnityEngine
 
         // ---------------- destruction ----------------
 
-        internal static void ScheduleDestroy(Object obj, float t)
+        internal static void ScheduleDestroy(Object obj)
         {
             if (obj == null) return;
-            if (t > 0f) s_TimedDestroy.Add(new KeyValuePair<Object, double>(obj, Time.Now + t));
-            else if (s_PendingDestroySet.Add(obj)) s_PendingDestroy.Add(obj);
+            if (s_PendingDestroySet.Add(obj)) s_PendingDestroy.Add(obj);
         }
 
         static void ProcessDestroys()
         {
-            for (int i = s_TimedDestroy.Count - 1; i >= 0; i--)
-            {
-                if (Time.s_Time < s_TimedDestroy[i].Value) continue;
-                ScheduleDestroy(s_TimedDestroy[i].Key, 0f);
-                s_TimedDestroy.RemoveAt(i);
-            }
             while (s_PendingDestroy.Count > 0)
             {
                 Object[] batch = s_PendingDestroy.ToArray();
@@ -440,7 +420,7 @@ namespace UnityEngine
 
         internal class LifecycleMethods
         {
-            internal MethodInfo Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy, OnApplicationPause;
+            internal MethodInfo Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy;
         }
 
         static Dictionary<Type, LifecycleMethods> s_Lifecycle = new Dictionary<Type, LifecycleMethods>();
@@ -453,29 +433,27 @@ namespace UnityEngine
             LifecycleMethods m;
             if (s_Lifecycle.TryGetValue(type, out m)) return m;
             m = new LifecycleMethods();
-            m.Awake = FindLifecycle(type, "Awake", null);
-            m.OnEnable = FindLifecycle(type, "OnEnable", null);
-            m.Start = FindLifecycle(type, "Start", null);
-            m.FixedUpdate = FindLifecycle(type, "FixedUpdate", null);
-            m.Update = FindLifecycle(type, "Update", null);
-            m.LateUpdate = FindLifecycle(type, "LateUpdate", null);
-            m.OnDisable = FindLifecycle(type, "OnDisable", null);
-            m.OnDestroy = FindLifecycle(type, "OnDestroy", null);
-            m.OnApplicationPause = FindLifecycle(type, "OnApplicationPause", typeof(bool));
+            m.Awake = FindLifecycle(type, "Awake");
+            m.OnEnable = FindLifecycle(type, "OnEnable");
+            m.Start = FindLifecycle(type, "Start");
+            m.FixedUpdate = FindLifecycle(type, "FixedUpdate");
+            m.Update = FindLifecycle(type, "Update");
+            m.LateUpdate = FindLifecycle(type, "LateUpdate");
+            m.OnDisable = FindLifecycle(type, "OnDisable");
+            m.OnDestroy = FindLifecycle(type, "OnDestroy");
             s_Lifecycle[type] = m;
             return m;
         }
 
-        // The most derived method of that name, any access level, with no parameter (or the one given).
-        static MethodInfo FindLifecycle(Type type, string name, Type parameter)
+        // The most derived method of that name, any access level, with no parameter.
+        static MethodInfo FindLifecycle(Type type, string name)
         {
             for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
             {
                 foreach (MethodInfo m in t.GetMethods(k_Declared))
                 {
                     if (m.Name != name || m.IsGenericMethodDefinition) continue;
-                    ParameterInfo[] p = m.GetParameters();
-                    if (parameter == null ? p.Length == 0 : (p.Length == 1 && p[0].ParameterType == parameter)) return m;
+                    if (m.GetParameters().Length == 0) return m;
                 }
             }
             return null;

@@ -15,13 +15,10 @@ namespace UnityEngine
 
     public class FixedJoint2D : Joint2D
     {
-        private float m_Frequency;
         // The body held and its pose in the joint body's frame, taken when the joint first holds it.
         private Rigidbody2D m_HeldBody;
         private Vector2 m_HeldLocalPosition;
         private float m_HeldLocalAngle;
-
-        public float frequency { get { return m_Frequency; } set { m_Frequency = value; } }
 
         internal override void Enforce()
         {

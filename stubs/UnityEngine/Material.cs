@@ -48,7 +48,6 @@ namespace UnityEngine
             return material;
         }
 
-        public Shader shader { get { return m_Shader; } set { m_Shader = value; } }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 
         public void SetColor(string name, Color value) { m_Colors[name] = value; }

@@ -91,17 +91,6 @@ namespace UnityEngine
             return (T[])value.Clone();
         }
 
-        public int subMeshCount
-        {
-            get { return m_SubMeshes.Count; }
-            set
-            {
-                int count = Mathf.Max(0, value);
-                while (m_SubMeshes.Count > count) m_SubMeshes.RemoveAt(m_SubMeshes.Count - 1);
-                while (m_SubMeshes.Count < count) m_SubMeshes.Add(new int[0]);
-            }
-        }
-
         /// All sub-meshes' triangles in one array. Setting it makes a single sub-mesh and recalculates the bounds.
         public int[] triangles
         {
@@ -119,23 +108,6 @@ namespace UnityEngine
                 RecalculateBounds();
             }
         }
-
-        public void SetTriangles(int[] triangles, int submesh) { SetTriangles(triangles, submesh, true); }
-
-        public void SetTriangles(int[] triangles, int submesh, bool calculateBounds)
-        {
-            if (submesh < 0 || submesh >= m_SubMeshes.Count)
-            {
-                Debug.LogError("Failed setting triangles. Submesh index is out of bounds.");
-                return;
-            }
-            if (triangles == null) triangles = new int[0];
-            if (!CheckTriangles(triangles)) return;
-            m_SubMeshes[submesh] = (int[])triangles.Clone();
-            if (calculateBounds) RecalculateBounds();
-        }
-
-        public void SetTriangles(List<int> triangles, int submesh) { SetTriangles(triangles.ToArray(), submesh, true); }
 
         private bool CheckTriangles(int[] triangles)
         {

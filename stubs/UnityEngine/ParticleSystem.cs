@@ -106,7 +106,6 @@ namespace UnityEngine
         }
 
         public void Stop() { Stop(true, ParticleSystemStopBehavior.StopEmitting); }
-        public void Stop(bool withChildren) { Stop(withChildren, ParticleSystemStopBehavior.StopEmitting); }
 
         /// Stopping ends playback at once (particles already given off fly on unless cleared); the next Play starts from time 0.
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine API (UnityEngine.Physics2D): gravity, ray/line/point/circle queries against the enabled
-// colliders of active objects (honouring layer masks and queriesHitTriggers), and Simulate, which reports the trigger
+// colliders of active objects (honouring layer masks; triggers are hit, Unity's default), and Simulate, which reports the trigger
 // overlaps the step starts with, steps the bodies and joints, stops dynamic bodies at the other solid colliders (pushed out along the contact normal, the velocity into the
 // contact lost, Unity's default friction of 0.4, no bounce; bodies held by one joint pass through each other), raises
 // OnCollisionEnter2D/Stay2D/Exit2D and OnTriggerEnter2D/Stay2D/Exit2D on both objects of each contact (the exit at once
@@ -16,11 +16,8 @@ namespace UnityEngine
         public const int AllLayers = ~0;
 
         private static Vector2 s_Gravity = new Vector2(0f, -9.81f);
-        private static bool s_QueriesHitTriggers = true;
-        private static bool s_QueriesStartInColliders = true;
 
         public static Vector2 gravity { get { return s_Gravity; } set { s_Gravity = value; } }
-        public static bool queriesHitTriggers { get { return s_QueriesHitTriggers; } set { s_QueriesHitTriggers = value; } }
 
         private sealed class TriggerContact
         {
@@ -44,8 +41,6 @@ namespace UnityEngine
         internal static void ResetState()
         {
             s_Gravity = new Vector2(0f, -9.81f);
-            s_QueriesHitTriggers = true;
-            s_QueriesStartInColliders = true;
             s_Contacts.Clear();
             s_Collisions.Clear();
             s_Solids.Clear();
@@ -69,9 +64,7 @@ namespace UnityEngine
 
         private static bool QueryAccepts(Collider2D c, int layerMask)
         {
-            if ((layerMask & (1 << c.gameObject.layer)) == 0) return false;
-            if (c.isTrigger && !s_QueriesHitTriggers) return false;
-            return true;
+            return (layerMask & (1 << c.gameObject.layer)) != 0;
         }
 
         // ---- ray queries ----
@@ -84,30 +77,20 @@ namespace UnityEngine
             {
                 if (!QueryAccepts(c, layerMask)) continue;
                 float d;
-                Vector2 n;
-                if (c.GetWorldShape().Raycast(origin, dir, distance, s_QueriesStartInColliders, out d, out n))
+                if (c.GetWorldShape().Raycast(origin, dir, distance, out d))
                 {
-                    float fraction = float.IsInfinity(distance) || distance == 0f ? 0f : d / distance;
-                    hits.Add(new RaycastHit2D(c, origin + dir * d, n, d, fraction));
+                    hits.Add(new RaycastHit2D(c, origin + dir * d, d));
                 }
             }
             hits.Sort((x, y) => x.distance.CompareTo(y.distance));
             return hits;
         }
 
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) { return Raycast(origin, direction, Mathf.Infinity, DefaultRaycastLayers); }
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance) { return Raycast(origin, direction, distance, DefaultRaycastLayers); }
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask)
         {
             List<RaycastHit2D> hits = CastAll(origin, direction, distance, layerMask);
             return hits.Count > 0 ? hits[0] : new RaycastHit2D();
-        }
-
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction) { return RaycastAll(origin, direction, Mathf.Infinity, DefaultRaycastLayers); }
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance) { return RaycastAll(origin, direction, distance, DefaultRaycastLayers); }
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance, int layerMask)
-        {
-            return CastAll(origin, direction, distance, layerMask).ToArray();
         }
 
         // ---- overlap queries ----
@@ -270,8 +253,7 @@ namespace UnityEngine
                 Collider2D c = s_Solids[i];
                 if (c == null || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
                 float d;
-                Vector2 n;
-                if (s_SolidShapes[i].Raycast(from, direction, distance, true, out d, out n) && d < best) { best = d; hit = c; }
+                if (s_SolidShapes[i].Raycast(from, direction, distance, out d) && d < best) { best = d; hit = c; }
             }
             return hit;
         }
@@ -340,8 +322,8 @@ namespace UnityEngine
         // Each side is told of the other collider, with the relative velocity from before the contact seen from its side.
         private static void SendCollision(TriggerContact c, string message)
         {
-            SendTo(c.a, c.b, message, new Collision2D(c.b, c.a, c.relativeVelocity));
-            SendTo(c.b, c.a, message, new Collision2D(c.a, c.b, -c.relativeVelocity));
+            SendTo(c.a, c.b, message, new Collision2D(c.b, c.relativeVelocity));
+            SendTo(c.b, c.a, message, new Collision2D(c.a, -c.relativeVelocity));
         }
 
         // The collider's own object is told, and the object of the body it belongs to if that is another one.

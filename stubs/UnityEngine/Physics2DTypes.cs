@@ -17,7 +17,6 @@ namespace UnityEngine
 
     public enum RigidbodySleepMode2D
     {
-        NeverSleep = 0,
         StartAwake = 1,
         StartAsleep = 2
     }
@@ -28,29 +27,23 @@ namespace UnityEngine
         None = 0,
         FreezePositionX = 1,
         FreezePositionY = 2,
-        FreezeRotation = 4,
-        FreezePosition = 3,
-        FreezeAll = 7
+        FreezeRotation = 4
     }
 
     public struct RaycastHit2D
     {
         private Collider2D m_Collider;
         private Vector2 m_Point;
-        private Vector2 m_Normal;
         private float m_Distance;
-        private float m_Fraction;
 
-        internal RaycastHit2D(Collider2D collider, Vector2 point, Vector2 normal, float distance, float fraction)
+        internal RaycastHit2D(Collider2D collider, Vector2 point, float distance)
         {
-            m_Collider = collider; m_Point = point; m_Normal = normal; m_Distance = distance; m_Fraction = fraction;
+            m_Collider = collider; m_Point = point; m_Distance = distance;
         }
 
         public Collider2D collider { get { return m_Collider; } }
         public Vector2 point { get { return m_Point; } set { m_Point = value; } }
-        public Vector2 normal { get { return m_Normal; } set { m_Normal = value; } }
         public float distance { get { return m_Distance; } set { m_Distance = value; } }
-        public float fraction { get { return m_Fraction; } set { m_Fraction = value; } }
         public Rigidbody2D rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
 
         /// <summary>The hit body's transform if the collider has one, else the collider's (as in Unity).</summary>
@@ -64,27 +57,20 @@ namespace UnityEngine
                 return null;
             }
         }
-
-        public static implicit operator bool(RaycastHit2D hit) { return hit.m_Collider != null; }
     }
 
-    /// <summary>What a receiver of OnCollision*2D is told: collider is the other object's, otherCollider the receiver's own.</summary>
+    /// <summary>What a receiver of OnCollision*2D is told: the other object's collider's body and the relative velocity.</summary>
     public class Collision2D
     {
         private Collider2D m_Collider;
-        private Collider2D m_OtherCollider;
         private Vector2 m_RelativeVelocity;
 
-        internal Collision2D(Collider2D collider, Collider2D otherCollider, Vector2 relativeVelocity)
+        internal Collision2D(Collider2D collider, Vector2 relativeVelocity)
         {
-            m_Collider = collider; m_OtherCollider = otherCollider; m_RelativeVelocity = relativeVelocity;
+            m_Collider = collider; m_RelativeVelocity = relativeVelocity;
         }
 
-        public Collider2D collider { get { return m_Collider; } }
-        public Collider2D otherCollider { get { return m_OtherCollider; } }
         public Rigidbody2D rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
-        public Transform transform { get { Rigidbody2D b = rigidbody; return b != null ? b.transform : (m_Collider != null ? m_Collider.transform : null); } }
-        public GameObject gameObject { get { Rigidbody2D b = rigidbody; return b != null ? b.gameObject : (m_Collider != null ? m_Collider.gameObject : null); } }
         public Vector2 relativeVelocity { get { return m_RelativeVelocity; } }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine API (UnityEngine.PrimitiveType): the shapes GameObject.CreatePrimitive builds.
 namespace UnityEngine
 {
-    public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3, Plane = 4, Quad = 5 }
+    public enum PrimitiveType { Cube = 3 }
 }

@@ -37,14 +37,5 @@ namespace UnityEngine
             return (int)(min - (long)(NextUInt() % (uint)((long)min - max)));
         }
 
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float angle = value * Mathf.PI * 2f;
-                float r = Mathf.Sqrt(value);
-                return new Vector2(Mathf.Cos(angle) * r, Mathf.Sin(angle) * r);
-            }
-        }
     }
 }

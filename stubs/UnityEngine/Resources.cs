@@ -13,7 +13,6 @@ namespace UnityEngine
         internal byte[] m_Bytes = new byte[0];
 
         public TextAsset() { }
-        public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text ?? ""); }
 
         public byte[] bytes { get { return (byte[])m_Bytes.Clone(); } }
 

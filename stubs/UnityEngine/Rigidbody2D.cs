@@ -26,8 +26,6 @@ namespace UnityEngine
         private float m_SleepTime;
         private bool m_HasMovePosition;
         private Vector2 m_MovePosition;
-        private bool m_HasMoveRotation;
-        private float m_MoveRotation;
 
         public Vector2 velocity
         {
@@ -63,13 +61,7 @@ namespace UnityEngine
         public float mass { get { return m_Mass; } set { m_Mass = System.Math.Max(0.0001f, value); } }
         public float gravityScale { get { return m_GravityScale; } set { m_GravityScale = value; } }
         public float drag { get { return m_Drag; } set { m_Drag = System.Math.Max(0f, value); } }
-        public float angularDrag { get { return m_AngularDrag; } set { m_AngularDrag = System.Math.Max(0f, value); } }
         public RigidbodyConstraints2D constraints { get { return m_Constraints; } set { m_Constraints = value; } }
-        public bool freezeRotation
-        {
-            get { return (m_Constraints & RigidbodyConstraints2D.FreezeRotation) != 0; }
-            set { m_Constraints = value ? m_Constraints | RigidbodyConstraints2D.FreezeRotation : m_Constraints & ~RigidbodyConstraints2D.FreezeRotation; }
-        }
 
         public RigidbodyType2D bodyType
         {
@@ -156,13 +148,6 @@ namespace UnityEngine
             m_MovePosition = position;
         }
 
-        public void MoveRotation(float angle)
-        {
-            WakeUp();
-            m_HasMoveRotation = true;
-            m_MoveRotation = angle;
-        }
-
         public void Sleep()
         {
             m_Sleeping = true;
@@ -205,12 +190,7 @@ namespace UnityEngine
                 if ((m_Constraints & RigidbodyConstraints2D.FreezePositionY) != 0) m_Velocity.y = 0f;
                 if (m_Velocity.x != 0f || m_Velocity.y != 0f) position = position + m_Velocity * dt;
             }
-            if (m_HasMoveRotation)
-            {
-                RotateBy(Mathf.DeltaAngle(rotation, m_MoveRotation));
-                m_HasMoveRotation = false;
-            }
-            else if (!m_Sleeping)
+            if (!m_Sleeping)
             {
                 if ((m_Constraints & RigidbodyConstraints2D.FreezeRotation) != 0) m_AngularVelocity = 0f;
                 RotateBy(m_AngularVelocity * dt);

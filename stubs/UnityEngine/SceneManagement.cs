@@ -21,9 +21,7 @@ namespace UnityEngine.SceneManagement
 
         SceneManager.SceneRecord Record { get { return SceneManager.Find(m_Handle); } }
 
-        public int handle { get { return m_Handle; } }
         public string name { get { SceneManager.SceneRecord r = Record; return r != null ? r.m_Name : null; } }
-        public bool IsValid() { return Record != null; }
 
         public GameObject[] GetRootGameObjects()
         {
@@ -34,11 +32,6 @@ namespace UnityEngine.SceneManagement
             }
             return roots.ToArray();
         }
-
-        public static bool operator ==(Scene a, Scene b) { return a.m_Handle == b.m_Handle; }
-        public static bool operator !=(Scene a, Scene b) { return a.m_Handle != b.m_Handle; }
-        public override bool Equals(object other) { return other is Scene && ((Scene)other).m_Handle == m_Handle; }
-        public override int GetHashCode() { return m_Handle; }
     }
 
     public static class SceneManager

@@ -1,5 +1,4 @@
-// Stand-in helper for the Unity engine API's 2D physics: a collider's shape in world space (closed polygons, open edge
-// chains, circles) with the point, ray, overlap and penetration tests Physics2D uses.
+// Stand-in helper for the Unity engine API's 2D physics: a collider's shape in world space (closed polygons, circles) with the point, ray, overlap and penetration tests Physics2D uses.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -7,7 +6,6 @@ namespace UnityEngine
     internal sealed class Shape2D
     {
         internal readonly List<Vector2[]> Polygons = new List<Vector2[]>();
-        internal readonly List<Vector2[]> Chains = new List<Vector2[]>();
         internal readonly List<Vector2> CircleCentres = new List<Vector2>();
         internal readonly List<float> CircleRadii = new List<float>();
         internal Vector2 Min;
@@ -19,7 +17,6 @@ namespace UnityEngine
             Min = new Vector2(float.MaxValue, float.MaxValue);
             Max = new Vector2(float.MinValue, float.MinValue);
             foreach (Vector2[] p in Polygons) foreach (Vector2 v in p) Grow(v, 0f);
-            foreach (Vector2[] c in Chains) foreach (Vector2 v in c) Grow(v, 0f);
             for (int i = 0; i < CircleCentres.Count; i++) Grow(CircleCentres[i], CircleRadii[i]);
         }
 
@@ -53,22 +50,18 @@ namespace UnityEngine
         }
 
         /// <summary>Nearest hit of the ray origin + t*dir (dir unit length), 0 &lt;= t &lt;= maxDistance. A ray starting inside a closed
-        /// part hits at 0 with the normal against the ray when startInColliders, else the whole shape is skipped.</summary>
-        internal bool Raycast(Vector2 origin, Vector2 dir, float maxDistance, bool startInColliders, out float distance, out Vector2 normal)
+        /// part hits at 0 (Unity's queriesStartInColliders default).</summary>
+        internal bool Raycast(Vector2 origin, Vector2 dir, float maxDistance, out float distance)
         {
             distance = float.PositiveInfinity;
-            normal = Vector2.zero;
             if (Empty) return false;
             if (ContainsPoint(origin))
             {
-                if (!startInColliders) return false;
                 distance = 0f;
-                normal = -dir;
                 return true;
             }
             if (dir.sqrMagnitude < 1e-12f) return false;
-            foreach (Vector2[] poly in Polygons) RaySegments(poly, true, origin, dir, maxDistance, ref distance, ref normal);
-            foreach (Vector2[] chain in Chains) RaySegments(chain, false, origin, dir, maxDistance, ref distance, ref normal);
+            foreach (Vector2[] poly in Polygons) RaySegments(poly, origin, dir, maxDistance, ref distance);
             for (int i = 0; i < CircleCentres.Count; i++)
             {
                 Vector2 m = origin - CircleCentres[i];
@@ -78,20 +71,15 @@ namespace UnityEngine
                 float disc = b * b - c;
                 if (disc < 0f) continue;
                 float t = -b - (float)System.Math.Sqrt(disc);
-                if (t >= 0f && t <= maxDistance && t < distance)
-                {
-                    distance = t;
-                    normal = (origin + dir * t - CircleCentres[i]).normalized;
-                }
+                if (t >= 0f && t <= maxDistance && t < distance) distance = t;
             }
             return !float.IsPositiveInfinity(distance);
         }
 
-        private static void RaySegments(Vector2[] pts, bool closed, Vector2 o, Vector2 d, float maxDistance, ref float best, ref Vector2 normal)
+        private static void RaySegments(Vector2[] pts, Vector2 o, Vector2 d, float maxDistance, ref float best)
         {
             int n = pts.Length;
-            int count = closed ? n : n - 1;
-            for (int i = 0; i < count; i++)
+            for (int i = 0; i < n; i++)
             {
                 Vector2 p = pts[i], q = pts[(i + 1) % n];
                 Vector2 e = q - p;
@@ -102,9 +90,6 @@ namespace UnityEngine
                 float u = Cross(w, d) / denom;
                 if (t < 0f || t > maxDistance || u < 0f || u > 1f || t >= best) continue;
                 best = t;
-                Vector2 nrm = new Vector2(e.y, -e.x).normalized;
-                if (Vector2.Dot(nrm, d) > 0f) nrm = -nrm;
-                normal = nrm;
             }
         }
 
@@ -139,23 +124,21 @@ namespace UnityEngine
             return (a + ab * t - p).sqrMagnitude;
         }
 
-        private static IEnumerable<Vector2[]> Segments(Vector2[] pts, bool closed)
+        private static IEnumerable<Vector2[]> Segments(Vector2[] pts)
         {
             int n = pts.Length;
-            int count = closed ? (n > 2 ? n : n - 1) : n - 1;
+            int count = n > 2 ? n : n - 1;
             for (int i = 0; i < count; i++) yield return new Vector2[] { pts[i], pts[(i + 1) % n] };
         }
 
         private IEnumerable<Vector2[]> AllSegments()
         {
-            foreach (Vector2[] p in Polygons) foreach (Vector2[] s in Segments(p, true)) yield return s;
-            foreach (Vector2[] c in Chains) foreach (Vector2[] s in Segments(c, false)) yield return s;
+            foreach (Vector2[] p in Polygons) foreach (Vector2[] s in Segments(p)) yield return s;
         }
 
         private bool AnyVertexInside(Shape2D other)
         {
             foreach (Vector2[] p in Polygons) if (p.Length > 0 && other.ContainsPoint(p[0])) return true;
-            foreach (Vector2[] c in Chains) if (c.Length > 0 && other.ContainsPoint(c[0])) return true;
             for (int i = 0; i < CircleCentres.Count; i++) if (other.ContainsPoint(CircleCentres[i])) return true;
             return false;
         }
@@ -205,7 +188,6 @@ namespace UnityEngine
         private void PointsInto(Shape2D other, float sign, ref Vector2 normal, ref float depth, ref Vector2 point)
         {
             foreach (Vector2[] p in Polygons) foreach (Vector2 v in p) other.PointDepth(v, 0f, sign, ref normal, ref depth, ref point);
-            foreach (Vector2[] c in Chains) foreach (Vector2 v in c) other.PointDepth(v, 0f, sign, ref normal, ref depth, ref point);
             for (int i = 0; i < CircleCentres.Count; i++) other.PointDepth(CircleCentres[i], CircleRadii[i], sign, ref normal, ref depth, ref point);
         }
 
@@ -229,17 +211,6 @@ namespace UnityEngine
                     escape = inside ? (area > 0f ? new Vector2(e.y, -e.x) : new Vector2(-e.y, e.x)).normalized : (d > 1e-6f ? away / d : escape);
                 }
                 if (escape != Vector2.zero) Candidate(inside ? r + nearest : r - nearest, escape * sign, p, ref normal, ref depth, ref point);
-            }
-            foreach (Vector2[] chain in Chains)
-            {
-                for (int i = 0; i + 1 < chain.Length; i++)
-                {
-                    Vector2 q = chain[i], e = chain[i + 1] - q;
-                    float t = Mathf.Clamp01(Vector2.Dot(p - q, e) / e.sqrMagnitude);
-                    Vector2 away = p - (q + e * t);
-                    float d = away.magnitude;
-                    if (d > 1e-6f) Candidate(r - d, away / d * sign, p, ref normal, ref depth, ref point);
-                }
             }
             for (int i = 0; i < CircleCentres.Count; i++)
             {

@@ -4,18 +4,12 @@ namespace UnityEngine
 {
     public enum OperatingSystemFamily
     {
-        Other = 0,
-        MacOSX = 1,
-        Windows = 2,
-        Linux = 3
+        Other = 0
     }
 
     public enum DeviceType
     {
-        Unknown = 0,
-        Handheld = 1,
-        Console = 2,
-        Desktop = 3
+        Handheld = 1
     }
 
     public static class SystemInfo

@@ -63,29 +63,18 @@ namespace nobnak.Geometry
                 m_Owner = owner;
             }
 
-            public int Count
-            {
-                get { return m_Queue.Count; }
-            }
-
             internal void Add(EdgeCost edge)
             {
                 m_Queue.Enqueue(edge, edge.Cost);
             }
 
-            /// <summary>Removes and returns the cheapest edge that still exists; null when the mesh has no faces left.</summary>
+            /// <summary>Removes and returns the cheapest edge that still exists; null when none is left.</summary>
             public EdgeCost RemoveFront()
             {
-                for (int attempt = 0; attempt < 2; attempt++)
+                while (m_Queue.Count > 0)
                 {
-                    while (m_Queue.Count > 0)
-                    {
-                        EdgeCost edge = m_Queue.Dequeue();
-                        if (m_Owner.IsValid(edge)) return edge;
-                    }
-                    if (m_Owner.faceDb.FaceCount == 0) return null;
-                    // Every live edge should still have an entry; rebuild in case one was lost.
-                    m_Owner.QueueAllEdges();
+                    EdgeCost edge = m_Queue.Dequeue();
+                    if (m_Owner.IsValid(edge)) return edge;
                 }
                 return null;
             }
@@ -139,16 +128,11 @@ namespace nobnak.Geometry
         }
 
         /// <summary>
-        /// Merges the edge's second vertex into its first, removing every face that held both. If the edge is no
-        /// longer in the mesh, the cheapest edge that is gets collapsed instead, so each call removes faces.
+        /// Merges the edge's second vertex into its first, removing every face that held both.
         /// </summary>
         public void CollapseEdge(EdgeCost edge)
         {
-            if (edge == null || !IsValid(edge))
-            {
-                edge = costs.RemoveFront();
-                if (edge == null) return;
-            }
+            if (edge == null) return;
             int keep = edge.V0, remove = edge.V1;
 
             List<int> facesOfRemoved = new List<int>(faceDb.m_VertexFaces[remove]);

@@ -1,4 +1,5 @@
-// Stand-in for the CoherentNoise library (CoherentNoise.Generation.GradientNoise): seeded Perlin-style gradient noise.
+// Stand-in for the CoherentNoise library (CoherentNoise.Generation.GradientNoise): seeded Perlin-style gradient noise,
+// sampled by the fractal, Voronoi and displacement generators.
 using System;
 
 namespace CoherentNoise.Generation
@@ -8,15 +9,8 @@ namespace CoherentNoise.Generation
     /// Values lie roughly in [-1, 1] and are 0 at lattice points. Works in double precision so large coordinates
     /// (vertex x 370) keep their fine detail.
     /// </summary>
-    public class GradientNoise : Generator
+    internal static class GradientNoise
     {
-        private readonly int m_Seed;
-
-        public override float GetValue(float x, float y, float z)
-        {
-            return (float)Sample(m_Seed, x, y, z);
-        }
-
         // The 12 edge directions of a cube, as in improved Perlin noise.
         private static readonly int[] s_Gradients =
         {

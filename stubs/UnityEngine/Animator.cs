@@ -97,7 +97,7 @@ namespace UnityEngine
         public AnimationClip(string name, float length) { this.name = name; m_Length = length; }
 
         public float length { get { return m_Length; } }
-        public AnimationEvent[] events { get { return (AnimationEvent[])m_Events.Clone(); } set { m_Events = value == null ? new AnimationEvent[0] : (AnimationEvent[])value.Clone(); } }
+        public AnimationEvent[] events { get { return (AnimationEvent[])m_Events.Clone(); } }
 
         public void AddEvent(AnimationEvent evt)
         {

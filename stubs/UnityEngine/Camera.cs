@@ -12,7 +12,6 @@ namespace UnityEngine
         [SerializeField] private float m_FieldOfView = 60f;
         [SerializeField] private CameraClearFlags m_ClearFlags = CameraClearFlags.Skybox;
         [SerializeField] private bool m_UseOcclusionCulling = true;
-        private float m_Aspect = -1f; // negative: follows the screen
 
         public static Camera main
         {
@@ -34,11 +33,7 @@ namespace UnityEngine
         public int pixelWidth { get { return Screen.width; } }
         public int pixelHeight { get { return Screen.height; } }
 
-        public float aspect
-        {
-            get { return m_Aspect > 0f ? m_Aspect : (float)Screen.width / Screen.height; }
-            set { m_Aspect = value; }
-        }
+        public float aspect { get { return (float)Screen.width / Screen.height; } }
 
         // Half the view's height at a depth along the camera's forward axis.
         private float HalfHeightAt(float depth)

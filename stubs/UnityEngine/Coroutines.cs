@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine API (UnityEngine.YieldInstruction, Coroutine, WaitForSeconds, WaitForSecondsRealtime,
-// WaitForEndOfFrame, WaitForFixedUpdate, AsyncOperation) and the scheduler that resumes coroutines in the player
+// WaitForEndOfFrame, WaitForFixedUpdate) and the scheduler that resumes coroutines in the player
 // loop: null = next frame, WaitForSeconds on scaled time, WaitForSecondsRealtime on unscaled time, end of frame,
 // after a fixed step, and nested IEnumerator / Coroutine yields.
 using System;
@@ -32,12 +32,6 @@ namespace UnityEngine
     {
     }
 
-    public class AsyncOperation : YieldInstruction
-    {
-        internal bool m_IsDone;
-        public bool isDone { get { return m_IsDone; } }
-    }
-
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour m_Owner;
@@ -49,7 +43,6 @@ namespace UnityEngine
         internal int m_YieldFrame;
         internal long m_YieldSerial;
         internal Coroutine m_WaitOn;
-        internal AsyncOperation m_WaitAsync;
         internal List<Coroutine> m_Waiters;
 
         internal Coroutine() { }
@@ -57,7 +50,7 @@ namespace UnityEngine
 
     internal static class CoroutineScheduler
     {
-        internal enum Wait { NextFrame, Seconds, Realtime, EndOfFrame, FixedUpdate, Coroutine, Async }
+        internal enum Wait { NextFrame, Seconds, Realtime, EndOfFrame, FixedUpdate, Coroutine }
         internal enum Phase { Fixed, Update, EndOfFrame }
 
         internal static List<Coroutine> s_Active = new List<Coroutine>();
@@ -123,7 +116,6 @@ namespace UnityEngine
                 co.m_YieldFrame = Time.frameCount;
                 co.m_YieldSerial = ++s_Serial;
                 co.m_WaitOn = null;
-                co.m_WaitAsync = null;
                 co.m_Wait = Wait.NextFrame;
 
                 if (y is WaitForSeconds)
@@ -143,12 +135,6 @@ namespace UnityEngine
                 else if (y is WaitForFixedUpdate)
                 {
                     co.m_Wait = Wait.FixedUpdate;
-                }
-                else if (y is AsyncOperation)
-                {
-                    if (((AsyncOperation)y).isDone) continue;
-                    co.m_Wait = Wait.Async;
-                    co.m_WaitAsync = (AsyncOperation)y;
                 }
                 else if (y is Coroutine || y is IEnumerator)
                 {
@@ -181,7 +167,6 @@ namespace UnityEngine
                     case Wait.EndOfFrame: resume = phase == Phase.EndOfFrame; break;
                     case Wait.FixedUpdate: resume = phase == Phase.Fixed; break;
                     case Wait.Coroutine: resume = phase == Phase.Update && co.m_WaitOn.m_Done; break;
-                    case Wait.Async: resume = phase == Phase.Update && co.m_WaitAsync.isDone; break;
                 }
                 if (resume) Advance(co);
             }

@@ -127,7 +127,7 @@ namespace UnityEngine
             return true;
         }
 
-        public Bounds bounds { get { return m_Bounds; } set { m_Bounds = value; } }
+        public Bounds bounds { get { return m_Bounds; } }
 
         public void Clear() { Clear(true); }
 

@@ -31,7 +31,7 @@ namespace UnityEngine
             internal MainModule(ParticleSystem particleSystem) { m_ParticleSystem = particleSystem; }
 
             public float duration { get { return m_ParticleSystem.m_Duration; } set { m_ParticleSystem.m_Duration = value; } }
-            public MinMaxCurve startSize { get { return m_ParticleSystem.m_StartSize; } set { m_ParticleSystem.m_StartSize = value; } }
+            public MinMaxCurve startSize { get { return m_ParticleSystem.m_StartSize; } }
             public float startSizeMultiplier { get { return m_ParticleSystem.m_StartSize.constant; } set { m_ParticleSystem.m_StartSize.constant = value; } }
             public MinMaxCurve startSpeed { get { return m_ParticleSystem.m_StartSpeed; } set { m_ParticleSystem.m_StartSpeed = value; } }
         }

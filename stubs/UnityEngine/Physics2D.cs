@@ -17,7 +17,7 @@ namespace UnityEngine
 
         private static Vector2 s_Gravity = new Vector2(0f, -9.81f);
 
-        public static Vector2 gravity { get { return s_Gravity; } set { s_Gravity = value; } }
+        public static Vector2 gravity { get { return s_Gravity; } }
 
         private sealed class TriggerContact
         {

@@ -42,8 +42,8 @@ namespace UnityEngine
         }
 
         public Collider2D collider { get { return m_Collider; } }
-        public Vector2 point { get { return m_Point; } set { m_Point = value; } }
-        public float distance { get { return m_Distance; } set { m_Distance = value; } }
+        public Vector2 point { get { return m_Point; } }
+        public float distance { get { return m_Distance; } }
         public Rigidbody2D rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
 
         /// <summary>The hit body's transform if the collider has one, else the collider's (as in Unity).</summary>

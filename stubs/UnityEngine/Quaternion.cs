@@ -74,7 +74,6 @@ namespace UnityEngine
                 }
                 return new Vector3(WrapAngle(ex * Mathf.Rad2Deg), WrapAngle(ey * Mathf.Rad2Deg), WrapAngle(ez * Mathf.Rad2Deg));
             }
-            set { this = Euler(value); }
         }
 
         private static float WrapAngle(float a)

@@ -22,7 +22,7 @@ namespace UnityEngine
             rt.m_SizeDelta = m_SizeDelta;
         }
 
-        public Vector2 pivot { get { return m_Pivot; } set { m_Pivot = value; } }
+        public Vector2 pivot { get { return m_Pivot; } }
         public Vector2 sizeDelta { get { return m_SizeDelta; } set { m_SizeDelta = value; } }
 
         Rect ParentRect()

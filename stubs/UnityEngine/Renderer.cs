@@ -36,12 +36,6 @@ namespace UnityEngine
             }
         }
 
-        public Material[] sharedMaterials
-        {
-            get { return (Material[])m_Materials.Clone(); }
-            set { m_Materials = value == null ? new Material[0] : (Material[])value.Clone(); m_MaterialsInstancedFor = 0; }
-        }
-
         public Material material
         {
             get { InstanceMaterials(); return sharedMaterial; }
@@ -51,7 +45,6 @@ namespace UnityEngine
         public Material[] materials
         {
             get { InstanceMaterials(); return (Material[])m_Materials.Clone(); }
-            set { sharedMaterials = value; m_MaterialsInstancedFor = GetInstanceID(); }
         }
 
         private void InstanceMaterials()

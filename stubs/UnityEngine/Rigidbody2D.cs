@@ -19,7 +19,6 @@ namespace UnityEngine
         private float m_Drag;
         private float m_AngularDrag = 0.05f;
         private bool m_Simulated = true;
-        private float m_Inertia = -1f;
         private Vector2 m_Force;
         private float m_Torque;
         private bool m_Sleeping;
@@ -59,7 +58,7 @@ namespace UnityEngine
         }
 
         public float mass { get { return m_Mass; } set { m_Mass = System.Math.Max(0.0001f, value); } }
-        public float gravityScale { get { return m_GravityScale; } set { m_GravityScale = value; } }
+        public float gravityScale { get { return m_GravityScale; } }
         public float drag { get { return m_Drag; } set { m_Drag = System.Math.Max(0f, value); } }
         public RigidbodyConstraints2D constraints { get { return m_Constraints; } set { m_Constraints = value; } }
 
@@ -101,12 +100,11 @@ namespace UnityEngine
             set { RotateBy(value - rotation); }
         }
 
-        /// <summary>Rotational inertia from the attached solid colliders' areas, scaled to the mass; settable as in Unity.</summary>
+        /// <summary>Rotational inertia from the attached solid colliders' areas, scaled to the mass.</summary>
         public float inertia
         {
             get
             {
-                if (m_Inertia >= 0f) return m_Inertia;
                 float area = 0f, moment = 0f;
                 Vector2 c = position;
                 foreach (Collider2D col in gameObject.GetComponentsInChildren<Collider2D>())
@@ -116,7 +114,6 @@ namespace UnityEngine
                 }
                 return area > 0f ? m_Mass * moment / area : 0f;
             }
-            set { m_Inertia = value; }
         }
 
         public void AddForce(Vector2 force) { AddForce(force, ForceMode2D.Force); }

@@ -31,9 +31,9 @@ namespace UnityEngine.EventSystems
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
         public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
-        public Vector2 scrollDelta { get; set; }
-        public InputButton button { get; set; }
+        public Vector2 delta { get; }
+        public Vector2 scrollDelta { get; }
+        public InputButton button { get; }
     }
 
     public struct RaycastResult
@@ -55,12 +55,6 @@ namespace UnityEngine.EventSystems
             {
                 s_EventSystems.RemoveAll(e => e == null);
                 return s_EventSystems.Count > 0 ? s_EventSystems[0] : null;
-            }
-            set
-            {
-                if (value == null) return;
-                s_EventSystems.Remove(value);
-                s_EventSystems.Insert(0, value);
             }
         }
 

@@ -14,7 +14,7 @@ namespace UnityEngine.UI
             public OptionData() { }
             public OptionData(string text) { m_Text = text; }
 
-            public string text { get { return m_Text; } set { m_Text = value; } }
+            public string text { get { return m_Text; } }
         }
 
         public class DropdownEvent : UnityEvent<int> { }
@@ -37,13 +37,11 @@ namespace UnityEngine.UI
         public List<OptionData> options
         {
             get { EnsureOwnState(); return m_Options; }
-            set { EnsureOwnState(); m_Options = value; RefreshShownValue(); }
         }
 
         public DropdownEvent onValueChanged
         {
             get { EnsureOwnState(); return m_OnValueChanged; }
-            set { EnsureOwnState(); m_OnValueChanged = value; }
         }
 
         public int value

@@ -17,11 +17,11 @@ namespace UnityEngine.UI
         private Vector2 m_NormalizedPosition;
         private bool m_Dragging;
 
-        public RectTransform content { get { return m_Content; } set { m_Content = value; } }
-        public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
-        public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
-        public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
-        public MovementType movementType { get { return m_MovementType; } set { m_MovementType = value; } }
+        public RectTransform content { get { return m_Content; } }
+        public RectTransform viewport { get { return m_Viewport; } }
+        public bool horizontal { get { return m_Horizontal; } }
+        public bool vertical { get { return m_Vertical; } }
+        public MovementType movementType { get { return m_MovementType; } }
 
         /// (0,0) is the bottom-left of the content in view, (1,1) the top-right. Setting it moves the content.
         public Vector2 normalizedPosition

@@ -47,7 +47,6 @@ namespace UnityEngine.UI
                 }
                 return m_OnClick;
             }
-            set { m_OnClick = value; m_OnClickOwnerId = GetInstanceID(); }
         }
 
         public virtual void OnPointerClick(PointerEventData eventData)

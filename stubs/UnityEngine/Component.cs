@@ -27,9 +27,9 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>(bool includeInactive = false) { return m_GameObject.GetComponentInParent<T>(includeInactive); }
 
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.DontRequireReceiver)
+        public void SendMessage(string methodName, object value = null)
         {
-            m_GameObject.SendMessage(methodName, value, options);
+            m_GameObject.SendMessage(methodName, value);
         }
     }
 

@@ -9,7 +9,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
 
     public sealed class ParticleSystem : Component
     {
@@ -105,17 +104,14 @@ namespace UnityEngine
             }
         }
 
-        public void Stop() { Stop(true, ParticleSystemStopBehavior.StopEmitting); }
-
-        /// Stopping ends playback at once (particles already given off fly on unless cleared); the next Play starts from time 0.
-        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
+        /// Stopping ends playback at once (particles already given off fly on); the next Play starts from time 0.
+        public void Stop()
         {
-            foreach (ParticleSystem ps in Targets(withChildren))
+            foreach (ParticleSystem ps in Targets(true))
             {
                 ps.m_IsPlaying = false;
                 ps.m_IsEmitting = false;
                 ps.m_Time = 0f;
-                if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) ps.m_Particles.Clear();
             }
         }
 

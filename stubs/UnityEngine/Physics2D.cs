@@ -331,11 +331,11 @@ namespace UnityEngine
         {
             if (self == null || other == null) return;
             GameObject go = self.gameObject;
-            if (go != null) go.SendMessage(message, argument, SendMessageOptions.DontRequireReceiver);
+            if (go != null) go.SendMessage(message, argument);
             Rigidbody2D body = self.attachedRigidbody;
             if (body != null && body.gameObject != go && self != null && other != null)
             {
-                body.gameObject.SendMessage(message, argument, SendMessageOptions.DontRequireReceiver);
+                body.gameObject.SendMessage(message, argument);
             }
         }
     }

@@ -8,9 +8,6 @@ namespace UnityEngine
 {
     public enum ForceMode
     {
-        Force = 0,
-        Acceleration = 5,
-        Impulse = 1,
         VelocityChange = 2
     }
 
@@ -170,12 +167,10 @@ namespace UnityEngine
     {
         private Vector3 m_Velocity;
         private Vector3 m_AngularVelocity;
-        private float m_Mass = 1f;
         private bool m_UseGravity = true;
         private bool m_IsKinematic;
-        // Velocity changes and accelerations added since the last step (PhysX applies added forces at the next step).
+        // Velocity changes added since the last step (PhysX applies added forces at the next step).
         private Vector3 m_PendingVelocityChange;
-        private Vector3 m_PendingAcceleration;
         private bool m_HasMovePosition;
         private Vector3 m_MovePosition;
 
@@ -185,16 +180,11 @@ namespace UnityEngine
         public bool useGravity { get { return m_UseGravity; } set { m_UseGravity = value; } }
         public bool isKinematic { get { return m_IsKinematic; } set { m_IsKinematic = value; } }
 
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+        /// <summary>The game only changes the velocity directly (ForceMode.VelocityChange).</summary>
+        public void AddForce(Vector3 force, ForceMode mode)
         {
             if (m_IsKinematic) return;
-            switch (mode)
-            {
-                case ForceMode.Force: m_PendingAcceleration += force / m_Mass; break;
-                case ForceMode.Acceleration: m_PendingAcceleration += force; break;
-                case ForceMode.Impulse: m_PendingVelocityChange += force / m_Mass; break;
-                default: m_PendingVelocityChange += force; break;
-            }
+            m_PendingVelocityChange += force;
         }
 
         public void MovePosition(Vector3 position) { m_HasMovePosition = true; m_MovePosition = position; }
@@ -205,11 +195,10 @@ namespace UnityEngine
             if (m_HasMovePosition) { transform.position = m_MovePosition; m_HasMovePosition = false; }
             else if (!m_IsKinematic)
             {
-                m_Velocity += m_PendingVelocityChange + ((m_UseGravity ? Physics.gravity : Vector3.zero) + m_PendingAcceleration) * dt;
+                m_Velocity += m_PendingVelocityChange + (m_UseGravity ? Physics.gravity : Vector3.zero) * dt;
                 if (m_Velocity != Vector3.zero) transform.position = transform.position + m_Velocity * dt;
             }
             m_PendingVelocityChange = Vector3.zero;
-            m_PendingAcceleration = Vector3.zero;
         }
     }
 

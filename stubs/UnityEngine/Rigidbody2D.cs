@@ -183,8 +183,6 @@ namespace UnityEngine
                     if (i > 0f) m_AngularVelocity += m_Torque / i * Mathf.Rad2Deg * dt;
                     m_AngularVelocity *= 1f / (1f + dt * m_AngularDrag);
                 }
-                if ((m_Constraints & RigidbodyConstraints2D.FreezePositionX) != 0) m_Velocity.x = 0f;
-                if ((m_Constraints & RigidbodyConstraints2D.FreezePositionY) != 0) m_Velocity.y = 0f;
                 if (m_Velocity.x != 0f || m_Velocity.y != 0f) position = position + m_Velocity * dt;
             }
             if (!m_Sleeping)

@@ -10,9 +10,6 @@ namespace Host
 {
     public static class Mountain
     {
-        /// <summary>Top of the peak, where issue 4's flag stands.</summary>
-        public static readonly Vector3 Peak = new Vector3(0f, 60f, 0f);
-
         /// <summary>The whole outline, anticlockwise: floor at y=0 from x=-40 to 40 (the climber starts at about (-8, 2)),
         /// the right face, the peak at (0, 60), then the left face with overhangs.</summary>
         public static readonly Vector3[] Outline =

@@ -21,14 +21,14 @@ namespace Host
         {
             GameObject root = LevelScene.BuildGameplay("EB_EndlessBase");
 
-            // The ground the climb starts from, and bounds reaching far above it: only a fall below the ground ends the
-            // run (OutOfBoundsCheck raises them by its endless offset, 65, when it starts).
+            // The ground the climb starts from, and bounds reaching far above it: only a fall back down to the ground ends
+            // the run (OutOfBoundsCheck raises them by its endless offset, 65, when it starts: their bottom is then at 5).
             GameObject ground = new GameObject("Ground");
             ground.transform.SetParent(root.transform, false);
             ground.transform.position = new Vector3(0f, -5f, 0f);
             ground.AddComponent<BoxCollider2D>().size = new Vector2(80f, 10f);
             BoxCollider2D bounds = root.GetComponentInChildren<OutOfBoundsCheck>().GetComponent<BoxCollider2D>();
-            bounds.transform.position = new Vector3(0f, 915f, 0f);
+            bounds.transform.position = new Vector3(0f, 940f, 0f);
             bounds.size = new Vector2(120f, 2000f);
 
             // The first sub-scene starts just below the helicopter, so its first hold is within the climber's reach.

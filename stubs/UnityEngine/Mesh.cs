@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine API (UnityEngine.Mesh, MeshFilter): a mesh holds its vertex channels and
-// per-sub-mesh triangles (getters return copies, as Unity does); normals and bounds are really recalculated.
-using System.Collections.Generic;
+// triangles (getters return copies, as Unity does); normals and bounds are really recalculated.
 
 namespace UnityEngine
 {
@@ -10,7 +9,7 @@ namespace UnityEngine
         private Vector3[] m_Normals = new Vector3[0];
         private Vector2[] m_UV = new Vector2[0];
         private Color[] m_Colors = new Color[0];
-        private List<int[]> m_SubMeshes = new List<int[]> { new int[0] };
+        private int[] m_Triangles = new int[0];
         private Bounds m_Bounds;
 
         public Mesh() { name = ""; }
@@ -24,8 +23,7 @@ namespace UnityEngine
             copy.m_Normals = (Vector3[])m_Normals.Clone();
             copy.m_UV = (Vector2[])m_UV.Clone();
             copy.m_Colors = (Color[])m_Colors.Clone();
-            copy.m_SubMeshes = new List<int[]>();
-            foreach (int[] triangles in m_SubMeshes) copy.m_SubMeshes.Add((int[])triangles.Clone());
+            copy.m_Triangles = (int[])m_Triangles.Clone();
             copy.m_Bounds = m_Bounds;
             return copy;
         }
@@ -38,15 +36,12 @@ namespace UnityEngine
             set
             {
                 Vector3[] vertices = value == null ? new Vector3[0] : value;
-                foreach (int[] subMesh in m_SubMeshes)
+                foreach (int index in m_Triangles)
                 {
-                    foreach (int index in subMesh)
+                    if (index >= vertices.Length)
                     {
-                        if (index >= vertices.Length)
-                        {
-                            Debug.LogError("Mesh.vertices is too small. The supplied vertex array has less vertices than are referenced by the triangles array.");
-                            return;
-                        }
+                        Debug.LogError("Mesh.vertices is too small. The supplied vertex array has less vertices than are referenced by the triangles array.");
+                        return;
                     }
                 }
                 m_Vertices = (Vector3[])vertices.Clone();
@@ -91,20 +86,15 @@ namespace UnityEngine
             return (T[])value.Clone();
         }
 
-        /// All sub-meshes' triangles in one array. Setting it makes a single sub-mesh and recalculates the bounds.
+        /// Setting the triangles recalculates the bounds.
         public int[] triangles
         {
-            get
-            {
-                List<int> all = new List<int>();
-                foreach (int[] subMesh in m_SubMeshes) all.AddRange(subMesh);
-                return all.ToArray();
-            }
+            get { return (int[])m_Triangles.Clone(); }
             set
             {
                 int[] triangles = value == null ? new int[0] : value;
                 if (!CheckTriangles(triangles)) return;
-                m_SubMeshes = new List<int[]> { (int[])triangles.Clone() };
+                m_Triangles = (int[])triangles.Clone();
                 RecalculateBounds();
             }
         }
@@ -137,7 +127,7 @@ namespace UnityEngine
             m_Normals = new Vector3[0];
             m_UV = new Vector2[0];
             m_Colors = new Color[0];
-            for (int i = 0; i < m_SubMeshes.Count; i++) m_SubMeshes[i] = new int[0];
+            m_Triangles = new int[0];
             m_Bounds = new Bounds(Vector3.zero, Vector3.zero);
         }
 
@@ -163,18 +153,15 @@ namespace UnityEngine
         public void RecalculateNormals()
         {
             Vector3[] normals = new Vector3[m_Vertices.Length];
-            foreach (int[] subMesh in m_SubMeshes)
+            for (int i = 0; i + 2 < m_Triangles.Length; i += 3)
             {
-                for (int i = 0; i + 2 < subMesh.Length; i += 3)
-                {
-                    Vector3 a = m_Vertices[subMesh[i]];
-                    Vector3 b = m_Vertices[subMesh[i + 1]];
-                    Vector3 c = m_Vertices[subMesh[i + 2]];
-                    Vector3 faceNormal = Vector3.Cross(b - a, c - a);
-                    normals[subMesh[i]] += faceNormal;
-                    normals[subMesh[i + 1]] += faceNormal;
-                    normals[subMesh[i + 2]] += faceNormal;
-                }
+                Vector3 a = m_Vertices[m_Triangles[i]];
+                Vector3 b = m_Vertices[m_Triangles[i + 1]];
+                Vector3 c = m_Vertices[m_Triangles[i + 2]];
+                Vector3 faceNormal = Vector3.Cross(b - a, c - a);
+                normals[m_Triangles[i]] += faceNormal;
+                normals[m_Triangles[i + 1]] += faceNormal;
+                normals[m_Triangles[i + 2]] += faceNormal;
             }
             for (int i = 0; i < normals.Length; i++) normals[i] = normals[i].normalized;
             m_Normals = normals;

@@ -351,6 +351,15 @@ public class HazardTests
         Assert.Same(second, player.m_AnimalThatHasCaughtMe);
         Assert.Equal(BehaviourState.CapturingPrey, second.m_Behaviour);
         Assert.NotEqual(BehaviourState.CapturingPrey, first.m_Behaviour);
+
+        // Hooking the mountain while caught (aimed well inside the rock, as the camera follows the flying cat): the cat
+        // lets go of its prey and hangs on to the swinging climber.
+        Tap(new Vector3(0f, 12f, 0f));
+        EngineLoop.Advance(1f);
+        Assert.Equal(BehaviourState.HangingOntoSwinger, second.m_Behaviour);
+        Assert.Equal(BehaviourState.CaughtByAnimalAndSwinging, player.m_Behaviour);
+        Assert.Null(second.m_CapturedPrey);
+        Assert.False(player.m_CaughtByAnimal);
     }
 
     [Fact]

@@ -103,7 +103,7 @@ public class HazardTests
     }
 
     [Fact]
-    public void FallingRock_LandsWithItsImpactAndCrushesWhatIsPinned()
+    public void FallingRock_LandsWithItsImpactCrushesWhatIsPinnedAndKillsWhatItHitsHard()
     {
         PlayerController player = Level("TheStick");
         Collapser rock = Find<Collapser>();
@@ -122,6 +122,17 @@ public class HazardTests
         rock.m_RigidBody.position = new Vector2(-20f, 6f);
         Assert.True(Until(() => !player.m_Alive, 2f));
         Assert.True(Killed("Crushed"));
+
+        // Hit hard: a fast rock reaches the climber in mid-air; the speed it gives it within three steps kills it.
+        Host.Program.Run("key R");
+        ClimbThenHold(player, new Vector2(-20f, 10f));
+        player.m_RigidBody.isKinematic = false;
+        rock.PerformTriggeredAction();
+        EngineLoop.Advance(0.6f);
+        rock.m_RigidBody.position = new Vector2(-20f, 14.6f);
+        rock.m_RigidBody.velocity = new Vector2(0f, -30f);
+        Assert.True(Until(() => !player.m_Alive, 1f));
+        Assert.True(Killed("HitHardByObject"));
     }
 
     [Fact]

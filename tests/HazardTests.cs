@@ -113,23 +113,24 @@ public class HazardTests
         var shakes = (CameraShaker.CamShakeConfig[])typeof(CameraShaker).GetField("m_CamShakes", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(CameraShaker.instance);
         Assert.True(shakes.Single(c => c.m_ShakeType == ShakeType.LargeObjectHitGround).m_IsShakeRunning);
 
-        // Crushed: after a restart the rock falls onto the climber standing on the floor, pinned between the two.
-        Host.Program.Run("key R");
-        ClimbThenHold(player, new Vector2(-20f, 0.7f));
-        player.m_RigidBody.isKinematic = false;
-        rock.PerformTriggeredAction();
-        EngineLoop.Advance(0.6f);
-        rock.m_RigidBody.position = new Vector2(-20f, 6f);
+        // After a restart, the climber is let go at a point and the set-off rock placed above it.
+        void DropRockOnClimber(float climberY, float rockY)
+        {
+            Host.Program.Run("key R");
+            ClimbThenHold(player, new Vector2(-20f, climberY));
+            player.m_RigidBody.isKinematic = false;
+            rock.PerformTriggeredAction();
+            EngineLoop.Advance(0.6f);
+            rock.m_RigidBody.position = new Vector2(-20f, rockY);
+        }
+
+        // Crushed: the rock falls onto the climber standing on the floor, pinned between the two.
+        DropRockOnClimber(0.7f, 6f);
         Assert.True(Until(() => !player.m_Alive, 2f));
         Assert.True(Killed("Crushed"));
 
         // Hit hard: a fast rock reaches the climber in mid-air; the speed it gives it within three steps kills it.
-        Host.Program.Run("key R");
-        ClimbThenHold(player, new Vector2(-20f, 10f));
-        player.m_RigidBody.isKinematic = false;
-        rock.PerformTriggeredAction();
-        EngineLoop.Advance(0.6f);
-        rock.m_RigidBody.position = new Vector2(-20f, 14.6f);
+        DropRockOnClimber(10f, 14.6f);
         rock.m_RigidBody.velocity = new Vector2(0f, -30f);
         Assert.True(Until(() => !player.m_Alive, 1f));
         Assert.True(Killed("HitHardByObject"));

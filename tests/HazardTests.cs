@@ -202,9 +202,10 @@ public class HazardTests
     }
 
     [Fact]
-    public void Avalanche_SnowKnocksTheHangingClimberOffTheRope()
+    public void Avalanche_SnowKnocksTheHangingClimberOffTheRopeAndKillsAnAnimalInItsWay()
     {
-        PlayerController player = Level("TheStick");
+        Goat goat = null;
+        PlayerController player = Level("TheStick", () => goat = Host.Hazards.Goat(null, new Vector2(-18f, 30f), false));
         Avalanche avalanche = Find<Avalanche>();
         Vector3 start = avalanche.transform.position;
         Tap(new Vector3(-9f, 40.5f, 0f));   // hangs under the lip
@@ -214,6 +215,7 @@ public class HazardTests
         avalanche.GetComponent<Triggerable>().AttemptToTrigger();
         Assert.True(Until(() => !player.m_Grapple.m_GrappleAttached, 6f));
         Assert.True(LevelManager.instance.m_PlayerNumCollisionImpacts > impacts);
+        Assert.True(Until(() => goat.m_Behaviour == BehaviourState.Dead, 6f));
         Assert.NotEqual(start, avalanche.transform.position);   // keeps its place in view as the camera follows the climber
 
         EngineLoop.Advance(4f);

@@ -131,6 +131,9 @@ namespace Host
             body.isKinematic = true;
             body.drag = 1f;
             GrappleScript grapple = player.AddComponent<GrappleScript>();
+            // A tap on nothing while standing still shunts the climber with this force for one step: 250 on the 1 kg climber
+            // is a 5 m/s hop off a ledge (the script's default, 10000, would throw it at 200 m/s).
+            SceneFields.Set(grapple, "m_ShuntImpulseMagWhenStuckOnLedgeOffGrapple", 250f);
             PlayerController controller = player.AddComponent<PlayerController>();
             GrappleInputManager input = player.AddComponent<GrappleInputManager>();
             player.AddComponent<FixedJoint2D>().enabled = false;

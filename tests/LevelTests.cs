@@ -206,6 +206,13 @@ public class LevelTests
         EngineLoop.Advance(6f);
         Assert.True(Player.m_Alive);
         Assert.InRange(Player.transform.position.y, 0.55f, 0.65f);   // standing on the floor
+
+        // A tap on nothing while standing still shunts the climber towards it: a hop, not a throw.
+        float x = Player.transform.position.x;
+        TapWorld(new Vector3(-16f, 20f, 0f));
+        EngineLoop.Advance(0.1f);
+        Assert.InRange(Player.m_RigidBody.velocity.magnitude, 1f, 10f);
+        Assert.True(Player.transform.position.x < x);
     }
 
     [Fact]

@@ -15,9 +15,8 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
         public const int AllLayers = ~0;
 
-        private static Vector2 s_Gravity = new Vector2(0f, -9.81f);
 
-        public static Vector2 gravity { get { return s_Gravity; } }
+        public static readonly Vector2 gravity = new Vector2(0f, -9.81f);
 
         private sealed class TriggerContact
         {
@@ -37,10 +36,9 @@ namespace UnityEngine
         private static List<Collider2D> s_Solids = new List<Collider2D>();
         private static List<Shape2D> s_SolidShapes = new List<Shape2D>();
 
-        /// <summary>Back to Unity's defaults and no contacts (for a fresh engine).</summary>
+        /// <summary>No contacts (for a fresh engine).</summary>
         internal static void ResetState()
         {
-            s_Gravity = new Vector2(0f, -9.81f);
             s_Contacts.Clear();
             s_Collisions.Clear();
             s_Solids.Clear();

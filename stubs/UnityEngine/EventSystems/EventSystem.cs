@@ -26,14 +26,11 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left = 0 }
-
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
         public Vector2 position { get; set; }
         public Vector2 delta { get; }
         public Vector2 scrollDelta { get; }
-        public InputButton button { get; }
     }
 
     public struct RaycastResult

@@ -68,19 +68,18 @@ namespace UnityEngine.UI
 
         public virtual void OnBeginDrag(PointerEventData eventData)
         {
-            if (eventData.button != PointerEventData.InputButton.Left || !IsActive()) return;
+            if (!IsActive()) return;
             m_Dragging = true;
         }
 
         public virtual void OnDrag(PointerEventData eventData)
         {
-            if (!m_Dragging || eventData.button != PointerEventData.InputButton.Left || !IsActive()) return;
+            if (!m_Dragging || !IsActive()) return;
             MoveContentBy(eventData.delta);
         }
 
         public virtual void OnEndDrag(PointerEventData eventData)
         {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
             m_Dragging = false;
         }
 

@@ -219,7 +219,7 @@ public class LevelTests
     public void Death_FallingOutOfBoundsKillsAndTheAdRecoveryResurrectsAtTheLastSafeGrapple()
     {
         StartLevel();
-        TapWorld(new Vector3(-9f, 40.5f, 0f));
+        TapWorld(new Vector3(-22f, 0f, 0f));   // a hook on the floor: the safe point is on its top edge
         EngineLoop.Advance(31f);
         Vector2 safe = Player.m_Grapple.m_LastSafeGrapplePosition;
         Host.Program.Run("key Q");
@@ -239,6 +239,11 @@ public class LevelTests
         Assert.False(fail.m_GroupActive);
         Assert.False(LevelManager.instance.IsGamePaused());
         Assert.Empty(EngineLoop.Exceptions);
+
+        // From the floor's edge a hook on the face reaches the face, not the floor under the climber's feet.
+        TapWorld(new Vector3(-6.5f, 12f, 0f));
+        EngineLoop.Advance(1f);
+        Assert.True(Player.transform.position.y > 3f);
     }
 
     [Fact]

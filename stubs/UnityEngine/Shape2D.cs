@@ -79,12 +79,15 @@ namespace UnityEngine
         private static void RaySegments(Vector2[] pts, Vector2 o, Vector2 d, float maxDistance, ref float best)
         {
             int n = pts.Length;
+            // As in Box2D, only an edge the ray enters through is a hit (one from a point on an edge going out is not).
+            float area = 0f;
+            for (int i = 0; i < n; i++) area += Cross(pts[i], pts[(i + 1) % n]);
             for (int i = 0; i < n; i++)
             {
                 Vector2 p = pts[i], q = pts[(i + 1) % n];
                 Vector2 e = q - p;
                 float denom = Cross(d, e);
-                if (System.Math.Abs(denom) < 1e-12f) continue;
+                if (System.Math.Abs(denom) < 1e-12f || denom * area > 0f) continue;
                 Vector2 w = p - o;
                 float t = Cross(w, e) / denom;
                 float u = Cross(w, d) / denom;

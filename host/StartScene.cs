@@ -163,7 +163,9 @@ namespace Host
                 "m_UIGroupSpawnedUIPopups", spawnedPopups);
 
             TextOnLocalize(Make<UILevelLauncher>("UILevelLauncher", canvas.transform), "m_TextLevelName", "m_LocalizeLevelName");
-            Make<UIInfoPopup>("UIInfoPopup", canvas.transform);
+            // The popup's confirm button runs the selector the popup points to (its persistent listener).
+            UIInfoPopup infoPopup = Make<UIInfoPopup>("UIInfoPopup", canvas.transform);
+            ((Button)Field(infoPopup, "m_ButtonFakeSelectorButton")).onClick.AddListener(infoPopup.Button_ExecuteLinkedSelectorButton);
             TextOnLocalize(Make<UIDialogueBox>("UIDialogueBox", canvas.transform, "m_Prefab_AdButtonEarnExtraCoins", Prefab<AdButton>("AdButtonEarnExtraCoins")),
                 "m_TextInfoHeading", "m_LocalizeInfoHeading");
 

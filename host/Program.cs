@@ -49,6 +49,11 @@ namespace Host
                     Input.SimulateTap(new Vector3(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture), 0f));
                     EngineLoop.Advance(0.1f);
                     break;
+                case "drag":
+                    Input.SimulateDrag(new Vector3(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture), 0f),
+                        new Vector3(float.Parse(words[3], CultureInfo.InvariantCulture), float.Parse(words[4], CultureInfo.InvariantCulture), 0f), 5);
+                    EngineLoop.Advance(0.2f);
+                    break;
                 case "press":
                     Press(words[1], words[2], words.Length > 3 ? string.Join(" ", words, 3, words.Length - 3) : null);
                     EngineLoop.Advance(0.1f);

@@ -147,6 +147,13 @@ namespace Host
             SceneFields.Set(starRating, "m_StarPositionAnchors", anchors);
             LevelInfoPanel levelPanel = Prefab<LevelInfoPanel>("LevelInfoPanel", "m_Prefab_StarRatingPanel", starRating);
             levelPanel.gameObject.AddComponent<UIFollowWorldObject>();
+            // The level button is an image that takes taps and passes drags on to the map (UIDraggable); the level's
+            // name is its label.
+            GameObject levelSelect = levelPanel.GetLevelSelectButton().gameObject;
+            levelSelect.AddComponent<RectTransform>();
+            levelSelect.AddComponent<Image>();
+            levelSelect.AddComponent<UIDraggable>();
+            levelPanel.transform.Find("m_LocalizeLevelName").SetParent(levelSelect.transform, false);
             ZoneInfoPanel zonePanel = Prefab<ZoneInfoPanel>("ZoneInfoPanel", "m_FoldOutType", FoldOutType.ZoneInfo);
             zonePanel.gameObject.AddComponent<UIFollowWorldObject>();
             // The unlock button sits in the locked group, so it takes taps only while that group shows.

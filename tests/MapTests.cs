@@ -283,4 +283,19 @@ public class MapTests
         Assert.Equal("+ 50", bonus[1].text);
         Assert.Equal(credits + 50 + 39 + 30, Data.m_NumCredits);
     }
+
+    [Fact]
+    public void Drag_ScrollsTheMapFromTheMapOrALevelButtonWithoutAZoneTap()
+    {
+        TestGame.Boot();
+        EngineLoop.Advance(4f);
+        Transform content = GameObject.Find("Content").transform;
+        // From the first level's button (UIDraggable), then from the map itself: each moves the map with the finger,
+        // and the zone under the finger takes no tap, so the launcher stays hidden.
+        Host.Program.Run("drag 451 177 0 -100");
+        Host.Program.Run("drag 540 740 0 -300");
+        Assert.Equal(-400f, content.position.y, 1);
+        Assert.False(TestGame.Shown("UILevelLauncher"));
+        Assert.True(GameObject.Find("Button_BeginnerPass/m_ButtonLevelSelect").GetComponent<Button>().enabled);
+    }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine API (UnityEngine.Input, KeyCode, DeviceOrientation): mouse buttons, keys and device
 // orientation, fed by the host or a test. Hooks: SimulateTap (button down on the next frame at that point, up the
-// frame after), SimulateKeyDown (GetKeyDown true for the next frame), settable mousePosition and deviceOrientation.
+// frame after), SimulateDrag (the same with the pointer moved while held), SimulateKeyDown (GetKeyDown true for the next
+// frame), settable mousePosition and deviceOrientation.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -26,6 +27,8 @@ namespace UnityEngine
         {
             internal Vector3 m_Position;
             internal int m_Button;
+            internal Vector3 m_Step;
+            internal int m_Frames;
         }
 
         static bool[] s_Down = new bool[3];
@@ -33,6 +36,7 @@ namespace UnityEngine
         static bool[] s_Held = new bool[3];
         static List<int> s_ReleaseNextFrame = new List<int>();
         static Queue<Tap> s_Taps = new Queue<Tap>();
+        static Tap s_Drag; // the drag in progress: its pointer step and frames left
         static HashSet<KeyCode> s_KeysDown = new HashSet<KeyCode>();
         static List<KeyCode> s_KeysNextFrame = new List<KeyCode>();
 
@@ -50,6 +54,17 @@ namespace UnityEngine
             tap.m_Position = screenPosition;
             tap.m_Button = button;
             s_Taps.Enqueue(tap);
+        }
+
+        // Test/host hook: like a finger: button 0 goes down on the next frame at screenPosition, the pointer moves by move
+        // over the given frames with the button held, and the button goes up on the frame after.
+        public static void SimulateDrag(Vector3 screenPosition, Vector3 move, int frames)
+        {
+            Tap drag = new Tap();
+            drag.m_Position = screenPosition;
+            drag.m_Step = move / frames;
+            drag.m_Frames = frames;
+            s_Taps.Enqueue(drag);
         }
 
         // Test/host hook: GetKeyDown(key) is true for the next frame.
@@ -71,7 +86,13 @@ namespace UnityEngine
                 s_Held[b] = false;
             }
             s_ReleaseNextFrame.Clear();
-            if (s_Taps.Count > 0)
+            if (s_Drag.m_Frames > 0)
+            {
+                mousePosition += s_Drag.m_Step;
+                if (--s_Drag.m_Frames == 0)
+                    s_ReleaseNextFrame.Add(0);
+            }
+            else if (s_Taps.Count > 0)
             {
                 Tap tap = s_Taps.Peek();
                 int b = tap.m_Button;
@@ -81,7 +102,9 @@ namespace UnityEngine
                     mousePosition = tap.m_Position;
                     s_Down[b] = true;
                     s_Held[b] = true;
-                    s_ReleaseNextFrame.Add(b);
+                    s_Drag = tap;
+                    if (tap.m_Frames == 0)
+                        s_ReleaseNextFrame.Add(b);
                 }
                 else if (b < 0 || b >= 3)
                 {
@@ -103,6 +126,7 @@ namespace UnityEngine
             }
             s_ReleaseNextFrame.Clear();
             s_Taps.Clear();
+            s_Drag = new Tap();
             s_KeysDown.Clear();
             s_KeysNextFrame.Clear();
             mousePosition = Vector3.zero;

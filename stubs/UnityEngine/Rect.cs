@@ -18,6 +18,7 @@ namespace UnityEngine
         public float width { get { return m_Width; } }
         public float height { get { return m_Height; } }
         public Vector2 size { get { return new Vector2(m_Width, m_Height); } }
+        public bool Contains(Vector3 point) { return point.x >= x && point.x < x + width && point.y >= y && point.y < y + height; }
 
         public static bool operator ==(Rect a, Rect b) { return a.x == b.x && a.y == b.y && a.width == b.width && a.height == b.height; }
         public static bool operator !=(Rect a, Rect b) { return !(a == b); }

@@ -105,6 +105,10 @@ namespace Host
                             Console.WriteLine(sound.path + " volume " + volume.ToString(CultureInfo.InvariantCulture));
                     }
                     break;
+                case "background":
+                case "foreground":
+                    EngineLoop.ApplicationPause(words[0] == "background");
+                    break;
                 case "quit":
                     Scenes.Quit();
                     return false;

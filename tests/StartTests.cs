@@ -154,6 +154,16 @@ public class StartTests
     }
 
     [Fact]
+    public void BackgroundSendsAppSoftClosedAndForegroundBringsTheAppBack()
+    {
+        TestGame.Boot();
+        Program.Run("background");
+        Assert.Contains(UnityEngine.Analytics.Analytics.RecordedEvents, e => e.name == "AppSoftClosed" && !(bool)e.data["InGame"]);
+        Program.Run("foreground");
+        Assert.True(TestGame.Logged("App was brought back after soft closing"));
+    }
+
+    [Fact]
     public void AnOlderSaveWithFewerZonesGrowsTheZoneArray()
     {
         string path = TestGame.Boot();

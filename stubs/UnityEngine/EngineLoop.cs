@@ -114,6 +114,16 @@ namespace UnityEngine
             return root;
         }
 
+        // Sends OnApplicationPause(paused) to the scripts of every active object, as the app going to the background
+        // (true) or coming back (false) does.
+        public static void ApplicationPause(bool paused)
+        {
+            foreach (GameObject go in s_GameObjects.ToArray())
+            {
+                if (IsLive(go)) go.SendMessage("OnApplicationPause", paused);
+            }
+        }
+
         // Runs frames for the given span of unscaled time.
         public static void Advance(float seconds)
         {

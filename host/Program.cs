@@ -2,6 +2,7 @@
 // lists, loads the first scene, then runs frames and reads commands from standard input, one a line:
 //   wait <seconds>             advance the game's time
 //   tap <x> <y>                tap a screen point (pixels from the bottom left)
+//   drag <x> <y> <dx> <dy>     press a screen point, move by (dx, dy) over a few frames and let go, as a finger does
 //   press <object> <method> [argument]   call the named method on the named object (a button's listener)
 //   click <object>             click the Button on the named object (path a/b allowed), as a tap on it does
 //   key <KeyCode>              send a key
@@ -10,6 +11,7 @@
 //   pos <object>               print an object's world position
 //   prefs                      print the PlayerPrefs kept in the save folder
 //   sounds                     print the FMOD events playing, with their volumes
+//   background, foreground     send the app to the background and bring it back (OnApplicationPause)
 //   quit
 using System;
 using System.Globalization;

@@ -224,7 +224,7 @@ public class HazardTests
     }
 
     [Fact]
-    public void InjuryChallenge_FailsOnceTheSnowsHitsPassItsLimit()
+    public void InjuryChallenge_FailsOnceTheSnowHitsPassItsLimit()
     {
         TestGame.Boot();
         EngineLoop.Advance(4f);

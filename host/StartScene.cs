@@ -147,6 +147,13 @@ namespace Host
             SceneFields.Set(starRating, "m_StarPositionAnchors", anchors);
             LevelInfoPanel levelPanel = Prefab<LevelInfoPanel>("LevelInfoPanel", "m_Prefab_StarRatingPanel", starRating);
             levelPanel.gameObject.AddComponent<UIFollowWorldObject>();
+            // The level button is an image that takes taps and passes drags on to the map (UIDraggable); the level's
+            // name is its label.
+            GameObject levelSelect = levelPanel.GetLevelSelectButton().gameObject;
+            levelSelect.AddComponent<RectTransform>();
+            levelSelect.AddComponent<Image>();
+            levelSelect.AddComponent<UIDraggable>();
+            levelPanel.transform.Find("m_LocalizeLevelName").SetParent(levelSelect.transform, false);
             ZoneInfoPanel zonePanel = Prefab<ZoneInfoPanel>("ZoneInfoPanel", "m_FoldOutType", FoldOutType.ZoneInfo);
             zonePanel.gameObject.AddComponent<UIFollowWorldObject>();
             // The unlock button sits in the locked group, so it takes taps only while that group shows.
@@ -163,7 +170,9 @@ namespace Host
                 "m_UIGroupSpawnedUIPopups", spawnedPopups);
 
             TextOnLocalize(Make<UILevelLauncher>("UILevelLauncher", canvas.transform), "m_TextLevelName", "m_LocalizeLevelName");
-            Make<UIInfoPopup>("UIInfoPopup", canvas.transform);
+            // The popup's confirm button runs the selector the popup points to (its persistent listener).
+            UIInfoPopup infoPopup = Make<UIInfoPopup>("UIInfoPopup", canvas.transform);
+            ((Button)Field(infoPopup, "m_ButtonFakeSelectorButton")).onClick.AddListener(infoPopup.Button_ExecuteLinkedSelectorButton);
             TextOnLocalize(Make<UIDialogueBox>("UIDialogueBox", canvas.transform, "m_Prefab_AdButtonEarnExtraCoins", Prefab<AdButton>("AdButtonEarnExtraCoins")),
                 "m_TextInfoHeading", "m_LocalizeInfoHeading");
 

@@ -22,20 +22,20 @@ namespace Host
             {
                 case "TheStick":
                     // A loose rock on the slab above the lip, dynamite under the overhang whose blast sets off an avalanche,
-                    // a goat on a ledge out to the left, a cat on a ledge up the face, and the manager that lets the
+                    // a goat on a ledge out to the left in the snow's path, a cat on a ledge up the face, and the manager that lets the
                     // nearest animals make idle sounds.
                     Collapser(levelRoot, new Vector2(-5.6f, 45.3f), true);
                     Explosive(levelRoot, new Vector2(-8.9f, 37.5f), true);
                     Avalanche(levelRoot, new Vector2(-25f, 75f));
-                    Goat(levelRoot, new Vector2(-26f, 20f), false);
+                    Goat(levelRoot, new Vector2(-34f, 20f), false);
                     MountainCat(levelRoot, new Vector2(-7.6f, 50.5f), false);
                     new GameObject("AnimalManager", typeof(AnimalManager)).transform.SetParent(levelRoot, false);
                     break;
                 case "FreezingFalls":
-                    // An icicle under the overhang, a snow panel on the left face, and a waterfall down the right one.
+                    // An icicle under the overhang, a snow panel on the left face, and a waterfall down the left face under the lip, where a climber hanging there swings in.
                     IceCollapser(levelRoot, new Vector2(-8.4f, 36.2f));
                     CollapsingPanel(levelRoot, new Vector2(-7f, 16f));
-                    Waterfall(levelRoot, new Vector2(10f, 14f), new Vector2(4f, 28f));
+                    Waterfall(levelRoot, new Vector2(-10f, 18f), new Vector2(4f, 36f));
                     break;
                 case "FieryCrack":
                     // Lava on the floor right of the climber, a death zone in the crack of the left face, and an avalanche

@@ -204,8 +204,8 @@ public class HazardTests
     [Fact]
     public void Avalanche_SnowKnocksTheHangingClimberOffTheRopeAndKillsAnAnimalInItsWay()
     {
-        Goat goat = null;
-        PlayerController player = Level("TheStick", () => goat = Host.Hazards.Goat(null, new Vector2(-18f, 30f), false));
+        PlayerController player = Level("TheStick");
+        Goat goat = Find<Goat>();   // the level's goat, out to the left in the snow's path
         Avalanche avalanche = Find<Avalanche>();
         Vector3 start = avalanche.transform.position;
         Tap(new Vector3(-9f, 40.5f, 0f));   // hangs under the lip
@@ -305,15 +305,13 @@ public class HazardTests
         Physics();
         Assert.True(Killed("OutOfLevelBounds"));
 
+        // A hook under the lip swings the climber into the level's waterfall: no rope inside the water, pulled down.
         player = Level("FreezingFalls");
-        Tap(new Vector3(-6.5f, 12f, 0f));
-        EngineLoop.Advance(0.5f);
-        Assert.True(player.m_Grapple.m_GrappleAttached);
-        player.m_RigidBody.position = new Vector2(10f, 14f);
-        player.m_RigidBody.velocity = Vector2.zero;
+        Tap(new Vector3(-9f, 40.5f, 0f));
+        Assert.True(Until(() => player.m_Grapple.m_GrappleAttached, 0.5f));
+        Assert.True(Until(() => !player.m_Grapple.m_GrappleAttached, 2f));
         EngineLoop.Advance(0.3f);
-        Assert.False(player.m_Grapple.m_GrappleAttached);   // no rope inside the water
-        Assert.True(player.m_RigidBody.velocity.y < -10f);   // pulled down toward 20 a second
+        Assert.True(player.m_RigidBody.velocity.y < -10f);   // toward 20 a second, more than a fall gets to here
     }
 
     [Fact]

@@ -22,13 +22,14 @@ namespace Host
             {
                 case "TheStick":
                     // A loose rock on the slab above the lip, dynamite under the overhang whose blast sets off an avalanche,
-                    // a goat on a ledge out to the left in the snow's path, a cat on a ledge up the face, and the manager that lets the
+                    // a goat on a ledge out to the left in the snow's path, two cats on ledges under the lip, and the manager that lets the
                     // nearest animals make idle sounds.
                     Collapser(levelRoot, new Vector2(-5.6f, 45.3f), true);
                     Explosive(levelRoot, new Vector2(-8.9f, 37.5f), true);
                     Avalanche(levelRoot, new Vector2(-25f, 75f));
                     Goat(levelRoot, new Vector2(-34f, 20f), false);
-                    MountainCat(levelRoot, new Vector2(-7.6f, 50.5f), false);
+                    MountainCat(levelRoot, new Vector2(-8.2f, 30.5f), false);
+                    MountainCat(levelRoot, new Vector2(-14f, 27f), false).name = "MountainCat2";
                     new GameObject("AnimalManager", typeof(AnimalManager)).transform.SetParent(levelRoot, false);
                     break;
                 case "FreezingFalls":

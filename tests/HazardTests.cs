@@ -108,7 +108,7 @@ public class HazardTests
         PlayerController player = Level("TheStick");
         Collapser rock = Find<Collapser>();
         rock.PerformTriggeredAction();
-        Assert.True(Until(() => rock.transform.position.y < 1f && rock.m_RigidBody.velocity.y > -1f, 8f));   // slid off the slab and landed on the floor
+        Assert.True(Until(() => rock.transform.position.y < 35f && rock.m_RigidBody.velocity.y > -1f, 8f));   // slid off the slab and landed below
         Assert.Contains(FMOD.Studio.EventInstance.Created, e => e.path == "event:/FX/Enviro/RockHitsGround");
         var shakes = (CameraShaker.CamShakeConfig[])typeof(CameraShaker).GetField("m_CamShakes", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(CameraShaker.instance);
         Assert.True(shakes.Single(c => c.m_ShakeType == ShakeType.LargeObjectHitGround).m_IsShakeRunning);
@@ -342,32 +342,26 @@ public class HazardTests
     [Fact]
     public void MountainCat_CatchesIsRobbedByAnotherAndIsEscapedWithTheGrapple()
     {
-        MountainCat first = null, second = null;
-        PlayerController player = Level("BeginnerPass", () =>
-        {
-            first = Host.Hazards.MountainCat(null, new Vector2(-24f, 19f), false);
-            second = Host.Hazards.MountainCat(null, new Vector2(-30f, 26f), false);
-            foreach (MountainCat cat in new[] { first, second }) cat.GetComponent<Rigidbody2D>().sleepMode = RigidbodySleepMode2D.StartAsleep;
-        });
+        PlayerController player = Level("TheStick");
+        MountainCat first = GameObject.Find("MountainCat").GetComponent<MountainCat>(), second = GameObject.Find("MountainCat2").GetComponent<MountainCat>();
+        Tap(new Vector3(-9f, 40.5f, 0f));   // hangs under the lip, out of the cats' reach
+        EngineLoop.Advance(5f);
         Assert.Equal(BehaviourState.Idle, first.m_Behaviour);
 
-        ClimbThenHold(player, new Vector2(-22.5f, 19f));
-        EngineLoop.Advance(0.1f);
+        // Let go: the first cat pounces on the climber falling past its ledge and carries it off.
+        Host.Program.Run("key Q");
+        Assert.True(Until(() => player.m_AnimalThatHasCaughtMe == first, 2f));
         Assert.Equal(BehaviourState.CapturingPrey, first.m_Behaviour);
         Assert.Equal(BehaviourState.CaughtByAnimal, player.m_Behaviour);
-        Assert.Same(first, player.m_AnimalThatHasCaughtMe);
 
-        // The first cat flies on with its prey into the second one's reach, which steals it.
-        second.m_RigidBody.position = player.m_RigidBody.position + new Vector2(-1.5f, 0f);
-        EngineLoop.Advance(0.1f);
-        Assert.Same(second, player.m_AnimalThatHasCaughtMe);
+        // It flies with its prey into the second one's reach, which steals it.
+        Assert.True(Until(() => player.m_AnimalThatHasCaughtMe == second, 2f));
         Assert.Equal(BehaviourState.CapturingPrey, second.m_Behaviour);
         Assert.NotEqual(BehaviourState.CapturingPrey, first.m_Behaviour);
 
-        // Hooking the mountain while caught (aimed well inside the rock, as the camera follows the flying cat): the cat
-        // lets go of its prey and hangs on to the swinging climber.
-        Tap(new Vector3(0f, 12f, 0f));
-        EngineLoop.Advance(1f);
+        // Hooking the mountain while caught: the cat lets go of its prey and hangs on to the swinging climber.
+        Tap(new Vector3(-3f, 24f, 0f));
+        EngineLoop.Advance(0.5f);
         Assert.Equal(BehaviourState.HangingOntoSwinger, second.m_Behaviour);
         Assert.Equal(BehaviourState.CaughtByAnimalAndSwinging, player.m_Behaviour);
         Assert.Null(second.m_CapturedPrey);

@@ -21,10 +21,10 @@ namespace Host
             switch (sceneName)
             {
                 case "TheStick":
-                    // A loose rock on the slab above the lip, dynamite under the overhang whose blast sets off an avalanche,
-                    // a goat on a ledge out to the left in the snow's path, two cats on ledges under the lip, and the manager that lets the
-                    // nearest animals make idle sounds.
-                    Collapser(levelRoot, new Vector2(-5.6f, 45.3f), true);
+                    // A loose rock on the slab above the upper lip (hooked, it slides off onto the climber pulled in under the lip),
+                    // dynamite under the overhang whose blast sets off an avalanche, a goat on a ledge out to the left in the snow's
+                    // path, two cats on ledges under the lip, and the manager that lets the nearest animals make idle sounds.
+                    Collapser(levelRoot, new Vector2(-4.5f, 53.9f), true);
                     Explosive(levelRoot, new Vector2(-8.9f, 37.5f), true);
                     Avalanche(levelRoot, new Vector2(-25f, 75f));
                     Goat(levelRoot, new Vector2(-34f, 20f), false);

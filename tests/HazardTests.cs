@@ -108,29 +108,25 @@ public class HazardTests
         PlayerController player = Level("TheStick");
         Collapser rock = Find<Collapser>();
         rock.PerformTriggeredAction();
-        Assert.True(Until(() => rock.transform.position.y < 35f && rock.m_RigidBody.velocity.y > -1f, 8f));   // slid off the slab and landed below
+        Assert.True(Until(() => rock.transform.position.y < 35f && rock.m_RigidBody.velocity.y > -1f, 8f));   // slid off the slabs and landed below
         Assert.Contains(FMOD.Studio.EventInstance.Created, e => e.path == "event:/FX/Enviro/RockHitsGround");
         var shakes = (CameraShaker.CamShakeConfig[])typeof(CameraShaker).GetField("m_CamShakes", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(CameraShaker.instance);
         Assert.True(shakes.Single(c => c.m_ShakeType == ShakeType.LargeObjectHitGround).m_IsShakeRunning);
 
-        // After a restart, the climber is let go at a point and the set-off rock placed above it.
-        void DropRockOnClimber(float climberY, float rockY)
-        {
-            Host.Program.Run("key R");
-            ClimbThenHold(player, new Vector2(-20f, climberY));
-            player.m_RigidBody.isKinematic = false;
-            rock.PerformTriggeredAction();
-            EngineLoop.Advance(0.6f);
-            rock.m_RigidBody.position = new Vector2(-20f, rockY);
-        }
-
-        // Crushed: the rock falls onto the climber standing on the floor, pinned between the two.
-        DropRockOnClimber(0.7f, 6f);
-        Assert.True(Until(() => !player.m_Alive, 2f));
+        // Crushed: hooked from the start, the rock slides off the upper lip onto the climber the rope pulls in under it.
+        Host.Program.Run("key R");
+        Tap(rock.transform.position);
+        Assert.True(Until(() => !player.m_Alive, 4f));
         Assert.True(Killed("Crushed"));
 
-        // Hit hard: a fast rock reaches the climber in mid-air; the speed it gives it within three steps kills it.
-        DropRockOnClimber(10f, 14.6f);
+        // Hit hard: after a restart, a fast rock reaches the climber held in mid-air; the speed it gives it within three
+        // steps kills it.
+        Host.Program.Run("key R");
+        ClimbThenHold(player, new Vector2(-20f, 10f));
+        player.m_RigidBody.isKinematic = false;
+        rock.PerformTriggeredAction();
+        EngineLoop.Advance(0.6f);
+        rock.m_RigidBody.position = new Vector2(-20f, 14.6f);
         rock.m_RigidBody.velocity = new Vector2(0f, -30f);
         Assert.True(Until(() => !player.m_Alive, 1f));
         Assert.True(Killed("HitHardByObject"));

@@ -126,6 +126,11 @@ namespace Host
             canvas.tag = "MainCanvas";
             canvas.AddComponent<Canvas>();
             canvas.GetComponent<RectTransform>().sizeDelta = new Vector2(1080f, 1920f);
+            // Laid out as a Screen Space - Camera canvas of the map camera (plane distance 10): it fills the camera's
+            // view, a canvas unit a screen pixel.
+            Camera mapCamera = Camera.main;
+            canvas.transform.position = mapCamera.transform.position + mapCamera.transform.forward * 10f;
+            canvas.transform.localScale = Vector3.one * (2f * mapCamera.orthographicSize / 1920f);
 
             // The scrolling map: drags are caught on the viewport image; the content is the whole map.
             GameObject scroll = Obj("MapScrollRect", canvas.transform, true);
@@ -136,6 +141,10 @@ namespace Host
             viewport.gameObject.AddComponent<Image>();
             RectTransform content = (RectTransform)Obj("Content", viewport, true).transform;
             content.sizeDelta = new Vector2(1080f, 6000f);
+            // The peaks sit in the content, so the map's pans and drags move them.
+            Transform map = GameObject.Find("Map").transform;
+            while (map.childCount > 0)
+                map.GetChild(0).SetParent(content, true);
             ScrollRect scrollRect = Add<ScrollRect>(scroll, "m_Content", content, "m_Viewport", viewport, "m_Horizontal", false);
             Add<ScrollRectMover>(scroll, "m_MaskTransform", viewport);
 
@@ -162,7 +171,9 @@ namespace Host
             endlessPanel.gameObject.AddComponent<UIFollowWorldObject>();
             Add<PersistentListener>(endlessPanel.GetLevelSelectButton().gameObject, "m_Target", endlessPanel, "m_Method", "Button_DisplayLevelLauncher");
 
-            UIGroup spawnedPopups = Make<UIGroup>("SpawnedUIPopups", content, "m_ActiveOnStartup", true);
+            // The panels follow their peaks on screen, so they sit outside the scrolled content, filling the canvas.
+            UIGroup spawnedPopups = Make<UIGroup>("SpawnedUIPopups", canvas.transform, "m_ActiveOnStartup", true);
+            spawnedPopups.GetComponent<RectTransform>().sizeDelta = new Vector2(1080f, 1920f);
             Make<LevelMenu>("LevelMenu", canvas.transform,
                 "m_Prefab_LevelInfoPanel", levelPanel.transform,
                 "m_Prefab_ZoneInfoPanel", zonePanel.transform,

@@ -287,14 +287,23 @@ public class MapTests
     [Fact]
     public void Drag_ScrollsTheMapFromTheMapOrALevelButtonWithoutAZoneTap()
     {
+        // After a completed level, once the level menu's pans are over.
         TestGame.Boot();
-        EngineLoop.Advance(4f);
+        foreach (string command in new[] { "wait 4", "press TitleScreen Button_TappedToSkip", "wait 8", "press DebugHud SkipToEndScreen", "wait 10", "press EndLevelScreen Button_ContinueToMainMenu", "wait 30" })
+            Host.Program.Run(command);
         Transform content = GameObject.Find("Content").transform;
-        // From the first level's button (UIDraggable), then from the map itself: each moves the map with the finger,
-        // and the zone under the finger takes no tap, so the launcher stays hidden.
+        Transform peak = GameObject.Find("MapZone_1").transform;
+        float contentY = content.position.y;
+        // The intro pan's way back down to the first level ends at the map's bottom, the first peak where it started.
+        Assert.Equal(0f, peak.position.y, 1);
+        // From the first level's button (UIDraggable), then from the map itself: each moves the map and its peaks with
+        // the finger (400 pixels are 400 * 130 / 1920 m under the map camera), the panels stay on their peaks, and the
+        // zone under the finger takes no tap, so the launcher stays hidden.
         Host.Program.Run("drag 451 177 0 -100");
         Host.Program.Run("drag 540 740 0 -300");
-        Assert.Equal(-400f, content.position.y, 1);
+        Assert.Equal(contentY - 27.08f, content.position.y, 1);
+        Assert.Equal(-27.08f, peak.position.y, 1);
+        Assert.Equal(GameObject.Find("LevelMarker_1_1").transform.position.y, GameObject.Find("Button_BeginnerPass").transform.position.y, 1);
         Assert.False(TestGame.Shown("UILevelLauncher"));
         Assert.True(GameObject.Find("Button_BeginnerPass/m_ButtonLevelSelect").GetComponent<Button>().enabled);
     }

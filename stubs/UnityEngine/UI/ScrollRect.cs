@@ -31,12 +31,12 @@ namespace UnityEngine.UI
             {
                 Vector2 range = ScrollRange();
                 Vector2 change = value - m_NormalizedPosition;
-                m_NormalizedPosition = value;
                 if (m_Content != null)
                 {
+                    // As the engine's: the content moves on an axis only by more than a little (a NaN is no move).
                     Vector3 local = m_Content.localPosition;
-                    local.x -= change.x * range.x;
-                    local.y -= change.y * range.y;
+                    if (Mathf.Abs(change.x * range.x) > 0.01f) { m_NormalizedPosition.x = value.x; local.x -= change.x * range.x; }
+                    if (Mathf.Abs(change.y * range.y) > 0.01f) { m_NormalizedPosition.y = value.y; local.y -= change.y * range.y; }
                     m_Content.localPosition = local;
                 }
             }

@@ -85,7 +85,7 @@ namespace Host
             loose.AddComponent<DynamicObject>();
 
             GameObject marker = Child(root, "EndlessEndMarker", new Vector3(0f, height, 0f));
-            marker.layer = LevelScene.IgnoreRaycastLayer;
+            marker.layer = LevelScene.TriggerLayer;
             BoxCollider2D trigger = marker.AddComponent<BoxCollider2D>();
             trigger.isTrigger = true;
             trigger.size = new Vector2(60f, 2f);

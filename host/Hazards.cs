@@ -8,8 +8,9 @@ namespace Host
 {
     public static class Hazards
     {
-        /// <summary>The layer the game keeps out of grapple, cat-attack and explosion-blocking rays (Ignore Raycast).</summary>
-        public const int IgnoredLayer = 2;
+        /// <summary>The layer kept out of grapple, cat-attack and explosion-blocking rays that the climber still touches: the
+        /// level's trigger layer.</summary>
+        public const int IgnoredLayer = LevelScene.TriggerLayer;
         /// <summary>The animals' own layer, which the cats' attack rays ignore.</summary>
         public const int AnimalLayer = 12;
 
@@ -246,14 +247,15 @@ namespace Host
             return goat;
         }
 
-        /// <summary>A mountain cat on a ledge: its attack zone starts a pounce, its catch trigger (on during the pounce)
-        /// captures the prey, held at one of its two attach points.</summary>
+        /// <summary>A mountain cat on a ledge: its attack zone (3 m) starts a pounce, its catch trigger (1 m, on during the
+        /// pounce) captures the prey, held at one of its two attach points.</summary>
         public static MountainCat MountainCat(Transform parent, Vector2 position, bool kinematic)
         {
             LevelManager();
             Collider2D attackZone;
-            GameObject go = AnimalBody("MountainCat", parent, position, 20f, kinematic, out attackZone);
-            CircleCollider2D catchZone = Circle(go.transform, "CatchZone", 2f, IgnoredLayer);
+            GameObject go = AnimalBody("MountainCat", parent, position, 60f, kinematic, out attackZone);
+            ((CircleCollider2D)attackZone).radius = 3f;
+            CircleCollider2D catchZone = Circle(go.transform, "CatchZone", 1f, IgnoredLayer);
             catchZone.enabled = false;
             MountainCat cat = go.AddComponent<MountainCat>();
             SceneFields.Set(cat, "m_CatchTargetTriggerCollider", catchZone);

@@ -17,9 +17,11 @@ namespace Host
 {
     public static class LevelScene
     {
-        // Layers: the climber and the flag are left out of the grapple rays; triggers sit on Ignore Raycast (2).
-        public const int IgnoreRaycastLayer = 2, UngrappleableLayer = 8, HardIceLayer = 9, PlayerLayer = 10, FlagLayer = 11;
-        public const int GrappleIgnoreMask = (1 << IgnoreRaycastLayer) | (1 << PlayerLayer) | (1 << FlagLayer);
+        // Layers: the climber and the flag are left out of the grapple rays; triggers sit on a layer of their own (13), also
+        // out of them. Ignore Raycast (2), where the game moves an animal's collider to let its prey through, and the
+        // climber's layer don't collide (Scenes.Start).
+        public const int IgnoreRaycastLayer = 2, UngrappleableLayer = 8, HardIceLayer = 9, PlayerLayer = 10, FlagLayer = 11, TriggerLayer = 13;
+        public const int GrappleIgnoreMask = (1 << IgnoreRaycastLayer) | (1 << PlayerLayer) | (1 << FlagLayer) | (1 << TriggerLayer);
 
         public static readonly Vector3 HelicopterPosition = new Vector3(-18f, 40f, 0f);
         public static readonly Vector3 FlagPosition = new Vector3(-3f, 62f, 0f);
@@ -51,7 +53,7 @@ namespace Host
             for (int i = 0; i < pickups.Length; i++)
             {
                 GameObject pickup = Child(level.transform, "Pickup" + (i + 1), PickupPositions[i]);
-                pickup.layer = IgnoreRaycastLayer;
+                pickup.layer = TriggerLayer;
                 pickup.AddComponent<MeshRenderer>();
                 CircleCollider2D trigger = pickup.AddComponent<CircleCollider2D>();
                 trigger.radius = 2f;
@@ -105,7 +107,7 @@ namespace Host
             BuildCamera(level);
 
             GameObject bounds = Child(level, "OutOfBoundsCheck", new Vector3(0f, 40f, 0f));
-            bounds.layer = IgnoreRaycastLayer;
+            bounds.layer = TriggerLayer;
             BoxCollider2D boundsBox = bounds.AddComponent<BoxCollider2D>();
             boundsBox.size = new Vector2(120f, 120f);
             boundsBox.isTrigger = true;
@@ -381,14 +383,14 @@ namespace Host
         }
 
         /// <summary>What OnMouseDown would be sent to: the 2D collider under the screen point on the z = 0 plane, seen
-        /// through the main camera (Ignore Raycast objects excluded, as in Unity).</summary>
+        /// through the main camera (Ignore Raycast objects excluded, as in Unity, and the triggers).</summary>
         public static GameObject MouseHit(Vector3 screenPoint)
         {
             Camera camera = Camera.main;
             if (camera == null)
                 return null;
             Vector3 world = camera.ScreenToWorldPoint(new Vector3(screenPoint.x, screenPoint.y, -camera.transform.position.z));
-            Collider2D hit = Physics2D.OverlapPoint(world, Physics2D.DefaultRaycastLayers & ~(1 << IgnoreRaycastLayer));
+            Collider2D hit = Physics2D.OverlapPoint(world, Physics2D.DefaultRaycastLayers & ~(1 << IgnoreRaycastLayer) & ~(1 << TriggerLayer));
             return hit == null ? null : hit.gameObject;
         }
     }

@@ -45,6 +45,8 @@ namespace Host
         public static void Start()
         {
             RegisterAll();
+            // The project's layer collision matrix: the layer the game moves an animal's collider to and the climber's.
+            Physics2D.IgnoreLayerCollision(LevelScene.IgnoreRaycastLayer, LevelScene.PlayerLayer);
             // Unity's physics raycaster: a tap raises OnMouseDown/OnMouseUp on the collider under it, seen from the main camera.
             EngineLoop.MouseHitTest = screenPoint =>
             {

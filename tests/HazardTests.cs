@@ -365,6 +365,17 @@ public class HazardTests
     }
 
     [Fact]
+    public void MountainCat_KillsTheCaughtClimberLeftAloneOnceItStopsOnTheGround()
+    {
+        Level("TheStick");
+        Tap(new Vector3(-9f, 40.5f, 0f));
+        EngineLoop.Advance(5f);
+        // Let go and left alone: the cat holding the climber lands with it, stops and kills it.
+        Host.Program.Run("key Q");
+        Assert.True(Until(() => Killed("PouncedOnByCat"), 6f));
+    }
+
+    [Fact]
     public void TimedTriggers_ReachTheirTargets()
     {
         Level("FieryCrack");

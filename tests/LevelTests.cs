@@ -198,7 +198,7 @@ public class LevelTests
         Assert.Equal(2, Player.m_Grapple.m_PivotList.Count);   // the hook and one bend round the lip
         Vector2 bend = Player.m_Grapple.m_CurrentActivePivot;
         Assert.True(Vector2.Distance(bend, new Vector2(-10f, 40f)) < 0.1f);
-        Assert.Null(Physics2D.OverlapPoint(bend));   // just outside the rock
+        Assert.Null(Physics2D.OverlapPoint(bend, ~Host.LevelScene.GrappleIgnoreMask));   // just outside the rock
         Assert.Null(Physics2D.OverlapPoint(Player.transform.position, 1));
         Assert.False(Logged("Number of rope bends has hit the maximum"));
 

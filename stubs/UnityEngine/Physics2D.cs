@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine API (UnityEngine.Physics2D): gravity, ray/line/point/circle queries against the enabled
 // colliders of active objects (honouring layer masks; triggers are hit, Unity's default), and Simulate, which reports the trigger
 // overlaps the step starts with, steps the bodies and joints, stops dynamic bodies at the other solid colliders (pushed out along the contact normal, the velocity into the
-// contact lost, Unity's default friction of 0.4, no bounce; bodies held by one joint pass through each other), raises
+// contact lost, Unity's default friction of 0.4 against the sliding and the spin, no bounce; bodies held by one joint, and layers set to ignore each other,
+// pass through each other), raises
 // OnCollisionEnter2D/Stay2D/Exit2D and OnTriggerEnter2D/Stay2D/Exit2D on both objects of each contact (the exit at once
 // when a collider is disabled; no Stay while every body of the pair sleeps), then moves the particles of the
 // ParticleSystems whose collision module is on.
@@ -35,6 +36,16 @@ namespace UnityEngine
         // The solid colliders and their shapes after the last step's contacts, for the particles.
         private static List<Collider2D> s_Solids = new List<Collider2D>();
         private static List<Shape2D> s_SolidShapes = new List<Shape2D>();
+        // The layer collision matrix (project settings): pairs of layers that neither touch nor tell each other.
+        private static readonly bool[,] s_IgnoredLayers = new bool[32, 32];
+
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            s_IgnoredLayers[layer1, layer2] = ignore;
+            s_IgnoredLayers[layer2, layer1] = ignore;
+        }
+
+        private static bool LayersIgnored(Collider2D a, Collider2D b) { return s_IgnoredLayers[a.gameObject.layer, b.gameObject.layer]; }
 
         /// <summary>No contacts (for a fresh engine).</summary>
         internal static void ResetState()
@@ -43,6 +54,7 @@ namespace UnityEngine
             s_Collisions.Clear();
             s_Solids.Clear();
             s_SolidShapes.Clear();
+            System.Array.Clear(s_IgnoredLayers, 0, s_IgnoredLayers.Length);
         }
 
         // ---- colliders in the world ----
@@ -170,7 +182,7 @@ namespace UnityEngine
                     Rigidbody2D ba = bodies[i], bb = bodies[j];
                     bool aDyn = IsDynamic(ba), bDyn = IsDynamic(bb);
                     if (!aDyn && !bDyn) continue;
-                    if (ba != null && ba == bb) continue;
+                    if ((ba != null && ba == bb) || LayersIgnored(colliders[i], colliders[j])) continue;
                     Vector2 normal, point;
                     float depth;
                     if (!Shape2D.Penetration(shapes[i], shapes[j], k_ContactOffset, out normal, out depth, out point)) continue;
@@ -196,6 +208,9 @@ namespace UnityEngine
                         Vector2 change = normal * impulse - (slide.magnitude > 1e-6f ? slide.normalized * slideImpulse : Vector2.zero);
                         if (aDyn) ba.velocity = va + change * ia;
                         if (bDyn) bb.velocity = vb - change * ib;
+                        // Friction at the contact point takes spin off too, as much as 0.4 of the impulse at the point's arm.
+                        if (aDyn) ba.angularVelocity = SpinLeft(ba, point, k_Friction * impulse);
+                        if (bDyn) bb.angularVelocity = SpinLeft(bb, point, k_Friction * impulse);
                     }
 
                     Collider2D a = colliders[i], b = colliders[j];
@@ -232,6 +247,15 @@ namespace UnityEngine
             foreach (TriggerContact c in exited) SendCollision(c, "OnCollisionExit2D");
             foreach (TriggerContact c in entered) SendCollision(c, "OnCollisionEnter2D");
             foreach (TriggerContact c in stayed) SendCollision(c, "OnCollisionStay2D");
+        }
+
+        // A body's spin (degrees per second) after a friction impulse at a contact point, never past a stop.
+        private static float SpinLeft(Rigidbody2D body, Vector2 point, float frictionImpulse)
+        {
+            float inertia = body.inertia, spin = body.angularVelocity;
+            if (inertia <= 0f) return spin;
+            float loss = frictionImpulse * (point - body.position).magnitude / inertia * Mathf.Rad2Deg;
+            return Mathf.Abs(spin) <= loss ? 0f : spin - (spin > 0f ? loss : -loss);
         }
 
         // The shapes of a body's colliders after it was pushed.
@@ -281,7 +305,7 @@ namespace UnityEngine
                     Collider2D a = colliders[i], b = colliders[j];
                     if (!a.isTrigger && !b.isTrigger) continue;
                     if (!MovesInWorld(bodies[i]) && !MovesInWorld(bodies[j])) continue;
-                    if (bodies[i] != null && bodies[i] == bodies[j]) continue;
+                    if ((bodies[i] != null && bodies[i] == bodies[j]) || LayersIgnored(a, b)) continue;
                     if (!Shape2D.Overlap(shapes[i], shapes[j])) continue;
                     if (a.GetInstanceID() > b.GetInstanceID()) { Collider2D t = a; a = b; b = t; }
                     long key = ((long)a.GetInstanceID() << 32) ^ (uint)b.GetInstanceID();

@@ -275,6 +275,7 @@ public class DebugHud : UIGroup
         // Time scale is reset before the events fire so the end screen does not run at a debug
         // speed.
         LevelManager.instance.ReturnToDefaultTimeScale();
+        SendEventFakeLevelComplete();
         SendEventSkippedToEndScreen();
         // Waiting for the end of the frame lets the end screen settle its level status before
         // continue is pressed.

@@ -61,14 +61,13 @@ public class LevelMarker : MonoBehaviour
 
 	public void FormConnection (LevelMarker nextLevelMarker, bool nextLevelAvailable)
 	{
-		// This runs before the null check below, so a missing renderer throws here rather than
-		// being fetched.
-		m_LineToNextMarker.enabled = true;
-
+		// A marker whose Awake has not run yet fetches its renderer here.
 		if (m_LineToNextMarker == null)
 		{
 			m_LineToNextMarker = GetComponent<LineRenderer>();
 		}
+
+		m_LineToNextMarker.enabled = true;
 
 		m_LineToNextMarker.positionCount = 2;
 		m_LineToNextMarker.SetPosition(0, Vector3.zero);

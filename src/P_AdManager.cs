@@ -19,6 +19,7 @@ public class P_AdManager : MonoBehaviour
     private bool m_AttemptingToShowAd = false;
     private bool m_InterstitialAdReadyToBeShown = false;
     private bool m_AdFailedWarningMessageDismissed = false;
+    private bool m_RewardedVideoRewarded = false;
     private string m_IronSourceAppKey;
     private DelOnAdFinished m_Delegate_ReturnControlAfterAd;
     [SerializeField] private float m_MinTimeToAllowNewResurrectionAd = 20.0f;
@@ -208,9 +209,8 @@ public class P_AdManager : MonoBehaviour
 
     public bool WasLastAnotherResurrectionAdWatchedRecently()
     {
-        // Unlike the coin check, this has no zero check for "never watched". Within the first 20 s
-        // of Time.time it reports true even when no ad has played, because 10 < 0 + 20.
-        if (Time.time < m_TimeLastAdFinished + m_MinTimeToAllowNewResurrectionAd)
+        // As in the coin check, a zero finish time means no ad yet, so there is no wait.
+        if (m_TimeLastAdFinished != 0 && Time.time < m_TimeLastAdFinished + m_MinTimeToAllowNewResurrectionAd)
         {
             Debug.Log("An ad was watched recently. Time last ad finished: " + m_TimeLastAdFinished + " plus min time between resurrect ads: " + m_MinTimeToAllowNewResurrectionAd + " is greater than current time: " + Time.time);
             return true;
@@ -411,6 +411,7 @@ public class P_AdManager : MonoBehaviour
             else
             {
                 Debug.Log("running IronSource.Agent.showRewardedVideo");
+                m_RewardedVideoRewarded = false;
                 IronSource.Agent.showRewardedVideo();
             }
         }
@@ -608,15 +609,15 @@ public class P_AdManager : MonoBehaviour
     void RewardedVideoAdRewardedEvent(IronSourcePlacement placement)
     {
         Debug.Log("Ironsource event: Rewarded Video successfully watched");
+        m_RewardedVideoRewarded = true;
         // the function reporting back to the button that called the ad is called when the ad closes
     }
 
     void RewardedVideoAdClosedEvent()
     {
         Debug.Log("Ironsource event: Rewarded Video ad closed");
-        // A closed rewarded video is always reported as Watched. The rewarded event above does not
-        // feed into the result.
-        StartCoroutine(CR_ReturnControlToFunctionThatRequestedAd(AdResult.Watched, true));
+        // Watched only when the rewarded event above came first; a video closed before it is Skipped.
+        StartCoroutine(CR_ReturnControlToFunctionThatRequestedAd(m_RewardedVideoRewarded ? AdResult.Watched : AdResult.Skipped, true));
     }
 
     //Invoked when the interstitial ad closed and the user goes back to the application screen.

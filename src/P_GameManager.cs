@@ -76,6 +76,8 @@ public class P_GameManager : MonoBehaviour
 		else if( _instance != this )
 		{ 
             Destroy(gameObject);
+			// The copy goes at the end of the frame; it must not set the game's preferences up again.
+			return;
 		}
 
         //Prevent this object being destroyed on reloading a new level 

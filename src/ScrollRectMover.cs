@@ -52,6 +52,7 @@ public class ScrollRectMover : MonoBehaviour, IBeginDragHandler, IEndDragHandler
 	private RectTransform m_ScrollTransform = null;
 	private RectTransform m_Content = null; // the total area the scroll rect has be within (100x100 or whatever)
 	private Image m_ViewPortImage = null;
+	private Coroutine m_TransitionCoroutine = null; // the pan running now, stopped when a new one starts
 
 	private void Awake()
 	{
@@ -162,7 +163,8 @@ public class ScrollRectMover : MonoBehaviour, IBeginDragHandler, IEndDragHandler
 		}
 
 		// So we want to find the fraction of the total area we should have moved by = total movement length / total scroll rect size
-		Vector2 amountToMove = new Vector2(offset.x / (m_Content.rect.size.x - m_ScrollTransform.rect.size.x), offset.y / (m_Content.rect.size.y - m_ScrollTransform.rect.size.y));
+		// No offset is no move, also on an axis with no room to scroll (0 / 0).
+		Vector2 amountToMove = new Vector2(offset.x == 0 ? 0 : offset.x / (m_Content.rect.size.x - m_ScrollTransform.rect.size.x), offset.y == 0 ? 0 : offset.y / (m_Content.rect.size.y - m_ScrollTransform.rect.size.y));
 
 		// Calculate the normalised value we should move it to
 		Vector2 newNormalisedMapPosition = m_ScrollRect.normalizedPosition - amountToMove;
@@ -177,11 +179,16 @@ public class ScrollRectMover : MonoBehaviour, IBeginDragHandler, IEndDragHandler
 
 		// Start coroutine that will transition to new position in a smooth way
 		// Note: We also pass in certain animation curves, x and y, these define how the movement for the pan will occur in that dimension (linear or otherwise)
-		StartCoroutine(CR_TransitionToNewPosition(newNormalisedMapPosition, duration, movementTransitionModifierX, movementTransitionModifierY));
+		// A pan still running is stopped first, so it neither fights this one nor reports its own finish.
+		if(m_TransitionCoroutine != null)
+		{
+			StopCoroutine(m_TransitionCoroutine);
+		}
+		m_TransitionCoroutine = StartCoroutine(CR_TransitionToNewPosition(newNormalisedMapPosition, duration, movementTransitionModifierX, movementTransitionModifierY));
 	}
 
 	/// <summary>
-	/// Each call starts a new run of this coroutine.
+	/// Each call starts a new run of this coroutine; CenterOnItem stops the one before.
 	/// </summary>
 	private IEnumerator CR_TransitionToNewPosition(Vector2 newNormalizedPosition, float duration, AnimationCurve movementTransitionModifierX, AnimationCurve movementTransitionModifierY)
 	{
@@ -215,6 +222,8 @@ public class ScrollRectMover : MonoBehaviour, IBeginDragHandler, IEndDragHandler
 				
 				yield return new WaitForEndOfFrame();
 			}
+			// The loop ends before the fraction reaches 1, so the target is set here.
+			m_ScrollRect.normalizedPosition = newNormalizedPosition;
 		}
 
 		SendEventFinishedMovingToLocation();

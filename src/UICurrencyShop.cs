@@ -8,6 +8,7 @@ using System.Collections.Generic;
 public class UICurrencyShop : UIGroup
 {
     private bool m_Initialised = false;
+    private bool m_InitialisedWithStoreReady = false;
     private bool m_FinishedStartup = false;
 
     private bool m_OpenedFromAttemptedZonePurchase = false;
@@ -85,7 +86,9 @@ public class UICurrencyShop : UIGroup
             // Counts every open, including opens triggered by an unaffordable zone.
             P_GameManager.instance.m_GameData.m_NumTimesOpenedShopScreen++;
 
-            if (!m_Initialised)
+            // Set up again until it has been set up with the purchase manager ready, so the
+            // entries get the store's prices and buy buttons.
+            if (!m_InitialisedWithStoreReady)
             {
                 Initialise();
             }
@@ -104,9 +107,9 @@ public class UICurrencyShop : UIGroup
                     m_OpenedFromAttemptedZonePurchase = false;
 
                     bool zoneNowUnlockable = false;
-                    // The zone counts as unlockable only when its cost is strictly below the
-                    // credits. For example, a cost of 100 with 100 credits reports false.
-                    if (m_ZoneAttemptedToUnlock.GetZoneUnlockCost() < P_GameManager.instance.m_GameData.m_NumCredits)
+                    // The zone counts as unlockable when the credits cover its cost, as when
+                    // unlocking it. For example, a cost of 100 with 100 credits reports true.
+                    if (m_ZoneAttemptedToUnlock.GetZoneUnlockCost() <= P_GameManager.instance.m_GameData.m_NumCredits)
                     {
                         zoneNowUnlockable = true;
                     }
@@ -145,7 +148,8 @@ public class UICurrencyShop : UIGroup
         m_CurrencyShopEntry3.Initialise("com.vallanix.hangline.coinspackage3", P_PurchaseManager.instance.m_CoinsAwardedPack3, P_PurchaseManager.instance.m_PercentageExtraPack3);
         m_CurrencyShopEntry4.Initialise("com.vallanix.hangline.coinspackage4", P_PurchaseManager.instance.m_CoinsAwardedPack4, P_PurchaseManager.instance.m_PercentageExtraPack4);
 
-        // Set last, so Initialise runs only once per instance, on the first open.
+        // Set last. Opens run Initialise again until it has run with the purchase manager ready.
+        m_InitialisedWithStoreReady = P_PurchaseManager.instance.m_Initialised;
         m_Initialised = true;
     }
 

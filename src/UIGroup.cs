@@ -210,11 +210,12 @@ public class UIGroup : MonoBehaviour
         {
             fractionOfTime = ((Time.time - timeStarted) / timeScale) / fadeTime;
             float localScale = animCurve.Evaluate(fractionOfTime);
-            // The final curve value is not applied after the loop, so the scale is left at
-            // whatever the last frame computed.
             transform.localScale = new Vector3(initialLocalScale.x * localScale, initialLocalScale.y * localScale,initialLocalScale.z * localScale);
             yield return new WaitForEndOfFrame();
         }
+
+        // The loop can stop short of a fraction of 1, so the curve's final value is applied here.
+        transform.localScale = initialLocalScale * animCurve.Evaluate(1f);
     }
 
     private void SetActiveStateOfAnyLinkedMeshes(bool switchOn)

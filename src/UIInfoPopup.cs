@@ -71,6 +71,7 @@ public class UIInfoPopup : UIGroup
         m_TextInfoHeading.text = ScriptLocalization.MainMenu_InfoPopup_EndlessModeUnlocked;
         m_TextInfoDetail.text = ScriptLocalization.LevelLauncher_EndlessMountainLevelDescription;
         m_ButtonRealSelector = endlessModeInfoPanel.GetLevelSelectButton();
+        m_RectTapHint.anchoredPosition = m_RectTapHintOriginalPos;
     }
 
     private void DisplayPopupForBonusChallengeUnlock(LevelInfoPanel levelInfoPanel)
@@ -79,6 +80,7 @@ public class UIInfoPopup : UIGroup
         m_TextInfoHeading.text = ScriptLocalization.MainMenu_InfoPopup_BonusChallengesUnlocked;
         m_TextInfoDetail.text = ScriptLocalization.MainMenu_InfoPopup_BonusChallengesDescription;
         m_ButtonRealSelector = levelInfoPanel.GetLevelSelectButton();
+        m_RectTapHint.anchoredPosition = m_RectTapHintOriginalPos;
     }
 
     private void DisplayPopupForFirstPeakAvailable(ZoneInfoPanel zoneInfoPanel)
@@ -88,8 +90,7 @@ public class UIInfoPopup : UIGroup
         m_TextInfoDetail.text = ScriptLocalization.MainMenu_InfoPopup_FirstPeakAvailableDescription;
         m_ButtonRealSelector = zoneInfoPanel.GetZoneUnlockButton();
 
-        // Only the peak popup moves the hint, and the other popups do not reset it, so the offset
-        // stays for any popup shown afterwards.
+        // Only the peak popup moves the hint; the endless and bonus challenge popups put it back.
         m_RectTapHint.anchoredPosition = m_RectTapHintOriginalPos + m_TapHintOffsetForPeak;
     }
 

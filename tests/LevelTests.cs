@@ -301,6 +301,27 @@ public class LevelTests
     }
 
     [Fact]
+    public void DebugHud_PretendCompletedRaisesTheFakeCompleteThenSavesTheLevelAndReturnsToTheMap()
+    {
+        StartLevel();
+        int fakeCompletes = 0;
+        DebugHud.DebugHudAction onFakeComplete = () => fakeCompletes++;
+        DebugHud.OnFakeLevelComplete += onFakeComplete;
+        try
+        {
+            Host.Program.Run("press DebugHud PretendPlayerCompletedLevel");
+            EngineLoop.Advance(30f);
+        }
+        finally
+        {
+            DebugHud.OnFakeLevelComplete -= onFakeComplete;
+        }
+        Assert.Equal(1, fakeCompletes);
+        Assert.Equal(LevelStatus.Completed, P_GameManager.instance.m_GameData.m_LevelDataDict[Level].m_Status);
+        Assert.Equal("StartScene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
     public void LevelManager_StateOrderPauseTimeScaleRecoveriesAndRestart()
     {
         TestGame.Boot();

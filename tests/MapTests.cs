@@ -122,6 +122,35 @@ public class MapTests
     }
 
     [Fact]
+    public void Shop_OpenedBeforeTheStoreIsReadyShowsItsPricesOnceItIs()
+    {
+        TestGame.Reset();
+        UnityEngine.Purchasing.UnityPurchasing.InitializeLater = true;
+        Host.Scenes.Start();
+        EngineLoop.Advance(1f);
+        Host.Program.Run("press UICurrencyShop SetActiveState True");
+        Assert.Equal("N/A", TextOf("m_CurrencyShopEntry2/m_TextConsumableCashCost"));
+        Host.Program.Run("press UICurrencyShop SetActiveState False");
+
+        UnityEngine.Purchasing.UnityPurchasing.CompleteInitialize();
+        Host.Program.Run("press UICurrencyShop SetActiveState True");
+        Assert.Equal("$0.99", TextOf("m_CurrencyShopEntry2/m_TextConsumableCashCost"));
+        Assert.True(GameObject.Find("m_CurrencyShopEntry2/m_ButtonBuyConsumable").GetComponent<Button>().enabled);
+    }
+
+    [Fact]
+    public void Ads_ACoinVideoClosedBeforeItsRewardPaysNothing()
+    {
+        BootWithCompleted(FirstPeak);
+        Host.Program.Run("press ZoneInfoPanel_PeakName_2 AttemptUnlockZone");
+        Host.Program.Run("press UICurrencyShop SetActiveState False");
+        IronSource.NextRewardedVideoClosedEarly = true;
+        Host.Program.Run("click AdButtonEarnExtraCoins(Clone)/m_Button");
+        Wait(7f);
+        Assert.Equal(80, Data.m_NumCredits);
+    }
+
+    [Fact]
     public void AdTiming_CoinAdOfferedOnlyWithAdsAndAMinuteAfterTheLast()
     {
         BootWithCompleted(FirstPeak);
@@ -136,6 +165,36 @@ public class MapTests
         Assert.True(ads.AllowOptionToWatchAdToGainCurrency());
         IronSource.AdsAvailable = false;
         Assert.False(ads.AllowOptionToWatchAdToGainCurrency());
+    }
+
+    [Fact]
+    public void MapPan_ANewPanStopsTheOneStillRunningAndFinishesOnce()
+    {
+        TestGame.Boot();
+        EngineLoop.Advance(4f);
+        LevelMenu menu = Object.FindObjectOfType<LevelMenu>();
+        Transform content = GameObject.Find("Content").transform;
+        float start = content.position.y;
+        int finished = 0;
+        ScrollRectMover.ScrollRectMoverAction onFinished = () => finished++;
+        ScrollRectMover.OnFinishedMovingToLocation += onFinished;
+        try
+        {
+            // Towards peak 3, then, half way, back to peak 1, where the map started.
+            menu.SendEventUpdatingMap(GameObject.Find("MapZone_3").transform.position, 2f);
+            EngineLoop.Advance(1f);
+            Assert.NotEqual(start, content.position.y, 1);
+            menu.SendEventUpdatingMap(GameObject.Find("MapZone_1").transform.position, 2f);
+            EngineLoop.Advance(1.5f);
+            Assert.Equal(0, finished);
+            EngineLoop.Advance(1f);
+        }
+        finally
+        {
+            ScrollRectMover.OnFinishedMovingToLocation -= onFinished;
+        }
+        Assert.Equal(1, finished);
+        Assert.Equal(start, content.position.y, 1);
     }
 
     [Fact]

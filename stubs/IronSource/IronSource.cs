@@ -1,6 +1,7 @@
 // Stand-in for the ironSource Unity SDK (IronSource, IronSourceEvents, IronSourceError, IronSourcePlacement):
-// an ad is always available unless a test sets IronSource.AdsAvailable = false; every answer the SDK would give
-// (ready, rewarded, closed, load/show failed) is raised on a later frame through the engine's player loop.
+// an ad is always available unless a test sets IronSource.AdsAvailable = false (NextRewardedVideoClosedEarly: the
+// next rewarded video is closed before its reward); every answer the SDK would give (ready, rewarded, closed,
+// load/show failed) is raised on a later frame through the engine's player loop.
 using System;
 using System.Collections;
 using UnityEngine;
@@ -61,6 +62,8 @@ public class IronSource
 
     // Test hook: when false no ad is available, loads and shows fail with error 509.
     public static bool AdsAvailable = true;
+    // Test hook: the player closes the next rewarded video before it rewards (then the flag clears).
+    public static bool NextRewardedVideoClosedEarly;
 
     private static IronSource s_Agent;
     private static IronSourceEventRunner s_Runner;
@@ -113,9 +116,12 @@ public class IronSource
     {
         if (AdsAvailable)
         {
+            bool closedEarly = NextRewardedVideoClosedEarly;
+            NextRewardedVideoClosedEarly = false;
             Later(delegate
             {
-                IronSourceEvents.RaiseRewardedVideoAdRewarded(new IronSourcePlacement("DefaultRewardedVideo", "Virtual Item", 1));
+                if (!closedEarly)
+                    IronSourceEvents.RaiseRewardedVideoAdRewarded(new IronSourcePlacement("DefaultRewardedVideo", "Virtual Item", 1));
                 IronSourceEvents.RaiseRewardedVideoAdClosed();
             });
         }
@@ -126,7 +132,7 @@ public class IronSource
     /// <summary>Test hook: forget loaded ads, make ads available again.</summary>
     public static void ResetForTests()
     {
-        AdsAvailable = true; s_Agent = null;
+        AdsAvailable = true; NextRewardedVideoClosedEarly = false; s_Agent = null;
     }
 
     static IronSourceError NoAdsError() { return new IronSourceError(ErrorCodeNoAdsToShow, "No ads to show"); }

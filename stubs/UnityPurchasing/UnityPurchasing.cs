@@ -1,5 +1,6 @@
 // Stand-in for Unity IAP (UnityEngine.Purchasing): a plain store that initialises, lists products with prices and
-// answers every purchase as not paid, unless a test sets UnityPurchasing.NextPurchaseSucceeds.
+// answers every purchase as not paid, unless a test sets UnityPurchasing.NextPurchaseSucceeds (InitializeLater: the
+// store answers Initialize when the test calls CompleteInitialize).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -35,11 +36,20 @@ namespace UnityEngine.Purchasing
         private const decimal Price = 0.99m;
         // Test hook: the next purchase is paid (then the flag clears).
         public static bool NextPurchaseSucceeds;
+        // Test hook: the store answers Initialize only when CompleteInitialize is called (a store slow to answer).
+        public static bool InitializeLater;
+        private static Action s_PendingInitialize;
         public static bool IsInitialized { get; private set; }
         public static List<Product> Products = new List<Product>();
 
         public static void Initialize(IEnumerable<ProductDefinition> definitions, Action onInitialized)
         {
+            if (InitializeLater)
+            {
+                InitializeLater = false;
+                s_PendingInitialize = delegate { Initialize(definitions, onInitialized); };
+                return;
+            }
             Products = new List<Product>();
             foreach (ProductDefinition d in definitions)
             {
@@ -50,6 +60,13 @@ namespace UnityEngine.Purchasing
             IsInitialized = true;
             Debug.Log("[UnityPurchasing stand-in] initialised with " + Products.Count + " products");
             if (onInitialized != null) onInitialized();
+        }
+
+        public static void CompleteInitialize()
+        {
+            Action pending = s_PendingInitialize;
+            s_PendingInitialize = null;
+            if (pending != null) pending();
         }
 
         public static Product GetProduct(string productId)
@@ -87,7 +104,7 @@ namespace UnityEngine.Purchasing
 
         public static void ResetForTests()
         {
-            IsInitialized = false; NextPurchaseSucceeds = false; Products = new List<Product>();
+            IsInitialized = false; NextPurchaseSucceeds = false; InitializeLater = false; s_PendingInitialize = null; Products = new List<Product>();
         }
     }
 }

@@ -28,10 +28,7 @@ namespace I2.Loc
 		public static string Button_Continue{ get{ return Get("Button_Continue"); } }
 		public static string Credits_CougarSounds{ get{ return Get("Credits_CougarSounds"); } }
 		public static string Credits_CougarSoundsLicenseInfo{ get{ return Get("Credits_CougarSoundsLicenseInfo"); } }
-		/// <summary>
-		/// The property name and the term key differ; renaming either alone breaks the lookup.
-		/// </summary>
-		public static string Credits_EdsRoleOnProject{ get{ return Get("Credits_KaisRoleOnProject"); } }
+		public static string Credits_EdsRoleOnProject{ get{ return Get("Credits_EdsRoleOnProject"); } }
 		public static string Credits_QuatetraRoleSoundDesign{ get{ return Get("Credits_QuatetraRoleSoundDesign"); } }
 		public static string Credits_MusiciansRole{ get{ return Get("Credits_MusiciansRole"); } }
 		public static string Credits_SpecialThanks{ get{ return Get("Credits_SpecialThanks"); } }

@@ -88,7 +88,7 @@ public class P_AdManager : MonoBehaviour
         IronSourceEvents.onInterstitialAdShowFailedEvent += InterstitialAdShowFailedEvent; // called if showInterstitial called but no ads were available/ready etc.
         IronSourceEvents.onInterstitialAdClickedEvent += InterstitialAdClickedEvent; // called when player clicks on interstitial ad
         IronSourceEvents.onInterstitialAdClosedEvent += InterstitialAdClosedEvent; // called after ad finishes (assuming ad will end of its own accord)
-        // Zero means no ad has finished yet. The coin check relies on this value.
+        // Zero means no ad has finished yet. The coin and resurrection checks rely on this value.
         m_TimeLastAdFinished = 0; // never watched an ad
 
 

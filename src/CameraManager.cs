@@ -203,12 +203,12 @@ public class CameraManager : MonoBehaviour
 				Quaternion targetDirectionRotation = Quaternion.LookRotation(newDirection);
 
 				// The slerp starts from the stored base rotation, because the transform's rotation
-				// also includes the original rotation and is rebuilt every frame.
+				// also includes the shakes and is rebuilt every frame.
 				Quaternion newRotation = Quaternion.Slerp(m_BaseCameraRotationLastFrame, targetDirectionRotation, Time.deltaTime * m_DeathSequencePlayerRotationTrackingRate);
 
-				// The death look rotation goes through the shake accumulator, so
-				// ProcessCameraRotation applies it on top of the original rotation.
-				ApplyAdditionalRotation(newRotation);
+				// The death look rotation goes through the shake accumulator, and ProcessCameraRotation
+				// applies it on top of the original rotation, so it is passed relative to that rotation.
+				ApplyAdditionalRotation(Quaternion.Inverse(Quaternion.Euler(m_OriginalCameraRotation)) * newRotation);
 
 				m_BaseCameraRotationLastFrame = newRotation;
 				// Position freezes at the last live target while the camera turns toward the

@@ -131,10 +131,12 @@ public class ChallengeManager : MonoBehaviour
 		else
 		{
 			Debug.LogWarning("Cannot setup challenge data as level " + currentLevelName + " doesn't exist in the level list. Not in editor so this is very bad!!");
+			m_CurrentChallenge = new Challenge();
+			m_CurrentChallenge.SetDefaults();
 		}
 		
-		// This is null when the scene's level wasn't found, and then nothing is counted. Only
-		// loads that carry a challenge are counted.
+		// When the scene's level wasn't found this is the default, no challenge, and nothing is
+		// counted. Only loads that carry a challenge are counted.
 		if (m_CurrentChallenge != null && m_CurrentChallenge.m_ChallengeType != ChallengeType.None)
 		{
 			data.m_NumTimesLoadedAnyChallengeLevel++;
@@ -153,8 +155,8 @@ public class ChallengeManager : MonoBehaviour
 	{
 		if (m_CurrentChallenge.m_ChallengeType == ChallengeType.Injury)
 		{
-			// Reaching the limit fails the challenge, not only going past it.
-			if (LevelManager.instance.m_PlayerNumCollisionImpacts >= m_CurrentChallenge.m_MaxInjuries)
+			// Reaching the limit fails the challenge, not only going past it, and only once.
+			if (LevelManager.instance.m_PlayerNumCollisionImpacts >= m_CurrentChallenge.m_MaxInjuries && !m_FailedChallenge)
 			{
 				Debug.Log("Challenge failed - player exceeded max injury limit of: " + m_CurrentChallenge.m_MaxInjuries);
 				FailChallenge();

@@ -204,7 +204,7 @@ public class GrappleHook : SceneObject
         currParent.transform.SetParent(m_OriginalParent);
         currParent.transform.localPosition = new Vector3(0, 0, 0);
         currParent.transform.localScale = new Vector3(1, 1, 1);
-        currParent.transform.localRotation = new Quaternion(0, 0, 0, 0);
+        currParent.transform.localRotation = Quaternion.identity;
         transform.SetParent(currParent);
         transform.localScale = m_OriginalScale;
         transform.localRotation = m_OriginalRotation;
@@ -219,7 +219,7 @@ public class GrappleHook : SceneObject
         transform.parent = null;
         currParent.transform.localPosition = new Vector3(0, 0, 0);
         currParent.transform.localScale = new Vector3(1, 1, 1);
-        currParent.transform.localRotation = new Quaternion(0, 0, 0, 0);
+        currParent.transform.localRotation = Quaternion.identity;
         currParent.transform.SetParent(newParent);
         transform.SetParent(currParent);
     }

@@ -627,7 +627,7 @@ public class GrappleScript : MonoBehaviour {
    }
 
    private void NeutraliseGravity(Vector2 directionToPivot) {
-      m_RigidBody.AddForce(directionToPivot * Vector2.Dot(Physics2D.gravity * m_RigidBody.gravityScale, directionToPivot) * -1);
+      m_RigidBody.AddForce(directionToPivot * Vector2.Dot(Physics2D.gravity * m_RigidBody.gravityScale, directionToPivot) * -1 * m_RigidBody.mass);
    }
 
    public void AttachToDynamicObject(DynamicObject target) {

@@ -103,6 +103,7 @@ public class LevelEnd : SceneObject, ITriggerable
 		if( !m_ConnectedGrappleToFlag )
 		{
 			SendEventConnectedToEndMarker( m_AutoSuckLocationPos );
+			m_ConnectedGrappleToFlag = true;
 		}
 	}
 
@@ -141,6 +142,7 @@ public class LevelEnd : SceneObject, ITriggerable
 		m_WinParticles.Stop();
 		m_WinParticles.Clear();
 		m_ConnectedGrappleToFlag = false;
+		StopCoroutine("CR_ShowEndScreenAfterDelay");
 	}
 
 	public void SendEventConnectedToEndMarker(Vector3 target)

@@ -90,6 +90,8 @@ public class HazardTests
         // The hook reaches it: it plays its break-free clip, still held by the face.
         Assert.True(Until(() => rock.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Collapsing"), 1f));
         Assert.True(rock.m_RigidBody.isKinematic);
+        Transform hook = Find<GrappleHook>().transform;
+        Assert.Equal(1f, Quaternion.Dot(hook.rotation, hook.rotation), 3);   // the hook on the rock keeps a rotation
         EngineLoop.Advance(1f);   // the clip's event hands it to physics, and the rope pulls it off the face
         Assert.False(rock.m_RigidBody.isKinematic);
         Assert.True(rock.IsCurrentlyInMotion());
@@ -100,6 +102,7 @@ public class HazardTests
         Assert.True(rock.m_RigidBody.isKinematic);
         Assert.False(rock.IsCurrentlyInMotion());
         Assert.True(rock.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("NoMotion"));
+        Assert.Equal(1f, Quaternion.Dot(hook.rotation, hook.rotation), 3);   // and back on the climber
     }
 
     [Fact]
@@ -233,6 +236,18 @@ public class HazardTests
         Assert.True(LevelManager.instance.m_PlayerNumCollisionImpacts >= ChallengeManager.instance.m_CurrentChallenge.m_MaxInjuries);
         Assert.True(Killed("ChallengeFailed"));
         Assert.Equal("Too many injuries", GameObject.Find("FailMenu/m_TextChallengeFailReason").GetComponent<UnityEngine.UI.Text>().text);
+    }
+
+    [Fact]
+    public void Challenge_ALevelMissingFromTheDataHasNoneAndCollisionsGoOn()
+    {
+        Level("TheStick", () => P_GameManager.instance.m_GameData.m_LevelDataDict.Remove("TheStick"));
+        Assert.Equal(ChallengeType.None, ChallengeManager.instance.m_CurrentChallenge.m_ChallengeType);
+        Tap(new Vector3(-9f, 40.5f, 0f));   // hangs under the lip, where the snow hits it
+        EngineLoop.Advance(3f);
+        Find<Avalanche>().GetComponent<Triggerable>().AttemptToTrigger();
+        Assert.True(Until(() => LevelManager.instance.m_PlayerNumCollisionImpacts > 0, 6f));
+        Assert.Empty(EngineLoop.Exceptions);
     }
 
     [Fact]

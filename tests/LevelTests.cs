@@ -162,6 +162,22 @@ public class LevelTests
     }
 
     [Fact]
+    public void Complete_ARestartBeforeTheEndScreenCancelsIt()
+    {
+        StartLevel();
+        TapWorld(new Vector3(-1.2f, 57.7f, 0f));
+        EngineLoop.Advance(0.2f);
+        TapWorld(Host.LevelScene.FlagPosition);
+        EngineLoop.Advance(2f);
+        Assert.Equal(GameState.LevelEndSequence, LevelManager.instance.m_GameState);
+        Host.Program.Run("click PauseButton");
+        Host.Program.Run("click PauseMenu/ButtonRestart");
+        EngineLoop.Advance(5f);
+        Assert.False(GameObject.Find("EndLevelScreen").GetComponent<EndLevelScreen>().m_GroupActive);
+        Assert.Equal(LevelStatus.Playable, P_GameManager.instance.m_GameData.m_LevelDataDict[Level].m_Status);
+    }
+
+    [Fact]
     public void Pause_StopsTimeShowsTheLevelAndResumesRestartsOrExits()
     {
         StartLevel();
@@ -244,6 +260,23 @@ public class LevelTests
         TapWorld(new Vector3(-6.5f, 12f, 0f));
         EngineLoop.Advance(1f);
         Assert.True(Player.transform.position.y > 3f);
+    }
+
+    [Fact]
+    public void Death_TheCameraTurnsToFaceTheClimber()
+    {
+        StartLevel();
+        // A camera the scene sets with a tilt of its own.
+        SceneFields.Set(Object.FindObjectOfType<CameraManager>(), "m_OriginalCameraRotation", new Vector3(10f, 0f, 0f));
+        TapWorld(new Vector3(-9f, 40.5f, 0f));
+        Host.Program.Run("key Q");
+        OffTheSide();
+        FallUntilDead();
+        Player.m_RigidBody.isKinematic = true;
+        Player.m_RigidBody.velocity = Vector2.zero;
+        EngineLoop.Advance(4f);
+        Transform camera = Camera.main.transform;
+        Assert.True(Vector3.Angle(camera.forward, Player.m_RigidBody.transform.position - camera.position) < 1f);
     }
 
     [Fact]

@@ -103,7 +103,6 @@ public class LevelEnd : SceneObject, ITriggerable
 		if( !m_ConnectedGrappleToFlag )
 		{
 			SendEventConnectedToEndMarker( m_AutoSuckLocationPos );
-			m_ConnectedGrappleToFlag = true;
 		}
 	}
 

@@ -161,10 +161,10 @@ public class Collapser : PhysicalObject, ITriggerable
 
                     if(m_IsGiantScaryBoulderOfDeath)
                     {
-                        if(m_RigidBody.velocity.sqrMagnitude < m_SpeedUnderWhichBoulderConsideredStationary * m_SpeedUnderWhichBoulderConsideredStationary) // Stop boulder from crushing people in middle of levels and accidentally rolling down
+                        if(m_RigidBody.velocity.sqrMagnitude > m_SpeedUnderWhichBoulderConsideredStationary * m_SpeedUnderWhichBoulderConsideredStationary) // Stop boulder from crushing people in middle of levels and accidentally rolling down
                         {
                             PhysicalDestructible physicalDestructible = other.transform.parent.GetComponent<PhysicalDestructible>();
-                            // The giant boulder kills even while almost still, but only a target
+                            // The giant boulder kills only while moving, and only a target
                             // touching at least two objects.
                             if (physicalDestructible != null && physicalDestructible.m_Alive && physicalDestructible.m_NumObjectsTouchingMeLastFrame >= 2)
                             {

@@ -23,9 +23,9 @@ public class DynamicObject : SceneObject
     {
         m_OriginalParent = transform.parent;
         BackupCurrentPositionAndRotation();
-        // A huge value keeps subclasses that ignore updates for a while after m_TimeLastReset from
-        // skipping the first seconds of play before any reset has happened.
-        m_TimeLastReset = 999999.9f;
+        // A hugely negative value keeps subclasses that ignore updates for a while after
+        // m_TimeLastReset from skipping the first seconds of play before any reset has happened.
+        m_TimeLastReset = -999999.9f;
     }
 
     protected virtual void BackupCurrentPositionAndRotation()

@@ -43,6 +43,12 @@ public class Goat : Animal
         Collapser.OnCollapserTriggered += HandleEventCollapserTriggered;
     }
 
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+        Collapser.OnCollapserTriggered -= HandleEventCollapserTriggered;
+    }
+
     protected override void ImpactWithSurface(float collisionEnergyFactor, bool collidedWithStaticSurface)
     {
         base.ImpactWithSurface(collisionEnergyFactor, collidedWithStaticSurface);

@@ -38,7 +38,7 @@ public class IceCollapser : Collapser
         m_ColliderTrigger = colCheckGO.GetComponent<Collider2D>();
         Util.WarnIfObjectNull(() => m_ColliderTrigger);
 
-        m_LayerBackup = gameObject.layer;
+        m_LayerBackup = m_ColliderPhysics.gameObject.layer;
 
         m_Shattered = false;
         m_SoundNameCollapserBreakingFree = "event:/FX/Enviro/IciclePulledOut";

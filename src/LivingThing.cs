@@ -133,10 +133,11 @@ public class LivingThing : PhysicalDestructible
     protected virtual void StopDazedEffects(bool fadeAway)
     {
         m_ParticleSystemDazed.Stop();
-        m_ParticleSystemDazed.Clear();
-        // On fade the time is kept so the effect can wind down; a hard stop rewinds it too.
+        // On fade the particles and time are kept so the effect can wind down; a hard stop clears
+        // and rewinds it.
         if (!fadeAway)
         {
+            m_ParticleSystemDazed.Clear();
             m_ParticleSystemDazed.time = 0f;
         }
     }

@@ -724,6 +724,12 @@ public class MeshGenerationManager : MonoBehaviour
 	/// </summary>
 	public void RegenerateVertexColoursOnly(PolyMesh polyMesh, MeshGenerationManager.MeshGeneratorConfig meshConfig, bool printDebugInfo)
 	{
+		// An unknown preset name gives no config; the lookup has reported it.
+		if (meshConfig == null)
+		{
+			return;
+		}
+
 		MeshFilter originalMeshFilter = polyMesh.GetComponent<MeshFilter>();
 		if (originalMeshFilter == null)
 		{
@@ -1030,6 +1036,12 @@ public class MeshGenerationManager : MonoBehaviour
 
 		if (sourcePolyMesh.m_DebugLogging) sourcePolyMesh.DebugOutput("DeformMesh() finished making new vert array.");
 		int numVerts = sourceMesh.vertices.Length;
+
+		// The mesh was cleared and refilled without normals, so the original normals are calculated here.
+		if (meshConfig.m_DeformType == DeformationType.AlongOriginalNormals)
+		{
+			sourceMesh.RecalculateNormals();
+		}
 		
 		for(int i = 0; i < numVerts; i++)
 		{
@@ -1054,8 +1066,7 @@ public class MeshGenerationManager : MonoBehaviour
 					break;
 				case DeformationType.AlongOriginalNormals: // get input from point on normalized sphere, modify in direction of original normal direction
 					tempPos = sourceMesh.vertices[i].normalized * meshConfig.m_NoiseInputResolution;
-					// Reads the mesh's current normals, so the mesh must already have one normal
-					// per vertex.
+					// Reads the normals calculated before the loop, one per vertex.
 					newVertices[i] = sourceMesh.vertices[i] + sourceMesh.normals[i] * GetNoiseValue(m_CoherentNoiseGenerator, meshConfig, tempPos.x, tempPos.y, tempPos.z);
 					break;					
 			}

@@ -38,14 +38,18 @@ public class ObjectShaker : MonoBehaviour
 	// Used to cause the shake, applies independently to any following object
 	public void StartShake()
 	{
-		// Started by name so StopCoroutine with the same string can end it. The coroutine runs up
-		// to its first yield before the cache below is taken.
-		StartCoroutine("CR_ProcessShake");
-
 		// Cache position and rotation so we know where to reset shake back to
 		// relative to the parent as if we want it to shake the parent we dont want it to be permanently relative to its world position
-		m_OriginalPos = transform.localPosition;
-		m_OriginalRot = transform.localRotation;
+		// Taken before the coroutine runs up to its first yield, and not again while a shake runs,
+		// so it is never a shaken pose.
+		if(!m_IsShakeRunning)
+		{
+			m_OriginalPos = transform.localPosition;
+			m_OriginalRot = transform.localRotation;
+		}
+
+		// Started by name so StopCoroutine with the same string can end it.
+		StartCoroutine("CR_ProcessShake");
 	}
 
 	// Shake the object at the interspaced perlin noise, varying position in each of the axis by their own definable

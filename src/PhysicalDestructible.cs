@@ -111,6 +111,8 @@ public class PhysicalDestructible : PhysicalObject
 
 				ParticleSystem.MinMaxCurve particleEmissionMinMax = m_ParticleSystemSizzling.emission.rateOverTime;
 				particleEmissionMinMax.constant = m_ParticlesSizzlingEmissionMax * fractionOfMaxTemp;
+				ParticleSystem.EmissionModule emissionModule = m_ParticleSystemSizzling.emission;
+				emissionModule.rateOverTime = particleEmissionMinMax;
 
 				ParticleSystem.MainModule mainModule = m_ParticleSystemSizzling.main;
 				mainModule.startSizeMultiplier = m_ParticlesSizzlingStartSizeMax * fractionOfMaxTemp;
@@ -229,8 +231,8 @@ public class PhysicalDestructible : PhysicalObject
 		}
 		
 		// This is used for collision to add force off of the object, so if we pounced on the cat let it still push it away as it's still referenced to active collider
-		// Otherwise that collider is null and it pushes nothing.
-		m_ActiveCollider = m_ColliderDead;
+		// Otherwise it is the dead collider that took over.
+		m_ActiveCollider = causeOfDeath == CauseOfDeath.PouncedOnByCat ? m_ColliderMain : m_ColliderDead;
 	}
 
 	protected override void Reset ()

@@ -133,6 +133,24 @@ public class HazardTests
     }
 
     [Fact]
+    public void GiantBoulder_SettledDoesNotKillTheClimberWalkingIntoIt()
+    {
+        Collapser boulder = null;
+        PlayerController player = Level("TheStick", () =>
+        {
+            boulder = Host.Hazards.Collapser(null, new Vector2(-20f, 0.75f), false);
+            SceneFields.Set(boulder, "m_IsGiantScaryBoulderOfDeath", true);
+        });
+        boulder.PerformTriggeredAction();
+        Assert.True(Until(() => !boulder.IsCurrentlyInMotion(), 3f));   // on the floor, still
+        ClimbThenHold(player, new Vector2(-21.5f, 0.6f));
+        player.m_RigidBody.isKinematic = false;
+        player.m_RigidBody.velocity = new Vector2(2f, 0f);   // on the floor, against the boulder: touching two objects
+        EngineLoop.Advance(1f);
+        Assert.True(player.m_Alive);
+    }
+
+    [Fact]
     public void IceAndSnowPanel_ShatterAndAreWholeAgainOnRestart()
     {
         Level("FreezingFalls");
@@ -168,6 +186,10 @@ public class HazardTests
         Level("TheStick", () =>
         {
             dynamite = Host.Hazards.Explosive(null, new Vector2(-14f, 0.5f), true);
+            ObjectShaker fuseShake = dynamite.transform.Find("Mesh").gameObject.AddComponent<ObjectShaker>();
+            SceneFields.Set(fuseShake, "m_ShakePosition", true);
+            SceneFields.Set(fuseShake, "m_UseOnlyPositiveValuesForPosition", true);
+            SceneFields.Set(fuseShake, "m_NormalisedIntensityOverTime", AnimationCurve.Linear(0f, 1f, 1f, 1f));
             second = Host.Hazards.Explosive(null, new Vector2(-16f, 0.5f), false);
             ice = Host.Hazards.IceCollapser(null, new Vector2(-19.5f, 1f));
             rock = Host.Hazards.Collapser(null, new Vector2(-9.5f, 1.5f), false);
@@ -182,6 +204,7 @@ public class HazardTests
         Assert.True(dynamite.m_Alive);   // the fuse burns for 2 s
         EngineLoop.Advance(0.6f);
         Assert.False(dynamite.m_Alive);
+        Assert.Equal(Vector3.zero, dynamite.transform.Find("Mesh").localPosition);   // the fuse's shake ended where it began
         Assert.False(second.m_Alive);    // inside 4 units: killed, so it explodes too
         Assert.False(near.m_Alive);
         Assert.True(shielded.m_Alive);
@@ -243,6 +266,8 @@ public class HazardTests
         EngineLoop.Advance(0.2f);
         float hot = player.m_Temperature;
         Assert.True(hot > 100f && hot < 500f);   // 600 a second, added each frame as that times the fixed step
+        ParticleSystem sizzle = player.transform.Find("m_ParticlePrefabSizzling(Clone)").GetComponent<ParticleSystem>();
+        Assert.Equal(10f * (hot / 500f * 0.7f + 0.3f), sizzle.emission.rateOverTime.constant, 0.5f);   // its emission follows the heat
         Hold(player, new Vector2(-13f, 6f));
         EngineLoop.Advance(0.4f);
         Assert.True(player.m_Temperature >= hot);   // no cooling for 0.5 s after the last heat
@@ -373,6 +398,29 @@ public class HazardTests
         // Let go and left alone: the cat holding the climber lands with it, stops and kills it.
         Host.Program.Run("key Q");
         Assert.True(Until(() => Killed("PouncedOnByCat"), 6f));
+        PlayerController player = Find<PlayerController>();
+        Assert.Equal("Collision_Main", player.m_ActiveCollider.name);   // it keeps the main collider, still on
+        Assert.True(player.m_ActiveCollider.enabled);
+    }
+
+    [Fact]
+    public void MountainCat_BlockedByRootGeometryPouncesOnceTheWayIsClear()
+    {
+        GameObject wall = null;
+        PlayerController player = Level("TheStick", () =>
+        {
+            wall = new GameObject("Wall");   // plain level geometry, a root object
+            wall.transform.position = new Vector3(-8.85f, 31.5f, 0f);
+            wall.AddComponent<BoxCollider2D>().size = new Vector2(0.2f, 0.2f);
+        });
+        MountainCat cat = GameObject.Find("MountainCat").GetComponent<MountainCat>();
+        Assert.True(Until(() => cat.m_Behaviour == BehaviourState.Idle, 3f));
+        ClimbThenHold(player, new Vector2(-9.5f, 32.5f));   // in the cat's reach, the wall in the line between them
+        Physics();
+        Assert.True(TestGame.Logged("but raycast blocked by Wall"));
+        Assert.Equal(BehaviourState.Idle, cat.m_Behaviour);
+        wall.SetActive(false);
+        Assert.True(Until(() => cat.m_Behaviour != BehaviourState.Idle, 1f));   // re-tested, it pounces
     }
 
     [Fact]

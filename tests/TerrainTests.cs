@@ -194,6 +194,19 @@ public class TerrainTests
     }
 
     [Fact]
+    public void DeformingAlongTheOriginalNormalsMovesTheFlatOutlineInDepthOnly()
+    {
+        MeshGenerationManager.MeshGeneratorConfig config = Config("Rock");
+        Mesh flat = Generate(config);
+        config.m_DeformType = MeshGenerationManager.DeformationType.AlongOriginalNormals;
+        config.m_NoiseInputResolution = 1f;
+        config.m_ProportionOfDeformToAddToOriginalShape = 2f;
+        Vector3[] before = flat.vertices, after = Generate(config).vertices;
+        Assert.Equal(before.Select(p => new Vector2(p.x, p.y)), after.Select(p => new Vector2(p.x, p.y)));
+        Assert.True(after.Select(p => p.z).Distinct().Count() > after.Length / 2);
+    }
+
+    [Fact]
     public void SmoothingPullsVerticesTowardTheirNeighboursAndHumphreyShrinksLess()
     {
         MeshGenerationManager.MeshGeneratorConfig config = Config("Rock");

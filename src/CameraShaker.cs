@@ -13,6 +13,8 @@ public class CameraShaker : MonoBehaviour
         public bool m_IsShakeRunning = false;
         [HideInInspector]
         public bool m_ContinueShaking = false;
+        [HideInInspector]
+        public int m_NumShakesStarted = 0;
 
         public ShakeType m_ShakeType;
         public bool m_ShakePosition = false;
@@ -139,14 +141,14 @@ public class CameraShaker : MonoBehaviour
 
         camShake.m_IsShakeRunning = true;
         camShake.m_ContinueShaking = true;
+        int shakeNumber = ++camShake.m_NumShakesStarted;
 
         float startTime = Time.time;
         float timeSinceShakeStarted = 0.0f;
         float finalShakeIntensity = 0.0f;
 
-        // Every coroutine running this shake reads the same config flags, so a repeat call does
-        // not stack separate timers; when any of them clears m_ContinueShaking, all of them stop
-        // on their next check.
+        // Every coroutine running this shake reads the same config flags, so a repeat call takes
+        // them over and the older coroutine ends at its next check, leaving only the newest timer.
         while (camShake.m_ContinueShaking)
         {
             // The curve is sampled over 0..1 of the duration; for example, 1.5s into a 3s shake
@@ -202,6 +204,11 @@ public class CameraShaker : MonoBehaviour
             }
 
             yield return null; // wait for next frame
+
+            if (shakeNumber != camShake.m_NumShakesStarted)
+            {
+                yield break; // a newer request of this shake has taken over
+            }
 
             // Time is read after the yield, so the first frame always samples at 0 and the shake
             // runs until the frame after m_Duration is exceeded.

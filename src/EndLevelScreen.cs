@@ -105,6 +105,7 @@ public class EndLevelScreen : UIGroup
 	private Text m_Text_HeightClimbedBestHeading;
 	[SerializeField]
 	private Text m_Text_HeightClimbedBestValue;
+	private string m_HeightClimbedBestHeadingDefault;
 	
 	[SerializeField]
 	private float m_DelayBetweenShowingEachNewElementVeryShort = 0.25f;
@@ -220,6 +221,9 @@ public class EndLevelScreen : UIGroup
 	{
 		base.Start ();
 
+		// Kept so a run that doesn't beat the best shows the scene's own heading again.
+		m_HeightClimbedBestHeadingDefault = m_Text_HeightClimbedBestHeading.text;
+
 		LevelManager.OnPlayerStartingLevel += HandleEventPlayerStartingLevel;
 		LevelEnd.OnReachedEndOfLevelScreen += HandleEventEndScreenReached;
 		FailMenu.OnContinueToEndOfLevelScreen += HandleEventEndScreenReached;
@@ -325,6 +329,10 @@ public class EndLevelScreen : UIGroup
 				Debug.Log("Beat previous best height: " + P_GameManager.instance.m_GameData.m_EndlessModeMaxHeightClimbed + 
 				          " with new height: " + EndlessModeManager.instance.m_MaxHeightReachedThisAttempt);
 				EndlessModeManager.instance.StoreNewMaxHeightIfBeatBest();
+			}
+			else
+			{
+				m_Text_HeightClimbedBestHeading.text = m_HeightClimbedBestHeadingDefault;
 			}
 
 			m_BonusLine_LevelComplete.Initialise(I2.Loc.ScriptLocalization.LevelEndScreen_LevelCompleteEndless);

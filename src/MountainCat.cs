@@ -616,6 +616,18 @@ public class MountainCat : Animal
 
         yield return new WaitForSeconds(m_TimeToDealWithCapturedPrey);
 
+        // Hooked, robbed or killed during the wait, the prey is no longer the cat's to deal with; a
+        // hang restarts hunting itself when it ends.
+        if (m_Behaviour != BehaviourState.DealingWithCapturedPrey)
+        {
+            if (m_Behaviour != BehaviourState.HangingOntoSwinger)
+            {
+                StartCoroutine("CR_ReturnToHuntingAfterDelay");
+            }
+
+            yield break;
+        }
+
         // we could mess around with the cats anim between "eating items" versus "carrying items such as swingers, we will see as we test this more
         LivingThing livingThing = prey.GetComponent<LivingThing>();
         if (livingThing == null)

@@ -23,10 +23,11 @@ namespace Host
             {
                 case "TheStick":
                     // A loose rock on the slab above the upper lip (hooked, it slides off onto the climber pulled in under the lip),
-                    // dynamite under the overhang whose blast sets off an avalanche, a goat on a ledge out to the left in the snow's
+                    // dynamite on a shelf under the overhang whose blast sets off an avalanche, a goat on a ledge out to the left in the snow's
                     // path, two cats on ledges under the lip, and the manager that lets the nearest animals make idle sounds.
                     Collapser(levelRoot, new Vector2(-4.5f, 53.9f), true);
                     Explosive(levelRoot, new Vector2(-8.9f, 37.5f), true);
+                    Box(levelRoot, "DynamiteShelf", new Vector2(-8.9f, 36.9f), new Vector2(0.6f, 0.2f), false, 0);   // a restart puts it back on it
                     Avalanche(levelRoot, new Vector2(-25f, 75f));
                     Goat(levelRoot, new Vector2(-34f, 20f), false);
                     MountainCat(levelRoot, new Vector2(-8.2f, 30.5f), false);

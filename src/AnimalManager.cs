@@ -45,15 +45,15 @@ public class AnimalManager : MonoBehaviour
 		Animal nearestAnimal2 = null;
 
 		// Ranks the animals by distance from the player - so the two nearest animals are set true
-		foreach (Animal goat in animals)
+		foreach (Animal animal in animals)
 		{
 			// Every animal is silenced first, so any animal not ranked in the top two ends up
 			// silent.
-			goat.AllowAnimalToMakeIdleSounds(false);
+			animal.AllowAnimalToMakeIdleSounds(false);
 			
-			if(goat.m_Alive && goat.m_Behaviour == BehaviourState.Idle)
+			if(animal.m_Alive && animal.m_Behaviour == BehaviourState.Idle)
 			{
-				float dist = Vector3.Distance(m_Player.transform.position, goat.transform.position);
+				float dist = Vector3.Distance(m_Player.transform.position, animal.transform.position);
 				if(dist < nearestAnimalDist1)
 				{
 					// A new nearest pushes the old nearest into second place, keeping both
@@ -64,12 +64,12 @@ public class AnimalManager : MonoBehaviour
 						nearestAnimal2 = nearestAnimal1;
 					}
 					nearestAnimalDist1 = dist;
-					nearestAnimal1 = goat;
+					nearestAnimal1 = animal;
 				}
 				else if(dist < nearestAnimalDist2)
 				{
 					nearestAnimalDist2 = dist;
-					nearestAnimal2 = goat;
+					nearestAnimal2 = animal;
 				}
 			}
 		}

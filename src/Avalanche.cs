@@ -68,7 +68,7 @@ public class Avalanche : SceneObject, ITriggerable
     /// A hard stop cuts both sound events at once and skips the fade-out coroutine. A soft stop
     /// leaves the sounds running and lets the camera shake run m_ShakeFadeOutTime longer.
     /// </summary>
-    private void StopAvalanche(bool HardStop)
+    private void StopAvalanche(bool hardStop)
     {
         m_AvalancheActive = false;
 
@@ -80,7 +80,7 @@ public class Avalanche : SceneObject, ITriggerable
             m_CameraFollower.StopFollowing();
         }
 
-        if (HardStop)
+        if (hardStop)
         {
             SoundManager.Instance.StopEvent(m_SoundEventAvalancheWarning, false);
             SoundManager.Instance.StopEvent(m_SoundEventAvalancheSequence, false);

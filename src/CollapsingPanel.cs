@@ -25,9 +25,9 @@ public class CollapsingPanel : DynamicObject, ITriggerable
         }
         // A direct child named Collision_Background3D is required. Its collider is switched off
         // when the panel finishes and back on at Reset.
-        GameObject m_ColliderObj = transform.Find("Collision_Background3D").gameObject;
-        Util.WarnIfObjectNull(() => m_ColliderObj);
-        m_Collider = m_ColliderObj.GetComponent<Collider>();
+        GameObject colliderObj = transform.Find("Collision_Background3D").gameObject;
+        Util.WarnIfObjectNull(() => colliderObj);
+        m_Collider = colliderObj.GetComponent<Collider>();
         Util.WarnIfObjectNull(() => m_Collider);
         m_Renderer = GetComponentInChildren<Renderer>();
         Util.WarnIfObjectNull(() => m_Renderer);

@@ -72,13 +72,13 @@ public class Goat : Animal
                 case "Collision_Dead":
                     // The trigger hits a child collider named as below; the PhysicalObject sits on
                     // its parent.
-                    var physicalObjectCollider = other.transform.parent.GetComponent<PhysicalObject>();
-                    if (physicalObjectCollider != default(PhysicalObject) && physicalObjectCollider.m_CaughtByAnimal == false)
+                    var physicalObject = other.transform.parent.GetComponent<PhysicalObject>();
+                    if (physicalObject != default(PhysicalObject) && physicalObject.m_CaughtByAnimal == false)
                     {
                         var collapser = other.transform.parent.GetComponent<Collapser>();
                         if (collapser == default(Collapser)) // collapsers are not kicked
                         {
-                            Kick(physicalObjectCollider);
+                            Kick(physicalObject);
                         }
                     }
                 break;

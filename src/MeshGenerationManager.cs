@@ -945,13 +945,13 @@ public class MeshGenerationManager : MonoBehaviour
 		sourcePolyMesh.m_RunningSubCoroutine = true;
 
 		// 5. Coherent noise
-		Generator m_CoherentNoiseGenerator = null;
+		Generator noiseGenerator = null;
 		switch (meshConfig.m_NoiseType)
 		{
 			case NoiseType.CoherentNoiseBillow:
 				// The preset's seed offset is added to the per-object seed, so two presets on the
 				// same object get different noise.
-				m_CoherentNoiseGenerator = new BillowNoise(seed + meshConfig.m_SeedOffset)
+				noiseGenerator = new BillowNoise(seed + meshConfig.m_SeedOffset)
 				{
 					Frequency = meshConfig.m_Frequency,
 					Persistence = meshConfig.m_Persistence,
@@ -960,7 +960,7 @@ public class MeshGenerationManager : MonoBehaviour
 				}.Turbulence(meshConfig.m_TurbulenceFreqency, meshConfig.m_TurbulencePower, meshConfig.m_TurbulenceSeed);	
 				break;
 			case NoiseType.CoherentNoiseRidge:
-				m_CoherentNoiseGenerator = new RidgeNoise(seed + meshConfig.m_SeedOffset)
+				noiseGenerator = new RidgeNoise(seed + meshConfig.m_SeedOffset)
 				{
 					Frequency = meshConfig.m_Frequency,
 					Lacunarity = meshConfig.m_Lacunarity,
@@ -970,7 +970,7 @@ public class MeshGenerationManager : MonoBehaviour
 				}.Turbulence(meshConfig.m_TurbulenceFreqency, meshConfig.m_TurbulencePower, meshConfig.m_TurbulenceSeed);
 				break;
 			case NoiseType.CoherentNoisePink:
-				m_CoherentNoiseGenerator = new PinkNoise(seed + meshConfig.m_SeedOffset)
+				noiseGenerator = new PinkNoise(seed + meshConfig.m_SeedOffset)
 				{
 					Frequency = meshConfig.m_Frequency,
 					Persistence = meshConfig.m_Persistence,
@@ -979,13 +979,13 @@ public class MeshGenerationManager : MonoBehaviour
 				}.Turbulence(meshConfig.m_TurbulenceFreqency, meshConfig.m_TurbulencePower, meshConfig.m_TurbulenceSeed);
 				break;
 			case NoiseType.CoherentNoiseVoronoiPits:
-				m_CoherentNoiseGenerator = new VoronoiPits(seed + meshConfig.m_SeedOffset)
+				noiseGenerator = new VoronoiPits(seed + meshConfig.m_SeedOffset)
 				{
 					Frequency = meshConfig.m_Frequency
 				}.Turbulence(meshConfig.m_TurbulenceFreqency, meshConfig.m_TurbulencePower, meshConfig.m_TurbulenceSeed); 
 				break;
 			case NoiseType.CoherentNoiseVoronoiValleys:
-				m_CoherentNoiseGenerator = new VoronoiValleys(seed + meshConfig.m_SeedOffset)
+				noiseGenerator = new VoronoiValleys(seed + meshConfig.m_SeedOffset)
 				{
 					Frequency = meshConfig.m_Frequency
 				}.Turbulence(meshConfig.m_TurbulenceFreqency, meshConfig.m_TurbulencePower, meshConfig.m_TurbulenceSeed); 
@@ -1003,33 +1003,33 @@ public class MeshGenerationManager : MonoBehaviour
 		// 6.1a gain
 		if (meshConfig.m_CoherentNoiseGain != 0.0f)
 		{
-			m_CoherentNoiseGenerator = NoiseEx.Gain(m_CoherentNoiseGenerator, meshConfig.m_CoherentNoiseGain);
+			noiseGenerator = NoiseEx.Gain(noiseGenerator, meshConfig.m_CoherentNoiseGain);
 			if (sourcePolyMesh.m_DebugLogging) sourcePolyMesh.DebugOutput("DeformMesh() finished gain.");
 		}
 
 		// 6.1b bias
 		if (meshConfig.m_CoherentNoiseBias != 0.0f)
 		{
-			m_CoherentNoiseGenerator = NoiseEx.Bias(m_CoherentNoiseGenerator, meshConfig.m_CoherentNoiseBias);
+			noiseGenerator = NoiseEx.Bias(noiseGenerator, meshConfig.m_CoherentNoiseBias);
 			if (sourcePolyMesh.m_DebugLogging) sourcePolyMesh.DebugOutput("DeformMesh() finished bias.");
 		}
 
 		// 6.3 curve
 		if (meshConfig.m_UseCurve)
 		{
-			m_CoherentNoiseGenerator = NoiseEx.Curve(m_CoherentNoiseGenerator, meshConfig.m_CoherentNoiseCurve);
+			noiseGenerator = NoiseEx.Curve(noiseGenerator, meshConfig.m_CoherentNoiseCurve);
 			if (sourcePolyMesh.m_DebugLogging) sourcePolyMesh.DebugOutput("DeformMesh() finished applying curve.");
 		}
 
 		// 6.4 binarize
 		if (meshConfig.m_CoherentBinarizeThreshold != 0.0f)
 		{
-			m_CoherentNoiseGenerator = NoiseEx.Binarize(m_CoherentNoiseGenerator, meshConfig.m_CoherentBinarizeThreshold);
+			noiseGenerator = NoiseEx.Binarize(noiseGenerator, meshConfig.m_CoherentBinarizeThreshold);
 			if (sourcePolyMesh.m_DebugLogging) sourcePolyMesh.DebugOutput("DeformMesh() finished binarizing.");
 		}
 			
 		// 6.5 mixing - applies to all
-		m_CoherentNoiseGenerator = NoiseEx.ScaleShift(m_CoherentNoiseGenerator, meshConfig.m_ProportionOfDeformToAddToOriginalShape * .5f, meshConfig.m_ProportionOfDeformToAddToOriginalShape * .5f + meshConfig.m_NoiseOffset);
+		noiseGenerator = NoiseEx.ScaleShift(noiseGenerator, meshConfig.m_ProportionOfDeformToAddToOriginalShape * .5f, meshConfig.m_ProportionOfDeformToAddToOriginalShape * .5f + meshConfig.m_NoiseOffset);
 		
 		// perform noise function on mesh
 		Vector3[] newVertices = sourceMesh.vertices;
@@ -1052,22 +1052,22 @@ public class MeshGenerationManager : MonoBehaviour
 					tempPos = sourceMesh.vertices[i] * meshConfig.m_NoiseInputResolution;
 					// Only Z moves. The noise is sampled at the vertex position times the input
 					// resolution.
-					newVertices[i].z = sourceMesh.vertices[i].z + GetNoiseValue(m_CoherentNoiseGenerator, meshConfig, tempPos.x, tempPos.y, tempPos.z);
+					newVertices[i].z = sourceMesh.vertices[i].z + GetNoiseValue(noiseGenerator, meshConfig, tempPos.x, tempPos.y, tempPos.z);
 					break;
 				case DeformationType.Spherical:
 					tempPos = sourceMesh.vertices[i].normalized * meshConfig.m_NoiseInputResolution;
 					// The vertex distance from the origin becomes the noise value itself. It
 					// replaces the original radius instead of adding to it.
-					newVertices[i] = sourceMesh.vertices[i].normalized * GetNoiseValue(m_CoherentNoiseGenerator, meshConfig, tempPos.x, tempPos.y, tempPos.z);
+					newVertices[i] = sourceMesh.vertices[i].normalized * GetNoiseValue(noiseGenerator, meshConfig, tempPos.x, tempPos.y, tempPos.z);
 					break;
 				case DeformationType.SphericalAdditive:
 					tempPos = sourceMesh.vertices[i].normalized * meshConfig.m_NoiseInputResolution;
-					newVertices[i] = sourceMesh.vertices[i] + sourceMesh.vertices[i].normalized * GetNoiseValue(m_CoherentNoiseGenerator, meshConfig, tempPos.x, tempPos.y, tempPos.z);
+					newVertices[i] = sourceMesh.vertices[i] + sourceMesh.vertices[i].normalized * GetNoiseValue(noiseGenerator, meshConfig, tempPos.x, tempPos.y, tempPos.z);
 					break;
 				case DeformationType.AlongOriginalNormals: // get input from point on normalized sphere, modify in direction of original normal direction
 					tempPos = sourceMesh.vertices[i].normalized * meshConfig.m_NoiseInputResolution;
 					// Reads the normals calculated before the loop, one per vertex.
-					newVertices[i] = sourceMesh.vertices[i] + sourceMesh.normals[i] * GetNoiseValue(m_CoherentNoiseGenerator, meshConfig, tempPos.x, tempPos.y, tempPos.z);
+					newVertices[i] = sourceMesh.vertices[i] + sourceMesh.normals[i] * GetNoiseValue(noiseGenerator, meshConfig, tempPos.x, tempPos.y, tempPos.z);
 					break;					
 			}
 			
@@ -1098,7 +1098,7 @@ public class MeshGenerationManager : MonoBehaviour
 	{
 		sourcePolyMesh.m_RunningSubCoroutine = true;
 
-		float rationAtLevel = 1f;
+		float ratioAtLevel = 1f;
 		if (sourcePolyMesh.m_DebugLogging) sourcePolyMesh.DebugOutput("SimplifyMesh() Starting mesh simplification");
 		
 		// 7. simplification
@@ -1106,12 +1106,12 @@ public class MeshGenerationManager : MonoBehaviour
 		{
 			// The ratio builds up over the rounds and is applied to the already reduced mesh. With
 			// ratio 0.5, 100 faces become 50 and then 25 percent of 50, about 12.
-			rationAtLevel *= meshConfig.m_SimplifyRatio;			
+			ratioAtLevel *= meshConfig.m_SimplifyRatio;			
 			
 			Simplification simp = new Simplification(sourceMesh.vertices, sourceMesh.triangles, 1000f, 10f);
 			if (sourcePolyMesh.m_DebugLogging) sourcePolyMesh.DebugOutput("SimplifyMesh() finished creating new Simplification");
 
-			int targetFaceCount = (int)(rationAtLevel * sourceMesh.triangles.Length / 3f);
+			int targetFaceCount = (int)(ratioAtLevel * sourceMesh.triangles.Length / 3f);
 			if (sourcePolyMesh.m_DebugLogging) sourcePolyMesh.DebugOutput("SimplifyMesh() finished calculating targetFaceCount: " + targetFaceCount + ". simp.faceDb.FaceCount is " + simp.faceDb.FaceCount);
 
 			int iterations = 0;

@@ -547,8 +547,7 @@ public class MountainCat : Animal
         // store
         float originalMass = m_RigidBody.mass;
 
-        // Despite the name this holds the speed, compared against the threshold below.
-        float velocityLastFrame = m_RigidBody.velocity.magnitude;
+        float speedLastFrame = m_RigidBody.velocity.magnitude;
 
         while (m_Behaviour == BehaviourState.HangingOntoSwinger)
         {
@@ -556,13 +555,13 @@ public class MountainCat : Animal
             // it looks odd when spinning as it sits on top of the cat
 
             // changed this to loss of speed rather than overall velocity - allows less mass to cause shake off under real physics rules
-            if (Mathf.Abs(velocityLastFrame - m_RigidBody.velocity.magnitude) > m_SpeedLossRequiredToShakeOffCat)
+            if (Mathf.Abs(speedLastFrame - m_RigidBody.velocity.magnitude) > m_SpeedLossRequiredToShakeOffCat)
             {
                 LetGoOfSwinger();
             }
             else
             {
-                velocityLastFrame = m_RigidBody.velocity.magnitude;
+                speedLastFrame = m_RigidBody.velocity.magnitude;
 
                 // pull him down over time
                 m_RigidBody.mass = originalMass * m_MassOverTimeWhilstHangingOntoSwinger.Evaluate((Time.time - timeStartedHangingOntoSwinger) / m_MaxTimeHangOntoSwingerBeforeKill);

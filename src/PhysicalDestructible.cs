@@ -67,8 +67,8 @@ public class PhysicalDestructible : PhysicalObject
 		{
 			if (DebugHud.instance.m_DebugMode == DebugMode.Player)
 			{
-				PlayerController blah = GetComponent<PlayerController>();
-				if (blah != null)
+				PlayerController player = GetComponent<PlayerController>();
+				if (player != null)
 				{
 					DebugHud.instance.AddDebugTextLineUpdate("Player Temp : " + m_Temperature);
 					DebugHud.instance.EndDebugTextOutputThisFrame(DebugMode.Player);

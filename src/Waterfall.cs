@@ -101,15 +101,15 @@ public class Waterfall : MonoBehaviour
 			PhysicalObject physicalObject = other.transform.parent.GetComponent<PhysicalObject>();
 			if(physicalObject != null)
 			{
-				float torqueForceToTutColumns = 0.0f;
+				float sidewaysVelocity = 0.0f;
 				if(m_ApplySideWaysForce)
 				{
 					// Perlin noise minus 0.5 gives a sideways speed in about -0.5 to 0.5 times the
 					// maximum, e.g. -5 to 5 with the default 10.
-					torqueForceToTutColumns = (Util.PerlinNoise(LevelManager.instance.GetTimeBeenPlayingLevel(), 0.0f) - 0.5f) * m_ForceToTheSideMax;
+					sidewaysVelocity = (Util.PerlinNoise(LevelManager.instance.GetTimeBeenPlayingLevel(), 0.0f) - 0.5f) * m_ForceToTheSideMax;
 				}
 
-				Vector2 desiredVelocity = new Vector2(torqueForceToTutColumns, -m_ForceDownward);
+				Vector2 desiredVelocity = new Vector2(sidewaysVelocity, -m_ForceDownward);
 				// Steers toward the target speed, so an object already falling at that speed gets
 				// no extra force.
 				Vector2 changeInVelocity = desiredVelocity - physicalObject.m_RigidBody.velocity;

@@ -406,7 +406,7 @@ public class MeshGenerationManager : MonoBehaviour
 				DestroyImmediate(foundTransform.gameObject);
 			}
 
-			GameObject clonedPrefab = Instantiate(meshConfig.m_PrefabToConstructMeshAround, sourceMeshFilter.gameObject.transform, false) as GameObject;
+			GameObject clonedPrefab = Instantiate(meshConfig.m_PrefabToConstructMeshAround, sourceMeshFilter.gameObject.transform, false);
 
 			clonedPrefab.isStatic = meshConfig.m_GenerateAsStatic;
 
@@ -458,7 +458,7 @@ public class MeshGenerationManager : MonoBehaviour
 			float scalingFactor = meshConfig.m_UVScale != 0f ? 1 / meshConfig.m_UVScale : 0f;	
 			Matrix4x4 matrix = Matrix4x4.TRS(-meshConfig.m_UVPosition, Quaternion.Euler(0, 0, meshConfig.m_UVRotation), new Vector3(scalingFactor, scalingFactor, 1));
 
-			uv = new Vector2[(int)vertices.Count];
+			uv = new Vector2[vertices.Count];
 			for (int i=0; i<uv.Length; i++)
 			{
 				Vector3 newVertex = matrix.MultiplyPoint(vertices[i]);

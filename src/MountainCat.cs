@@ -1,9 +1,6 @@
-using System;
 using System.Collections;
 using FMOD.Studio;
 using UnityEngine;
-using Object = UnityEngine.Object;
-using Random = System.Random;
 
 public class MountainCat : Animal
 {

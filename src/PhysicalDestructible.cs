@@ -42,7 +42,7 @@ public class PhysicalDestructible : PhysicalObject
 
 		if (m_ParticlePrefabSizzling != null)
 		{
-			m_ParticleSystemSizzling = (ParticleSystem)Instantiate(m_ParticlePrefabSizzling, transform, false);
+			m_ParticleSystemSizzling = Instantiate(m_ParticlePrefabSizzling, transform, false);
 			m_ParticlesSizzlingEmissionMax = m_ParticleSystemSizzling.emission.rateOverTime.constant;
 			m_ParticlesSizzlingStartSizeMax = m_ParticleSystemSizzling.main.startSize.constant;
 		}

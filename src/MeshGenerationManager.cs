@@ -901,7 +901,7 @@ public class MeshGenerationManager : MonoBehaviour
 
 
 		
-		// 6. was 5 - Create NEW mesh with values from triangle.net mesh (cannot simply modify vertices of already existing mesh because won't be same topology)
+		// Create NEW mesh with values from triangle.net mesh (cannot simply modify vertices of already existing mesh because won't be same topology)
 		Vector3[] vertices = new Vector3[newMesh.Vertices.Count];
 		int i2 = 0;
 		foreach(Vertex v in newMesh.Vertices)

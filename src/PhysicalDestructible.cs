@@ -42,7 +42,7 @@ public class PhysicalDestructible : PhysicalObject
 
 		if (m_ParticlePrefabSizzling != null)
 		{
-			m_ParticleSystemSizzling = (ParticleSystem)Instantiate(m_ParticlePrefabSizzling, transform, false);
+			m_ParticleSystemSizzling = Instantiate(m_ParticlePrefabSizzling, transform, false);
 			m_ParticlesSizzlingEmissionMax = m_ParticleSystemSizzling.emission.rateOverTime.constant;
 			m_ParticlesSizzlingStartSizeMax = m_ParticleSystemSizzling.main.startSize.constant;
 		}
@@ -67,8 +67,8 @@ public class PhysicalDestructible : PhysicalObject
 		{
 			if (DebugHud.instance.m_DebugMode == DebugMode.Player)
 			{
-				PlayerController blah = GetComponent<PlayerController>();
-				if (blah != null)
+				PlayerController player = GetComponent<PlayerController>();
+				if (player != null)
 				{
 					DebugHud.instance.AddDebugTextLineUpdate("Player Temp : " + m_Temperature);
 					DebugHud.instance.EndDebugTextOutputThisFrame(DebugMode.Player);

@@ -161,11 +161,11 @@ public class GrappleInputManager : MonoBehaviour {
 					if (m_GrappleConnectAnywhereHitsSolidObstacles) {
 						//see if we hit a solid surface first between the grapple and the touched position
 
-						Vector2 grappleGrappleHookDir = (Vector2)worldPos - (Vector2)transform.position;
+						Vector2 grappleHookDir = (Vector2)worldPos - (Vector2)transform.position;
 
 						// The mask is inverted, so the layers in
 						// m_LayersToIgnoreFromGrappleRaycasts are the ones skipped.
-						RaycastHit2D hit2D = Physics2D.Raycast (transform.position, grappleGrappleHookDir, grappleHookDistance, ~(int)LevelManager.instance.m_LayersToIgnoreFromGrappleRaycasts);
+						RaycastHit2D hit2D = Physics2D.Raycast (transform.position, grappleHookDir, grappleHookDistance, ~LevelManager.instance.m_LayersToIgnoreFromGrappleRaycasts);
 
 						if (hit2D.collider != null) {
 
@@ -173,10 +173,10 @@ public class GrappleInputManager : MonoBehaviour {
 								HitAValidObject = true;
 								newGrappleHookPos = hit2D.point;
 
-								DynamicObject _dynamicObj = hit2D.transform.GetComponent<DynamicObject>();
-								if (_dynamicObj != null) {
+								DynamicObject dynamicObj = hit2D.transform.GetComponent<DynamicObject>();
+								if (dynamicObj != null) {
 									HitAnotherGrappler = true;
-									hitDynamicObject = _dynamicObj;
+									hitDynamicObject = dynamicObj;
 								}
 							}
 							else
@@ -214,25 +214,25 @@ public class GrappleInputManager : MonoBehaviour {
 
 						RaycastHit hitTest;
 
-						bool hitSomething = Physics.Raycast (origin, direction, out hitTest, rayDist, ~(int)LevelManager.instance.m_LayersToIgnoreFromGrappleRaycasts);
+						bool hitSomething = Physics.Raycast (origin, direction, out hitTest, rayDist, ~LevelManager.instance.m_LayersToIgnoreFromGrappleRaycasts);
 
 						
 						if (hitSomething && hitTest.collider.gameObject.layer != LevelManager.instance.m_LayerUngrappleableSurface) {
 							//see if it is a dynamic object (e.g. a thin boss a grapple can connect to for swinging)
-							DynamicObject _dynamicObj = null;
+							DynamicObject dynamicObj = null;
 
 							// The parent's DynamicObject wins over one on the hit object itself.
 							if(hitTest.transform.parent != null) {
-								_dynamicObj = hitTest.transform.parent.GetComponent<DynamicObject>();
+								dynamicObj = hitTest.transform.parent.GetComponent<DynamicObject>();
 							}
 
-							if(_dynamicObj == null) {
-								_dynamicObj = hitTest.transform.GetComponent<DynamicObject>();
+							if(dynamicObj == null) {
+								dynamicObj = hitTest.transform.GetComponent<DynamicObject>();
 							}
 						
-							if (_dynamicObj != null) {
+							if (dynamicObj != null) {
 								HitAnotherGrappler = true;
-								hitDynamicObject = _dynamicObj;
+								hitDynamicObject = dynamicObj;
 							}
 
 							HitAValidObject = true;

@@ -146,8 +146,8 @@ public class GrappleFollower : MonoBehaviour
             Vector3 target = speedToFollow * (direction);
             // VelocityChange with the difference sets the velocity to the target in one step,
             // whatever the mass.
-            Vector3 Velocity = target - rigidBody3D.velocity;
-            rigidBody3D.AddForce(Velocity, ForceMode.VelocityChange);
+            Vector3 velocityChange = target - rigidBody3D.velocity;
+            rigidBody3D.AddForce(velocityChange, ForceMode.VelocityChange);
         }
 
         // Inside FixedUpdate, Time.deltaTime is the fixed step: a rate of 10 with a step of 0.02

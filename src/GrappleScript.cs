@@ -414,8 +414,8 @@ public class GrappleScript : MonoBehaviour {
          }
          m_Rope.SetPosition(0, transform.TransformPoint(m_GrappleLaunchPosOffset));
          m_Rope.SetPosition(endOfRopePoint, m_GrappleHookEnd.transform.position);
-         for (int zeroCounter = 0; zeroCounter < m_PivotList.Count - 1; zeroCounter++) {
-            m_Rope.SetPosition(zeroCounter + 1, m_PivotList[m_PivotList.Count - 1 - zeroCounter]);
+         for (int i = 0; i < m_PivotList.Count - 1; i++) {
+            m_Rope.SetPosition(i + 1, m_PivotList[m_PivotList.Count - 1 - i]);
          }
       }
    }
@@ -445,9 +445,9 @@ public class GrappleScript : MonoBehaviour {
 
       // The bend is placed just outside the hit, pushed 0.01 further from the collider's transform
       // origin, so the next raycast from it does not start inside that collider.
-      Vector3 ninetyDegreeVector = (Vector3)hit.point - hit.transform.position;
+      Vector3 originToHitVector = (Vector3)hit.point - hit.transform.position;
 
-      m_CurrentActivePivot = hit.transform.position + ninetyDegreeVector.normalized * (ninetyDegreeVector.magnitude + 0.01f);
+      m_CurrentActivePivot = hit.transform.position + originToHitVector.normalized * (originToHitVector.magnitude + 0.01f);
       m_PivotList.Add(m_CurrentActivePivot);
       m_CurrentSwingDirection.Add(isBendClockwise(m_PivotList.Count - 1));
 

@@ -196,7 +196,7 @@ public class P_GameManager : MonoBehaviour
 		{
 			//Calculated width to keep the aspect ratio at the lower height
 			float aspect 	= (float)Screen.height / (float)m_LowResModeScreenHeightToDownscaleTo;
-			int width 		= (int)Mathf.Floor( (float)Screen.width / aspect );
+			int width 		= (int)Mathf.Floor( Screen.width / aspect );
 			Screen.SetResolution( width, m_LowResModeScreenHeightToDownscaleTo, true );
 		}
 		else
@@ -254,9 +254,9 @@ public class P_GameManager : MonoBehaviour
 		bool hasLowResKey = PlayerPrefs.HasKey("LowResMode");
 		if( hasLowResKey )
 		{
-			int w = PlayerPrefs.GetInt("LowResMode");
+			int lowResModeValue = PlayerPrefs.GetInt("LowResMode");
 			bool active;
-			if( w == 0 )
+			if( lowResModeValue == 0 )
 			{
 				active = false;
 			}
@@ -269,8 +269,7 @@ public class P_GameManager : MonoBehaviour
 		else
 		{
 			Debug.LogWarning( "Trying to get key LowResMode from player prefs but doesn't exist. Creating new entry with val" );
-			bool active = false;
-			SetLowResolutionMode( active );
+			SetLowResolutionMode( false );
 		}
 		SetLanguage( Util.GetPrefOrCreateIfNotExist( "Language", "en-US" ) );
 		Debug.Log( "Current language using for player prefs and game is: " + I2.Loc.LocalizationManager.CurrentLanguageCode );
@@ -548,16 +547,16 @@ public class P_GameManager : MonoBehaviour
 		}
 		else
 		{
-			int num = 0;
+			int numLevels = 0;
 			foreach( KeyValuePair<string, LevelData> pair in m_GameData.m_LevelDataDict )
 			{
 				if( m_FullDebugLogging )
-					Debug.Log( "Level: " + num + " Name is: " + pair.Value.m_LevelName + " Completed status is: " + pair.Value.m_Status + ", star rating is: " + pair.Value.m_StarRating + ", pickups collected is: " + pair.Value.GetNumPickupsCollected() + ", num times completed: " + pair.Value.m_NumTimesCompletedLevel );
-				num++;
+					Debug.Log( "Level: " + numLevels + " Name is: " + pair.Value.m_LevelName + " Completed status is: " + pair.Value.m_Status + ", star rating is: " + pair.Value.m_StarRating + ", pickups collected is: " + pair.Value.GetNumPickupsCollected() + ", num times completed: " + pair.Value.m_NumTimesCompletedLevel );
+				numLevels++;
 			}
-			if( ReadSceneNames.instance.GetNumOfPlayableLevels() != num && ! Util.IsThisTheFirstSceneWeLoaded() )
+			if( ReadSceneNames.instance.GetNumOfPlayableLevels() != numLevels && ! Util.IsThisTheFirstSceneWeLoaded() )
 			{
-				Debug.LogWarning( "The number of playable levels in the build is " + ReadSceneNames.instance.GetNumOfPlayableLevels() + " but the num of levels in the DB is " + num );
+				Debug.LogWarning( "The number of playable levels in the build is " + ReadSceneNames.instance.GetNumOfPlayableLevels() + " but the num of levels in the DB is " + numLevels );
 			}
 			for( int i = 0; i < m_GameData.m_Zones.Length; i++ )
 			{

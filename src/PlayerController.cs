@@ -51,7 +51,7 @@ public class PlayerController : LivingThing
 		{
 			// The visible mesh is a separate object that follows the attach joints, so this
 			// physics body can swing without dragging the mesh hierarchy.
-			GameObject spawnedModel = (GameObject)Instantiate(m_SwingableCharacter, transform.position, transform.rotation);
+			GameObject spawnedModel = Instantiate(m_SwingableCharacter, transform.position, transform.rotation);
 			m_GrappleFollower = spawnedModel.GetComponentInChildren<GrappleFollower>();
 
 			if (m_GrappleFollower == null)

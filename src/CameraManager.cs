@@ -317,7 +317,7 @@ public class CameraManager : MonoBehaviour
 			{
 				if (!m_LockToLandscapeForEditorTesting)
 				{
-					newOrientationOffset = new Vector3(m_OffsetFromPlayerPortrait.x, m_OffsetFromPlayerPortrait.y, m_OffsetFromPlayerPortrait.z);
+					newOrientationOffset = m_OffsetFromPlayerPortrait;
 
 					if (DebugHud.instance.m_DebugMode == DebugMode.Camera)
 					{
@@ -378,7 +378,7 @@ public class CameraManager : MonoBehaviour
 		}
 		else
 		{
-			m_MainCamera.transform.position = new Vector3(newPosition.x, newPosition.y, newPosition.z);
+			m_MainCamera.transform.position = newPosition;
 		}
 	}
 

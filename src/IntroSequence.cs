@@ -183,13 +183,13 @@ public class IntroSequence : MonoBehaviour
 
 		m_HeliFlyToReadPosAnim.Play(m_HeliFlyHoverAtPositionAnimName);
 
-		FMOD.Studio.PLAYBACK_STATE ps = new FMOD.Studio.PLAYBACK_STATE();
+		FMOD.Studio.PLAYBACK_STATE playbackState = new FMOD.Studio.PLAYBACK_STATE();
 		if(m_SoundEventHeliFly != null)
 		{
-			m_SoundEventHeliFly.getPlaybackState(out ps);
+			m_SoundEventHeliFly.getPlaybackState(out playbackState);
 			// Restarts the helicopter sound only when it is not already playing, so restarts do
 			// not stack instances.
-			if( ps != FMOD.Studio.PLAYBACK_STATE.PLAYING)
+			if( playbackState != FMOD.Studio.PLAYBACK_STATE.PLAYING)
 			{
 				m_SoundEventHeliFly = SoundManager.Instance.PlayEvent("event:/FX/Level/HeliFlying", m_HeliRigidBody.transform);
 			}

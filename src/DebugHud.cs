@@ -84,7 +84,7 @@ public class DebugHud : UIGroup
                 Animal nearestAnimal = null;
                 // Animals 99999 units or more from the player are never picked.
                 float nearestDist = 99999.0f;
-                Animal[] animals = FindObjectsOfType<Animal>() as Animal[];
+                Animal[] animals = FindObjectsOfType<Animal>();
                 foreach (Animal animal in animals)
                 {
                     // Every animal's flag is cleared first so that at most one animal, the nearest
@@ -302,7 +302,7 @@ public class DebugHud : UIGroup
     {
         // The canvas list is taken once, so canvases created during the wait are not hidden, and
         // this overlay's own canvas is hidden too.
-        Canvas[] canvases = FindObjectsOfType<Canvas>() as Canvas[];
+        Canvas[] canvases = FindObjectsOfType<Canvas>();
 
         foreach (Canvas c in canvases)
             c.enabled = false;
@@ -314,7 +314,7 @@ public class DebugHud : UIGroup
         foreach (Canvas c in canvases)
             c.enabled = true;
 
-        Hud hud = FindObjectOfType<Hud>() as Hud;
+        Hud hud = FindObjectOfType<Hud>();
         if (hud == null)
         {
             Debug.LogError("Couldn't find hud object in scene");
@@ -471,7 +471,7 @@ public class DebugHud : UIGroup
 
     public void ToggleHardShadows()
     {
-        Light light = FindObjectOfType<Light>() as Light;
+        Light light = FindObjectOfType<Light>();
         if (light != null)
         {
             LightShadows ls = LightShadows.Hard;

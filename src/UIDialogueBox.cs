@@ -44,7 +44,7 @@ public class UIDialogueBox : UIGroup
 
         // The ad button is built once here and kept for the life of the dialogue; the prefab must
         // carry an AdButton component.
-        m_AdButtonEarnExtraCoins = Instantiate(m_Prefab_AdButtonEarnExtraCoins) as AdButton;
+        m_AdButtonEarnExtraCoins = Instantiate(m_Prefab_AdButtonEarnExtraCoins);
         m_AdButtonEarnExtraCoins.gameObject.transform.SetParent(m_AdButtonAnchor, false);
     }
 

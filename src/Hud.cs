@@ -322,8 +322,8 @@ public class Hud : UIGroup {
             m_StarIconForEndlessStarCount.MakeEarnedStarAppear(false, false, true);
         }
         else {
-            int pickupCollected = PickupManager.instance.m_NumLevelPickupsCollectedEver;
-            m_LevelStarRating.MakeStarAppear(pickupCollected, false, false, true);
+            int numPickupsCollected = PickupManager.instance.m_NumLevelPickupsCollectedEver;
+            m_LevelStarRating.MakeStarAppear(numPickupsCollected, false, false, true);
         }
 
         yield return new WaitForSeconds(3.5f);

@@ -336,10 +336,6 @@ public class EndLevelScreen : UIGroup
 			}
 
 			m_BonusLine_LevelComplete.Initialise(I2.Loc.ScriptLocalization.LevelEndScreen_LevelCompleteEndless);
-
-			if (Util.IsThisTheFirstSceneWeLoaded())
-			{
-			}
 		}
 
 

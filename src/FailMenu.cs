@@ -1,8 +1,6 @@
 using I2.Loc;
-using System;
 using System.Collections;
 using System.Linq;
-using System.Linq.Expressions;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -67,19 +65,19 @@ public class FailMenu : UIGroup
 	protected override void Awake()
 	{
 		base.Awake();
-		Util.WarnIfObjectNull((Expression<Func<object>>)(() => this.m_UIGroup_Resurrect));
-		Util.WarnIfObjectNull((Expression<Func<object>>)(() => this.m_UIGroupRecoveryCountdown));
-		Util.WarnIfObjectNull((Expression<Func<object>>)(() => this.m_TextRecoveryCountdown));
-		Util.WarnIfObjectNull((Expression<Func<object>>)(() => this.m_UIGroupRecoveryButton));
-		Util.WarnIfObjectNull((Expression<Func<object>>)(() => this.m_Text_HeightClimbed));
-		Util.WarnIfObjectNull((Expression<Func<object>>)(() => this.m_Text_HeightClimbedBest));
-		Util.WarnIfObjectNull((Expression<Func<object>>)(() => this.m_UIGroup_EndlessOnly));
-		Util.WarnIfObjectNull((Expression<Func<object>>)(() => this.m_UIGroup_ChallengeOnly));
-		Util.WarnIfObjectNull((Expression<Func<object>>)(() => this.m_UIGroup_NormalModeOnly));
-		Util.WarnIfObjectNull((Expression<Func<object>>)(() => this.m_TextChallengeFailReason));
-		Util.WarnIfObjectNull((Expression<Func<object>>)(() => this.m_TextAlmostReachedTop));
+		Util.WarnIfObjectNull(() => this.m_UIGroup_Resurrect);
+		Util.WarnIfObjectNull(() => this.m_UIGroupRecoveryCountdown);
+		Util.WarnIfObjectNull(() => this.m_TextRecoveryCountdown);
+		Util.WarnIfObjectNull(() => this.m_UIGroupRecoveryButton);
+		Util.WarnIfObjectNull(() => this.m_Text_HeightClimbed);
+		Util.WarnIfObjectNull(() => this.m_Text_HeightClimbedBest);
+		Util.WarnIfObjectNull(() => this.m_UIGroup_EndlessOnly);
+		Util.WarnIfObjectNull(() => this.m_UIGroup_ChallengeOnly);
+		Util.WarnIfObjectNull(() => this.m_UIGroup_NormalModeOnly);
+		Util.WarnIfObjectNull(() => this.m_TextChallengeFailReason);
+		Util.WarnIfObjectNull(() => this.m_TextAlmostReachedTop);
 		this.m_PlayerController = UnityEngine.Object.FindObjectOfType<PlayerController>();
-		Util.WarnIfObjectNull((Expression<Func<object>>)(() => this.m_PlayerController));
+		Util.WarnIfObjectNull(() => this.m_PlayerController);
 	}
 	protected override void Start()
 	{

@@ -11,31 +11,31 @@ using UnityEngine.UI;
 public class FailMenu : UIGroup
 {
 	public delegate void FailMenuAction();
-	public static event FailMenu.FailMenuAction OnContinueToEndOfLevelScreen;
-	public static event FailMenu.FailMenuAction OnLevelExitFromFailMenu;
-	public static event FailMenu.FailMenuAction OnShowExternalLeaderboard;
+	public static event FailMenuAction OnContinueToEndOfLevelScreen;
+	public static event FailMenuAction OnLevelExitFromFailMenu;
+	public static event FailMenuAction OnShowExternalLeaderboard;
 	/// <summary>
 	/// Each sender checks for null first because invoking an event with no subscribers would throw.
 	/// </summary>
 	public void SendEventContinueToEndOfLevelScreen()
 	{
-		if (FailMenu.OnContinueToEndOfLevelScreen != null)
+		if (OnContinueToEndOfLevelScreen != null)
 		{
-			FailMenu.OnContinueToEndOfLevelScreen();
+			OnContinueToEndOfLevelScreen();
 		}
 	}
 	public void SendEventLevelExited()
 	{
-		if (FailMenu.OnLevelExitFromFailMenu != null)
+		if (OnLevelExitFromFailMenu != null)
 		{
-			FailMenu.OnLevelExitFromFailMenu();
+			OnLevelExitFromFailMenu();
 		}
 	}
 	public void SendEventShowExternalLeaderboard()
 	{
-		if (FailMenu.OnShowExternalLeaderboard != null)
+		if (OnShowExternalLeaderboard != null)
 		{
-			FailMenu.OnShowExternalLeaderboard();
+			OnShowExternalLeaderboard();
 		}
 	}
 	public P_AdManager.DelOnAdFinished Handler_AdFinished;
@@ -84,16 +84,16 @@ public class FailMenu : UIGroup
 		base.Start();
 		// Subscribed in Start and removed in OnDestroy so a destroyed menu is never invoked
 		// through these static events.
-		LevelManager.OnPlayerKilled += new LevelManager.LevelManagerKillAction(this.HandleEventPlayerKilled);
-		LevelManager.OnPlayerStartingLevel += new LevelManager.LevelManagerAction(this.HandleEventPlayerStartingLevel);
+		LevelManager.OnPlayerKilled += this.HandleEventPlayerKilled;
+		LevelManager.OnPlayerStartingLevel += this.HandleEventPlayerStartingLevel;
 		// The delegate is created once and kept so the same instance is passed to every ad
 		// request.
 		this.Handler_AdFinished = new P_AdManager.DelOnAdFinished(this.DelegateAdFinished);
 	}
 	private void OnDestroy()
 	{
-		LevelManager.OnPlayerKilled -= new LevelManager.LevelManagerKillAction(this.HandleEventPlayerKilled);
-		LevelManager.OnPlayerStartingLevel -= new LevelManager.LevelManagerAction(this.HandleEventPlayerStartingLevel);
+		LevelManager.OnPlayerKilled -= this.HandleEventPlayerKilled;
+		LevelManager.OnPlayerStartingLevel -= this.HandleEventPlayerStartingLevel;
 	}
 	public override void SetActiveState(bool switchOn)
 	{
@@ -247,7 +247,6 @@ public class FailMenu : UIGroup
 		this.SetActiveState(false);
 		yield return new WaitForEndOfFrame();
 		this.Button_SkipCountdown();
-		yield break;
 	}
 	private IEnumerator CR_RecoveryCountdown()
 	{
@@ -271,7 +270,6 @@ public class FailMenu : UIGroup
 		yield return new WaitForSeconds(0.1f);
 		// Reaching zero acts as if the player pressed skip.
 		this.Button_SkipCountdown();
-		yield break;
 	}
 	public void Resurrect()
 	{

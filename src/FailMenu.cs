@@ -181,13 +181,10 @@ public class FailMenu : UIGroup
 			// Endless caps revive ads per level; once the count reaches the cap, no more offers.
 			if (P_AdManager.instance.m_NumResurrectAdsPlayedThisLevel >= P_AdManager.instance.m_NumTimesToAllowResurrectEndlessMode)
 			{
-				Debug.Log(string.Concat(new object[]
-				{
-					"Not allowing recovery: exceeded number of times we allow ads to be shown in endless mode. m_NumResurrectAdsPlayedThisLevel: ",
-					P_AdManager.instance.m_NumResurrectAdsPlayedThisLevel,
-					", m_NumTimesToAllowResurrectEndlessMode: ",
-					P_AdManager.instance.m_NumTimesToAllowResurrectEndlessMode
-				}));
+				Debug.Log("Not allowing recovery: exceeded number of times we allow ads to be shown in endless mode. m_NumResurrectAdsPlayedThisLevel: " +
+					P_AdManager.instance.m_NumResurrectAdsPlayedThisLevel +
+					", m_NumTimesToAllowResurrectEndlessMode: " +
+					P_AdManager.instance.m_NumTimesToAllowResurrectEndlessMode);
 				return false;
 			}
 		}
@@ -209,33 +206,27 @@ public class FailMenu : UIGroup
 			// play time allows the offer.
 			if (this.m_PlayerController.m_Grapple.m_MaxDistanceClimbedSoFar < P_AdManager.instance.m_DistBeyondWhichShouldShowRecoveryAdFromLastRecover && LevelManager.instance.GetTimeSinceLastRecovery() < P_AdManager.instance.m_GameplayTimeAfterWhichAlwaysGiveRecoveryOption)
 			{
-				Debug.Log(string.Concat(new object[]
-				{
-					"Not allowing recovery: Time playing level since last recovery: ",
-					LevelManager.instance.GetTimeSinceLastRecovery(),
-					" is less than gameplay time after which always give recover ad: ",
-					P_AdManager.instance.m_GameplayTimeAfterWhichAlwaysGiveRecoveryOption,
-					", and last reset was a recover, and dist climbed so far: ",
-					this.m_PlayerController.m_Grapple.m_MaxDistanceClimbedSoFar,
-					" < m_DistBeyondWhichShouldShowRecoveryAdFromLastRecover: ",
-					P_AdManager.instance.m_DistBeyondWhichShouldShowRecoveryAdFromLastRecover
-				}));
+				Debug.Log("Not allowing recovery: Time playing level since last recovery: " +
+					LevelManager.instance.GetTimeSinceLastRecovery() +
+					" is less than gameplay time after which always give recover ad: " +
+					P_AdManager.instance.m_GameplayTimeAfterWhichAlwaysGiveRecoveryOption +
+					", and last reset was a recover, and dist climbed so far: " +
+					this.m_PlayerController.m_Grapple.m_MaxDistanceClimbedSoFar +
+					" < m_DistBeyondWhichShouldShowRecoveryAdFromLastRecover: " +
+					P_AdManager.instance.m_DistBeyondWhichShouldShowRecoveryAdFromLastRecover);
 				return false;
 			}
 		}
 		else if (this.m_PlayerController.m_Grapple.m_MaxDistanceClimbedSoFar < P_AdManager.instance.m_DistBeyondWhichShouldShowRecoveryAdFromStart && LevelManager.instance.GetTimeBeenPlayingLevel() < P_AdManager.instance.m_GameplayTimeAfterWhichAlwaysGiveRecoveryOption)
 		{
-			Debug.Log(string.Concat(new object[]
-			{
-				"Not allowing recovery: Time playing level from start (or reset): ",
-				LevelManager.instance.GetTimeBeenPlayingLevel(),
-				" is less than gameplay time after which always give recover ad: ",
-				P_AdManager.instance.m_GameplayTimeAfterWhichAlwaysGiveRecoveryOption,
-				", and dist climbed so far: ",
-				this.m_PlayerController.m_Grapple.m_MaxDistanceClimbedSoFar,
-				" < m_DistBeyondWhichShouldShowRecoveryAdFromStart: ",
-				P_AdManager.instance.m_DistBeyondWhichShouldShowRecoveryAdFromStart
-			}));
+			Debug.Log("Not allowing recovery: Time playing level from start (or reset): " +
+				LevelManager.instance.GetTimeBeenPlayingLevel() +
+				" is less than gameplay time after which always give recover ad: " +
+				P_AdManager.instance.m_GameplayTimeAfterWhichAlwaysGiveRecoveryOption +
+				", and dist climbed so far: " +
+				this.m_PlayerController.m_Grapple.m_MaxDistanceClimbedSoFar +
+				" < m_DistBeyondWhichShouldShowRecoveryAdFromStart: " +
+				P_AdManager.instance.m_DistBeyondWhichShouldShowRecoveryAdFromStart);
 			return false;
 		}
 		return true;

@@ -1,8 +1,6 @@
 using I2.Loc;
-using System;
 using System.Collections;
 using System.Linq;
-using System.Linq.Expressions;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -13,31 +11,31 @@ using UnityEngine.UI;
 public class FailMenu : UIGroup
 {
 	public delegate void FailMenuAction();
-	public static event FailMenu.FailMenuAction OnContinueToEndOfLevelScreen;
-	public static event FailMenu.FailMenuAction OnLevelExitFromFailMenu;
-	public static event FailMenu.FailMenuAction OnShowExternalLeaderboard;
+	public static event FailMenuAction OnContinueToEndOfLevelScreen;
+	public static event FailMenuAction OnLevelExitFromFailMenu;
+	public static event FailMenuAction OnShowExternalLeaderboard;
 	/// <summary>
 	/// Each sender checks for null first because invoking an event with no subscribers would throw.
 	/// </summary>
 	public void SendEventContinueToEndOfLevelScreen()
 	{
-		if (FailMenu.OnContinueToEndOfLevelScreen != null)
+		if (OnContinueToEndOfLevelScreen != null)
 		{
-			FailMenu.OnContinueToEndOfLevelScreen();
+			OnContinueToEndOfLevelScreen();
 		}
 	}
 	public void SendEventLevelExited()
 	{
-		if (FailMenu.OnLevelExitFromFailMenu != null)
+		if (OnLevelExitFromFailMenu != null)
 		{
-			FailMenu.OnLevelExitFromFailMenu();
+			OnLevelExitFromFailMenu();
 		}
 	}
 	public void SendEventShowExternalLeaderboard()
 	{
-		if (FailMenu.OnShowExternalLeaderboard != null)
+		if (OnShowExternalLeaderboard != null)
 		{
-			FailMenu.OnShowExternalLeaderboard();
+			OnShowExternalLeaderboard();
 		}
 	}
 	public P_AdManager.DelOnAdFinished Handler_AdFinished;
@@ -67,35 +65,35 @@ public class FailMenu : UIGroup
 	protected override void Awake()
 	{
 		base.Awake();
-		Util.WarnIfObjectNull((Expression<Func<object>>)(() => this.m_UIGroup_Resurrect));
-		Util.WarnIfObjectNull((Expression<Func<object>>)(() => this.m_UIGroupRecoveryCountdown));
-		Util.WarnIfObjectNull((Expression<Func<object>>)(() => this.m_TextRecoveryCountdown));
-		Util.WarnIfObjectNull((Expression<Func<object>>)(() => this.m_UIGroupRecoveryButton));
-		Util.WarnIfObjectNull((Expression<Func<object>>)(() => this.m_Text_HeightClimbed));
-		Util.WarnIfObjectNull((Expression<Func<object>>)(() => this.m_Text_HeightClimbedBest));
-		Util.WarnIfObjectNull((Expression<Func<object>>)(() => this.m_UIGroup_EndlessOnly));
-		Util.WarnIfObjectNull((Expression<Func<object>>)(() => this.m_UIGroup_ChallengeOnly));
-		Util.WarnIfObjectNull((Expression<Func<object>>)(() => this.m_UIGroup_NormalModeOnly));
-		Util.WarnIfObjectNull((Expression<Func<object>>)(() => this.m_TextChallengeFailReason));
-		Util.WarnIfObjectNull((Expression<Func<object>>)(() => this.m_TextAlmostReachedTop));
+		Util.WarnIfObjectNull(() => this.m_UIGroup_Resurrect);
+		Util.WarnIfObjectNull(() => this.m_UIGroupRecoveryCountdown);
+		Util.WarnIfObjectNull(() => this.m_TextRecoveryCountdown);
+		Util.WarnIfObjectNull(() => this.m_UIGroupRecoveryButton);
+		Util.WarnIfObjectNull(() => this.m_Text_HeightClimbed);
+		Util.WarnIfObjectNull(() => this.m_Text_HeightClimbedBest);
+		Util.WarnIfObjectNull(() => this.m_UIGroup_EndlessOnly);
+		Util.WarnIfObjectNull(() => this.m_UIGroup_ChallengeOnly);
+		Util.WarnIfObjectNull(() => this.m_UIGroup_NormalModeOnly);
+		Util.WarnIfObjectNull(() => this.m_TextChallengeFailReason);
+		Util.WarnIfObjectNull(() => this.m_TextAlmostReachedTop);
 		this.m_PlayerController = UnityEngine.Object.FindObjectOfType<PlayerController>();
-		Util.WarnIfObjectNull((Expression<Func<object>>)(() => this.m_PlayerController));
+		Util.WarnIfObjectNull(() => this.m_PlayerController);
 	}
 	protected override void Start()
 	{
 		base.Start();
 		// Subscribed in Start and removed in OnDestroy so a destroyed menu is never invoked
 		// through these static events.
-		LevelManager.OnPlayerKilled += new LevelManager.LevelManagerKillAction(this.HandleEventPlayerKilled);
-		LevelManager.OnPlayerStartingLevel += new LevelManager.LevelManagerAction(this.HandleEventPlayerStartingLevel);
+		LevelManager.OnPlayerKilled += this.HandleEventPlayerKilled;
+		LevelManager.OnPlayerStartingLevel += this.HandleEventPlayerStartingLevel;
 		// The delegate is created once and kept so the same instance is passed to every ad
 		// request.
 		this.Handler_AdFinished = new P_AdManager.DelOnAdFinished(this.DelegateAdFinished);
 	}
 	private void OnDestroy()
 	{
-		LevelManager.OnPlayerKilled -= new LevelManager.LevelManagerKillAction(this.HandleEventPlayerKilled);
-		LevelManager.OnPlayerStartingLevel -= new LevelManager.LevelManagerAction(this.HandleEventPlayerStartingLevel);
+		LevelManager.OnPlayerKilled -= this.HandleEventPlayerKilled;
+		LevelManager.OnPlayerStartingLevel -= this.HandleEventPlayerStartingLevel;
 	}
 	public override void SetActiveState(bool switchOn)
 	{
@@ -183,13 +181,10 @@ public class FailMenu : UIGroup
 			// Endless caps revive ads per level; once the count reaches the cap, no more offers.
 			if (P_AdManager.instance.m_NumResurrectAdsPlayedThisLevel >= P_AdManager.instance.m_NumTimesToAllowResurrectEndlessMode)
 			{
-				Debug.Log(string.Concat(new object[]
-				{
-					"Not allowing recovery: exceeded number of times we allow ads to be shown in endless mode. m_NumResurrectAdsPlayedThisLevel: ",
-					P_AdManager.instance.m_NumResurrectAdsPlayedThisLevel,
-					", m_NumTimesToAllowResurrectEndlessMode: ",
-					P_AdManager.instance.m_NumTimesToAllowResurrectEndlessMode
-				}));
+				Debug.Log("Not allowing recovery: exceeded number of times we allow ads to be shown in endless mode. m_NumResurrectAdsPlayedThisLevel: " +
+					P_AdManager.instance.m_NumResurrectAdsPlayedThisLevel +
+					", m_NumTimesToAllowResurrectEndlessMode: " +
+					P_AdManager.instance.m_NumTimesToAllowResurrectEndlessMode);
 				return false;
 			}
 		}
@@ -211,33 +206,27 @@ public class FailMenu : UIGroup
 			// play time allows the offer.
 			if (this.m_PlayerController.m_Grapple.m_MaxDistanceClimbedSoFar < P_AdManager.instance.m_DistBeyondWhichShouldShowRecoveryAdFromLastRecover && LevelManager.instance.GetTimeSinceLastRecovery() < P_AdManager.instance.m_GameplayTimeAfterWhichAlwaysGiveRecoveryOption)
 			{
-				Debug.Log(string.Concat(new object[]
-				{
-					"Not allowing recovery: Time playing level since last recovery: ",
-					LevelManager.instance.GetTimeSinceLastRecovery(),
-					" is less than gameplay time after which always give recover ad: ",
-					P_AdManager.instance.m_GameplayTimeAfterWhichAlwaysGiveRecoveryOption,
-					", and last reset was a recover, and dist climbed so far: ",
-					this.m_PlayerController.m_Grapple.m_MaxDistanceClimbedSoFar,
-					" < m_DistBeyondWhichShouldShowRecoveryAdFromLastRecover: ",
-					P_AdManager.instance.m_DistBeyondWhichShouldShowRecoveryAdFromLastRecover
-				}));
+				Debug.Log("Not allowing recovery: Time playing level since last recovery: " +
+					LevelManager.instance.GetTimeSinceLastRecovery() +
+					" is less than gameplay time after which always give recover ad: " +
+					P_AdManager.instance.m_GameplayTimeAfterWhichAlwaysGiveRecoveryOption +
+					", and last reset was a recover, and dist climbed so far: " +
+					this.m_PlayerController.m_Grapple.m_MaxDistanceClimbedSoFar +
+					" < m_DistBeyondWhichShouldShowRecoveryAdFromLastRecover: " +
+					P_AdManager.instance.m_DistBeyondWhichShouldShowRecoveryAdFromLastRecover);
 				return false;
 			}
 		}
 		else if (this.m_PlayerController.m_Grapple.m_MaxDistanceClimbedSoFar < P_AdManager.instance.m_DistBeyondWhichShouldShowRecoveryAdFromStart && LevelManager.instance.GetTimeBeenPlayingLevel() < P_AdManager.instance.m_GameplayTimeAfterWhichAlwaysGiveRecoveryOption)
 		{
-			Debug.Log(string.Concat(new object[]
-			{
-				"Not allowing recovery: Time playing level from start (or reset): ",
-				LevelManager.instance.GetTimeBeenPlayingLevel(),
-				" is less than gameplay time after which always give recover ad: ",
-				P_AdManager.instance.m_GameplayTimeAfterWhichAlwaysGiveRecoveryOption,
-				", and dist climbed so far: ",
-				this.m_PlayerController.m_Grapple.m_MaxDistanceClimbedSoFar,
-				" < m_DistBeyondWhichShouldShowRecoveryAdFromStart: ",
-				P_AdManager.instance.m_DistBeyondWhichShouldShowRecoveryAdFromStart
-			}));
+			Debug.Log("Not allowing recovery: Time playing level from start (or reset): " +
+				LevelManager.instance.GetTimeBeenPlayingLevel() +
+				" is less than gameplay time after which always give recover ad: " +
+				P_AdManager.instance.m_GameplayTimeAfterWhichAlwaysGiveRecoveryOption +
+				", and dist climbed so far: " +
+				this.m_PlayerController.m_Grapple.m_MaxDistanceClimbedSoFar +
+				" < m_DistBeyondWhichShouldShowRecoveryAdFromStart: " +
+				P_AdManager.instance.m_DistBeyondWhichShouldShowRecoveryAdFromStart);
 			return false;
 		}
 		return true;
@@ -249,7 +238,6 @@ public class FailMenu : UIGroup
 		this.SetActiveState(false);
 		yield return new WaitForEndOfFrame();
 		this.Button_SkipCountdown();
-		yield break;
 	}
 	private IEnumerator CR_RecoveryCountdown()
 	{
@@ -273,7 +261,6 @@ public class FailMenu : UIGroup
 		yield return new WaitForSeconds(0.1f);
 		// Reaching zero acts as if the player pressed skip.
 		this.Button_SkipCountdown();
-		yield break;
 	}
 	public void Resurrect()
 	{

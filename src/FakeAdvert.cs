@@ -9,33 +9,32 @@ public class FakeAdvert : UIGroup
 	protected override void Start()
 	{
 		base.Start();
-		P_AdManager.OnFakeAdStarting += new P_AdManager.AdManagerAction(this.HandleEventFakeAdStarted);
+		P_AdManager.OnFakeAdStarting += HandleEventFakeAdStarted;
 	}
 	private void OnDestroy()
 	{
-		P_AdManager.OnFakeAdStarting -= new P_AdManager.AdManagerAction(this.HandleEventFakeAdStarted);
+		P_AdManager.OnFakeAdStarting -= HandleEventFakeAdStarted;
 	}
 	/// <summary>
 	/// Started by name with the duration as its single argument.
 	/// </summary>
-	private void HandleEventFakeAdStarted(float TimeForAdToComplete)
+	private void HandleEventFakeAdStarted(float timeForAdToComplete)
 	{
-		base.StartCoroutine("CR_FakeAdRunCountdown", TimeForAdToComplete);
+		StartCoroutine("CR_FakeAdRunCountdown", timeForAdToComplete);
 	}
-	private IEnumerator CR_FakeAdRunCountdown(float TimeForAdToComplete)
+	private IEnumerator CR_FakeAdRunCountdown(float timeForAdToComplete)
 	{
-		this.SetActiveState(true);
-		float timeRemaining = TimeForAdToComplete;
+		SetActiveState(true);
+		float timeRemaining = timeForAdToComplete;
 		while (timeRemaining > 0f)
 		{
-			this.m_Text_Countdown.text = timeRemaining.ToString();
+			m_Text_Countdown.text = timeRemaining.ToString();
 			// Realtime wait so the countdown runs even if the game is paused or time-scaled.
 			yield return new WaitForSecondsRealtime(1f);
 			// Counts in whole seconds; a fractional start such as 2.5 shows 2.5, 1.5, 0.5 and then
 			// hides.
 			timeRemaining -= 1f;
 		}
-		this.SetActiveState(false);
-		yield break;
+		SetActiveState(false);
 	}
 }

@@ -145,7 +145,7 @@ public class P_AdManager : MonoBehaviour
         bool inGame = false;
         Vector2 lastGrappledPoint = new Vector2(0, 0);
         int numDeaths = 0;
-        GameState gs = GameState.Normal;
+        GameState gameState = GameState.Normal;
         // In the menu, the defaults above are what gets logged. In game, a missing LevelManager
         // still sends the event with zero deaths and the Normal state.
         if (P_GameManager.instance.AreWeInTheMainMenu() == false)
@@ -157,7 +157,7 @@ public class P_AdManager : MonoBehaviour
             if (LevelManager.instance != null)
             {
                 numDeaths = LevelManager.instance.m_NumDeathsThisLevel;
-                gs = LevelManager.instance.m_GameState;
+                gameState = LevelManager.instance.m_GameState;
             }
             else
             {
@@ -172,7 +172,7 @@ public class P_AdManager : MonoBehaviour
            new Dictionary<string, object>()
            {
                { "InGame", inGame },
-               { "GameState", gs },
+               { "GameState", gameState },
                { "LastGrappledPoint", lastGrappledPoint },
                { "NumDeaths", numDeaths },
                { "SceneName", Util.GetCurrentSceneNameKey() },
@@ -288,8 +288,8 @@ public class P_AdManager : MonoBehaviour
     {
         /// work out which ad we are attempting to play
         string sceneName = Util.GetCurrentSceneNameKey();
-        ChallengeType ct = ChallengeType.None;
-        GameMode gm = GameMode.Normal;
+        ChallengeType challengeType = ChallengeType.None;
+        GameMode gameMode = GameMode.Normal;
 
         string adOrigin = "Game";
         // The menu is recognised only by its scene name. Endless levels may be absent from the
@@ -307,12 +307,12 @@ public class P_AdManager : MonoBehaviour
             }
             else
             {
-                gm = LevelManager.instance.m_GameMode;
+                gameMode = LevelManager.instance.m_GameMode;
                 LevelData currentLevelData;
                 bool foundLevel = P_GameManager.instance.m_GameData.m_LevelDataDict.TryGetValue(sceneName, out currentLevelData); //this level is already in the dictionary, get its data
                 if (foundLevel == true)
                 {
-                    ct = currentLevelData.m_CurrentChallenge.m_ChallengeType;
+                    challengeType = currentLevelData.m_CurrentChallenge.m_ChallengeType;
                 }
                 else
                 {
@@ -330,8 +330,8 @@ public class P_AdManager : MonoBehaviour
                { "AdType", adType.ToString() },
                { "AdOrigin", adOrigin },
                { "SceneName", sceneName },
-               { "GameMode", gm },
-               { "CurrentChallengeType", ct },
+               { "GameMode", gameMode },
+               { "CurrentChallengeType", challengeType },
                { "NumPermanentStarsCollected", P_GameManager.instance.m_GameData.m_NumPermanentPickupsCollected },
                { "NumCoinEarningAdsWatched", P_GameManager.instance.m_GameData.m_NumCoinEarningAdsWatched }
            });
@@ -442,7 +442,7 @@ public class P_AdManager : MonoBehaviour
             case AdResult.Watched:
                 m_TimeLastAdFinished = Time.time;
                 bool showFakeAd = m_DebugForcePauseViaFakeAdScreenOnMobile;
-                if ((m_GameRunningOnSupportedMobilePlatform == false))
+                if (m_GameRunningOnSupportedMobilePlatform == false)
                 {
                     showFakeAd = m_DebugForcePauseViaFakeAdScreenOnPc;
                 }
@@ -649,13 +649,13 @@ public class P_AdManager : MonoBehaviour
         StartCoroutine(CR_ReturnControlToFunctionThatRequestedAd(failadResult, false));
     }
     // custom events
-    public delegate void AdManagerAction(float m_DebugWaitTimeForAdToComplete);
+    public delegate void AdManagerAction(float waitTimeForAdToComplete);
     public static event AdManagerAction OnFakeAdStarting;
-    public void SendEventFakeAdStarted(float m_DebugWaitTimeForAdToComplete)
+    public void SendEventFakeAdStarted(float waitTimeForAdToComplete)
     {
         if (OnFakeAdStarting != null) // never send a message if no one's listening!
         {
-            OnFakeAdStarting(m_DebugWaitTimeForAdToComplete);
+            OnFakeAdStarting(waitTimeForAdToComplete);
         }
     }
 

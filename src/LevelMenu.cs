@@ -62,7 +62,7 @@ public class LevelMenu : MonoBehaviour
 
     EndlessModeInfoPanel m_EndlessModeInfoPanel;
 
-    int m_NumUnlockedLevels = 0;
+    int m_NumCompletedLevels = 0;
     
     bool m_ReadyToShowMapUpdate = false;
     bool m_FinishedMovingCam = false;
@@ -254,7 +254,7 @@ public class LevelMenu : MonoBehaviour
 
         m_CreditsDisplay.Initialise(P_GameManager.instance.m_GameData.m_NumCredits);
 
-        RectTransform endlessInfoPanel = (RectTransform)Instantiate(m_Prefab_EndlessModeInfoPanel);
+        RectTransform endlessInfoPanel = Instantiate(m_Prefab_EndlessModeInfoPanel);
         endlessInfoPanel.SetParent(m_UIGroupSpawnedUIPopups.gameObject.transform, false);
         endlessInfoPanel.anchoredPosition = new Vector2(0, 0);
 
@@ -273,11 +273,11 @@ public class LevelMenu : MonoBehaviour
         ZoneInfoPanel zoneInfoPanelForFirstPeakAvailable = null;
 
         //setup peaks
-        m_NumUnlockedLevels = 0;
+        m_NumCompletedLevels = 0;
 
         for (int zoneInd = 0; zoneInd < MapZoneManager.instance.m_MapZones.Length; zoneInd++)
         {
-            RectTransform zoneInfo = (RectTransform)Instantiate(m_Prefab_ZoneInfoPanel);
+            RectTransform zoneInfo = Instantiate(m_Prefab_ZoneInfoPanel);
             zoneInfo.SetParent(m_UIGroupSpawnedUIPopups.gameObject.transform, false);
             zoneInfo.anchoredPosition = new Vector2(0, 0);
 
@@ -313,26 +313,26 @@ public class LevelMenu : MonoBehaviour
                 string sceneName = ReadSceneNames.instance.m_ScenesNormal[sceneIndex];
 
                 //spawn infoPanel
-                RectTransform rt = (RectTransform)Instantiate(m_Prefab_LevelInfoPanel);
-                rt.SetParent(m_UIGroupSpawnedUIPopups.gameObject.transform, false);
-                rt.anchoredPosition = new Vector2(0, 0);
+                RectTransform levelInfo = Instantiate(m_Prefab_LevelInfoPanel);
+                levelInfo.SetParent(m_UIGroupSpawnedUIPopups.gameObject.transform, false);
+                levelInfo.anchoredPosition = new Vector2(0, 0);
 
-                UIFollowWorldObject followUI = rt.GetComponent<UIFollowWorldObject>();
+                UIFollowWorldObject followUI = levelInfo.GetComponent<UIFollowWorldObject>();
 
                 followUI.m_WorldObjToFollow = levelMarkersInZone[i].gameObject;
 
-                LevelInfoPanel infoComp = rt.GetComponent<LevelInfoPanel>();
+                LevelInfoPanel levelInfoPanel = levelInfo.GetComponent<LevelInfoPanel>();
 
                 // A scene with no level data still uses up a marker and a scene index, so later
                 // levels keep their position in the order.
-                LevelData ld;
-                bool levelSuccessfullyFound = P_GameManager.instance.m_GameData.m_LevelDataDict.TryGetValue(sceneName, out ld);
+                LevelData levelData;
+                bool levelSuccessfullyFound = P_GameManager.instance.m_GameData.m_LevelDataDict.TryGetValue(sceneName, out levelData);
 
                 if (levelSuccessfullyFound)
                 {
-                    infoComp.IntialisePanel(ld, levelMarkersInZone[i]);
+                    levelInfoPanel.IntialisePanel(levelData, levelMarkersInZone[i]);
                     //set level marker connections
-                    switch (ld.m_NextLevelName)
+                    switch (levelData.m_NextLevelName)
                     {
                         case "finalLevel":
                             levelMarkersInZone[i].SetAsLastInGame();
@@ -348,7 +348,7 @@ public class LevelMenu : MonoBehaviour
                         default:
                             LevelData nextLevelData;
                             bool nextLevelAvailable = false;
-                            bool nextLevelFound = P_GameManager.instance.m_GameData.m_LevelDataDict.TryGetValue(ld.m_NextLevelName, out nextLevelData); 
+                            bool nextLevelFound = P_GameManager.instance.m_GameData.m_LevelDataDict.TryGetValue(levelData.m_NextLevelName, out nextLevelData); 
                             if (nextLevelFound)
                             {
                                 if (nextLevelData.m_Status == LevelStatus.Playable || nextLevelData.m_Status == LevelStatus.Completed)
@@ -363,8 +363,8 @@ public class LevelMenu : MonoBehaviour
                             break;
                     }
 
-                    levelMarkersInZone[i].InitialiseMarker(ld.m_LevelName);
-                    levelMarkersInZone[i].SetInitialVisibleState(ld);
+                    levelMarkersInZone[i].InitialiseMarker(levelData.m_LevelName);
+                    levelMarkersInZone[i].SetInitialVisibleState(levelData);
 
                     // The completion animation is prepared only when the same level was both last
                     // played and last completed, which means a win rather than a quit. It is also
@@ -372,15 +372,14 @@ public class LevelMenu : MonoBehaviour
                     if (sceneName == P_GameManager.instance.m_GameData.m_LastCompletedLevelName && 
                         sceneName == P_GameManager.instance.m_GameData.m_LastPlayedLevelName && !Util.IsThisTheFirstSceneWeLoaded())
                     {
-                        infoComp.PrepareForCompletedAnim();
+                        levelInfoPanel.PrepareForCompletedAnim();
                     }
 
-                    // Despite its name, m_NumUnlockedLevels counts Completed levels only. The
-                    // first-time intro check and the endless mountain threshold both depend on
-                    // this count.
-                    if (ld.m_Status == LevelStatus.Completed)
+                    // Only Completed levels are counted. The first-time intro check and the
+                    // endless mountain threshold both depend on this count.
+                    if (levelData.m_Status == LevelStatus.Completed)
                     {
-                        m_NumUnlockedLevels++;
+                        m_NumCompletedLevels++;
                     }
 
                     // Whichever level marker is processed last wins here. The intro pan later
@@ -429,7 +428,7 @@ public class LevelMenu : MonoBehaviour
         m_UIGroupSpawnedUIPopups.SetInteractiveState(false);
 
         //if first time player played: skip map forward to initial pos and get ready to do an awesome fancy transition
-        if (m_NumUnlockedLevels == 1 && P_GameManager.instance.m_GameData.m_LastUnlockedLevelName == "NoUnlockedLevel")
+        if (m_NumCompletedLevels == 1 && P_GameManager.instance.m_GameData.m_LastUnlockedLevelName == "NoUnlockedLevel")
         {
             MapZoneManager.instance.OverrideAllZoneVisuals(ZoneStatus.Playable);
             StartCoroutine(CR_MakeMapMoveToNewLocation(m_PositionOfLastEndMarker + m_IntroPanInitialPosOffset, 0));
@@ -492,7 +491,7 @@ public class LevelMenu : MonoBehaviour
             if (!P_GameManager.instance.m_GameData.m_EndlessMountainUnlocked)
             {
                 //see if we've completed enough levels to unlock it
-                if (m_NumUnlockedLevels >= P_EconomyManager.instance.m_NumLevelsToUnlockForImpossibleMoutainToAppear)
+                if (m_NumCompletedLevels >= P_EconomyManager.instance.m_NumLevelsToUnlockForImpossibleMoutainToAppear)
                 {
                     P_GameManager.instance.m_GameData.m_EndlessMountainUnlocked = true;                    
                 }
@@ -891,15 +890,15 @@ public class LevelMenu : MonoBehaviour
             lastUnlockedPeakName = ScriptLocalization.Get(P_GameManager.instance.m_GameData.m_LastUnlockedPeakName);
         }
 
-        LevelData ld = null;
+        LevelData levelData = null;
 
-        bool getLevelData = P_GameManager.instance.m_GameData.m_LevelDataDict.TryGetValue(levelName, out ld);
+        bool levelFound = P_GameManager.instance.m_GameData.m_LevelDataDict.TryGetValue(levelName, out levelData);
 
-        if (getLevelData)
+        if (levelFound)
         {
             // Only None, Timed and Injury challenge types are logged. Any other type sends no
             // event.
-            switch (ld.m_CurrentChallenge.m_ChallengeType)
+            switch (levelData.m_CurrentChallenge.m_ChallengeType)
             {
                 case ChallengeType.None:
                     P_AnalyticsManager.instance.MiscEvent(
@@ -907,8 +906,8 @@ public class LevelMenu : MonoBehaviour
                         new Dictionary<string, object>() {
                             { "LevelName", levelName },
                             { "LastUnlockedPeak", lastUnlockedPeakName },
-                            { "NumTimesCompletedLevelBefore", ld.m_NumTimesCompletedLevel },
-                            { "NumStarsPreviouslyCollectedOnLevel", ld.GetNumPickupsCollected() },
+                            { "NumTimesCompletedLevelBefore", levelData.m_NumTimesCompletedLevel },
+                            { "NumStarsPreviouslyCollectedOnLevel", levelData.GetNumPickupsCollected() },
                             { "NumPermanentStarsCollectedTotal", P_GameManager.instance.m_GameData.m_NumPermanentPickupsCollected},
                             { "NumTimesAttemptedEndlessMountain", P_GameManager.instance.m_GameData.m_NumTimesAttemptedEndlessMountain},
                             { "NumTimesLoadedChallengeLevel", P_GameManager.instance.m_GameData.m_NumTimesLoadedAnyChallengeLevel},
@@ -923,12 +922,12 @@ public class LevelMenu : MonoBehaviour
                         new Dictionary<string, object>() {
                             { "LevelName", levelName },
                             { "LastUnlockedPeak", lastUnlockedPeakName },
-                            { "NumStarsPreviouslyCollectedOnLevel", ld.GetNumPickupsCollected() },
+                            { "NumStarsPreviouslyCollectedOnLevel", levelData.GetNumPickupsCollected() },
                             { "NumPermanentStarsCollectedTotal", P_GameManager.instance.m_GameData.m_NumPermanentPickupsCollected},
                             { "NumTimesAttemptedEndlessMountain", P_GameManager.instance.m_GameData.m_NumTimesAttemptedEndlessMountain},
                             { "NumCoinEarningAdsWatched", P_GameManager.instance.m_GameData.m_NumCoinEarningAdsWatched},
-                            { "ChallengeType", ld.m_CurrentChallenge.m_ChallengeType },
-                            { "ChallengeDifficulty", ld.m_CurrentChallenge.m_Difficulty}                            
+                            { "ChallengeType", levelData.m_CurrentChallenge.m_ChallengeType },
+                            { "ChallengeDifficulty", levelData.m_CurrentChallenge.m_Difficulty}                            
                         });
                     break;
             }

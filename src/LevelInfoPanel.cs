@@ -102,7 +102,7 @@ public class LevelInfoPanel : UIGroup
 			});
 
 		// Parented with worldPositionStays false so the panel takes the anchor's local layout.
-		m_StarRatingPanel = (LevelStarRating)Instantiate(m_Prefab_StarRatingPanel);
+		m_StarRatingPanel = Instantiate(m_Prefab_StarRatingPanel);
 		m_StarRatingPanel.gameObject.transform.SetParent(m_AnchorSpawnedStarRatingPanel, false);
 
 		SetupBonusChallenge(levelData);

@@ -138,8 +138,7 @@ public class LevelMarker : MonoBehaviour
 	{
 		// The handler's return value is passed straight back so the caller can wait for the
 		// animation to finish.
-		float totalAnimTime = Handler_PlayUiCompletedLevelAnim(levelData);
-		return totalAnimTime;
+		return Handler_PlayUiCompletedLevelAnim(levelData);
 	}
 
 	public void PlayDrawAttentionAnim()

@@ -195,9 +195,9 @@ public class MapZone : MonoBehaviour
 				continue; // skip this iteration
 			}
 
-			bool returnValue = P_GameManager.instance.m_GameData.m_LevelDataDict.TryGetValue (levelToLookupName, out levelData);
+			bool levelFound = P_GameManager.instance.m_GameData.m_LevelDataDict.TryGetValue (levelToLookupName, out levelData);
 
-			if (!returnValue)
+			if (!levelFound)
 			{
 				Debug.LogError ("Cannot find level from LevelMarker list in DB, cannot unlock. Name is: " + levelToLookupName);
 				continue; // skip this iteration

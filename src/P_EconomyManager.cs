@@ -134,13 +134,13 @@ public class P_EconomyManager:MonoBehaviour
     }
 
     public InjuryRating GetInjuryRating(int numInjuriesSustained){
-        InjuryRating tempInjuryRating = InjuryRating.Hospitalised;
+        InjuryRating injuryRating = InjuryRating.Hospitalised;
         if(numInjuriesSustained < 4){
            // Counts 0 to 3 map straight onto the enum value with that number; 4 or more stay
            // Hospitalised.
-           tempInjuryRating = (InjuryRating)  numInjuriesSustained;
+           injuryRating = (InjuryRating)  numInjuriesSustained;
         }
-        return tempInjuryRating;
+        return injuryRating;
     }
 
     public int GetNumCreditsForInjuries(InjuryRating previousInjuryRating, InjuryRating  injuryRating){

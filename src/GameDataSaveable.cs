@@ -32,12 +32,12 @@ public class GameDataSaveable {
 	private const string m_KEY_NumRecoveriesOfferedEver = "m_NumRecoveriesOfferedEver"; // 17
 	private const string m_KEY_NumRecoveriesTakenEver = "m_NumRecoveriesTakenEver"; // 18
 	/// <summary>
-	/// The keys from here down are used inside each per-level dictionary. This one's stored text is
-	/// "m_Status", not "m_LevelStatus", and existing saves depend on that text.
+	/// The keys from here down are used inside each per-level dictionary.
 	/// </summary>
 	private const string m_KEY_LevelName = "m_LevelName"; // 0
 	private const string m_KEY_NextLevelName = "m_NextLevelName"; // 1
 	private const string m_KEY_ZoneIndex = "m_ZoneIndex"; // 2
+	// Stored as "m_Status", not "m_LevelStatus", and existing saves depend on that text.
 	private const string m_KEY_LevelStatus = "m_Status"; // 3
 	private const string m_KEY_TimeTookToComplete = "m_TimeTookToComplete"; // 4
 	private const string m_KEY_StarRating = "m_StarRating"; // 5
@@ -647,16 +647,16 @@ public class GameDataSaveable {
 				// An older entry without pickups gets an array of the game data's length, filled
 				// below. The existing stored array is written into in place, not replaced.
 				serialisedLevelDataStructure.TryAdd(m_KEY_PickupsCollected, new bool[sourceLevelDataPair.Value.m_PickupsCollected.Length]);
-				bool[] sourcePickupArray = (bool[])serialisedLevelDataStructure[m_KEY_PickupsCollected];
+				bool[] storedPickupArray = (bool[])serialisedLevelDataStructure[m_KEY_PickupsCollected];
 				// When the lengths differ, the stored pickups keep their old values. Only an error
 				// is logged.
-				if (sourceLevelDataPair.Value.m_PickupsCollected.Length == sourcePickupArray.Length)
+				if (sourceLevelDataPair.Value.m_PickupsCollected.Length == storedPickupArray.Length)
 				{
-					System.Array.Copy(sourceLevelDataPair.Value.m_PickupsCollected, sourcePickupArray, sourceLevelDataPair.Value.m_PickupsCollected.Length);
+					System.Array.Copy(sourceLevelDataPair.Value.m_PickupsCollected, storedPickupArray, sourceLevelDataPair.Value.m_PickupsCollected.Length);
 				}
 				else
 				{
-					Debug.LogError("Saveable pickup array from GameDataSaveable is of length: " + sourcePickupArray.Length + 
+					Debug.LogError("Saveable pickup array from GameDataSaveable is of length: " + storedPickupArray.Length + 
 						" which is differnet to the size of the array from the game data we are trying top save: " + sourceLevelDataPair.Value.m_PickupsCollected.Length);	
 				}
 			}
@@ -685,14 +685,14 @@ public class GameDataSaveable {
 				// As with pickups, the links are copied into the existing stored array. A zone
 				// whose link count has changed keeps its old links.
 				serialisedZoneDataStructure.TryAdd(m_KEY_LinkedZones, new int[gameDataToStore.m_Zones[i].m_LinkedZones.Length]);
-				int[] sourceLinks = (int[])serialisedZoneDataStructure[m_KEY_LinkedZones];
-				if (gameDataToStore.m_Zones[i].m_LinkedZones.Length == sourceLinks.Length)
+				int[] storedLinks = (int[])serialisedZoneDataStructure[m_KEY_LinkedZones];
+				if (gameDataToStore.m_Zones[i].m_LinkedZones.Length == storedLinks.Length)
 				{
-					System.Array.Copy(gameDataToStore.m_Zones[i].m_LinkedZones, sourceLinks, sourceLinks.Length);
+					System.Array.Copy(gameDataToStore.m_Zones[i].m_LinkedZones, storedLinks, storedLinks.Length);
 				}
 				else
 				{
-					Debug.LogError("Saveable linked zone array from GameDataSaveable is of length: " + sourceLinks.Length + 
+					Debug.LogError("Saveable linked zone array from GameDataSaveable is of length: " + storedLinks.Length + 
 						" which is differnet to the size of the array from the game data we are trying top save: " + gameDataToStore.m_Zones[i].m_LinkedZones.Length);	
 				}
 			}

@@ -669,10 +669,6 @@ public class LevelMenu : MonoBehaviour
                             MapZoneManager.instance.m_MapZones[zoneIndex].Handler_OnZoneClicked();
                         }
                     }
-
-                    if (zoneMadeAccessible)
-                    {
-                    }
                 }
                 else if (levelData.m_NextLevelName == "finalLevel")
                 {
